@@ -1,0 +1,73 @@
+using AutoMate.Plugins;
+using AutoMate.Plugins.Email.Actions;
+using AutoMate.Plugins.Email.Binders.Exchange;
+using AutoMate.Plugins.Email.Activities;
+using AutoMate.Plugins.Email.Activities.Exchange;
+using AutoMate.Resources.Plugins.Email;
+using AutoMate.Utilities.v10;
+using System;
+
+namespace AutoMate.Plugins.Email.Activities.Exchange
+{
+    [ActivityMetadata(
+        ResourceClass = typeof(AutoMate.Resources.Plugins.Email.R),
+        HelpId = 1002606,
+        LabelResource = "ActivityLabelExchangeGetObjects", 
+        TitleResource = "ActivityTitleExchangeGetObjects", 
+        CategoryResource = "CategoryObject", 
+        KeywordsResource = "KeywordsExchangeGetObjects")]
+    [Activity(Id = "get", BinderType = typeof(GetObjectsBinder), BelongsTo = typeof(ExchangeAction))]
+    [LegacyActivity(Selector = "action")]
+    public class GetObjectsActivity : ActivityInfo
+    {
+        public override void DescribeStep(DescribeStepArgs args)
+        {
+            GetObjectsBinder activityBinder = (GetObjectsBinder)args.Binder;
+           
+            args.Builder.AppendFormat(R.ActivitySDExchangeGetObjects, activityBinder.ExchangeObjectType);
+            args.Builder.AppendFormat(R.ActivitySDExchangeDataset, activityBinder.ExchangeObjectType, activityBinder.ResultDataset);
+
+            if (activityBinder.ExchangeObjectType == ExchangeObjectType.Appointment)
+            {
+                if (activityBinder.Reoccurrences == true)
+                {
+                    args.Builder.AppendFormat(R.GetReoccurrence, GetDataTime(activityBinder.StartDate), GetDataTime(activityBinder.EndDate));
+                }
+            }
+
+            if (activityBinder.ConnectionType == ConnectionType.Host)
+            {
+                args.Builder.AppendFormat(R.ActivitySDExchangeEmail, activityBinder.EmailAddress);
+            }
+            else
+            {
+                args.Builder.AppendFormat(R.ActivitySDExchangeSession, activityBinder.SessionName);
+            }
+        }
+
+        public string GetDataTime(string date)
+        {
+            var test = date;
+            try 
+            {
+                if (test.Length == 45)
+                {
+                    int year = Convert.ToInt32(test.Substring(12, 4));
+                    int month = Convert.ToInt32(test.Substring(17, 2));
+                    int day = Convert.ToInt32(test.Substring(20, 2));
+                    int hour = Convert.ToInt32(test.Substring(35, 2));
+                    int mintue = Convert.ToInt32(test.Substring(38, 2));
+                    int second = Convert.ToInt32(test.Substring(41, 2));
+
+                    System.DateTime data = new System.DateTime(year, month, day, hour, mintue, second);
+                    return data.ToString();
+                }
+                return test;
+            }
+            catch
+            {
+                return test;
+            }
+        }
+    }
+}

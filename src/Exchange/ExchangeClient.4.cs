@@ -1,0 +1,603 @@
+using System;
+using System.Linq;
+using System.Text;
+
+using Microsoft.Exchange.WebServices.Data;
+
+using AutoMate.Plugins.Email.Actions;
+using AutoMate.Plugins.Email.Constructs;
+using AutoMate.Plugins.Email.Core;
+using AutoMate.Plugins.Email.Datasets;
+
+using AutoMate.Utilities.v10;
+using System.IO;
+
+namespace AutoMate.Plugins.Email.Exchange
+{
+    public partial class ExchangeClient : IExchange
+    {
+        #region Methods [Private/Static]
+
+        static SearchFilter GetBaseSearchFilter(IndexedPropertyDefinition propDefination, string op, string value)
+        {
+            // Spaces become underscores so "Less Than" and "Less_Than" both match. The comparisons
+            // below ignore case.
+            op = op.Replace(' ', '_');
+
+            if (op.Equals("Contains", StringUtilities.OrdinalIgnoreCase))
+                return new SearchFilter.ContainsSubstring(propDefination, value);
+
+            else if (op.Equals("Not_Contains", StringUtilities.OrdinalIgnoreCase))
+                return new SearchFilter.Not(new SearchFilter.ContainsSubstring(propDefination, value));
+
+            else if (op.Equals("Equals", StringUtilities.OrdinalIgnoreCase))
+                return new SearchFilter.IsEqualTo(propDefination, value);
+
+            else if (op.Equals("Less_Than", StringUtilities.OrdinalIgnoreCase))
+                return new SearchFilter.IsLessThan(propDefination, value);
+
+            else if (op.Equals("Greater_Than", StringUtilities.OrdinalIgnoreCase))
+                return new SearchFilter.IsGreaterThan(propDefination, value);
+
+            else if (op.Equals("Less_Than_Or_Equal_To", StringUtilities.OrdinalIgnoreCase))
+                return new SearchFilter.IsLessThanOrEqualTo(propDefination, value);
+
+            else if (op.Equals("Greater_Than_Or_Equal_To", StringUtilities.OrdinalIgnoreCase))
+                return new SearchFilter.IsGreaterThanOrEqualTo(propDefination, value);
+
+            // An unrecognised operator gives null rather than throwing, so callers must check for
+            // a missing filter.
+            return null;
+        }
+
+        static string GetEmailAddress(EmailAddressCollection emails)
+        {
+            var sb = new StringBuilder();
+
+            foreach (var add in emails)
+            {
+                sb.Append(string.Format("{0} <{1}>,", add.Name, add.Address));
+            }
+
+            // Only the trailing comma is removed. An empty collection gives an empty string.
+            return sb.ToString().TrimEnd(',');
+        }
+
+        /// <summary>
+        /// Builds a dataset from the addresses, subject, headers, message id and received time,
+        /// without the body or attachments.
+        /// </summary>
+        public static MessageDataset GetMessageDataset(EmailMessage message)
+        {
+            var result = new MessageDataset();
+
+            if (message.From != null)
+                result.FromAddress = string.Format("{0} <{1}>", message.From.Name, message.From.Address);
+
+            if ((message.ToRecipients != null) && (message.ToRecipients.Count > 0))
+                result.ToAddress = GetEmailAddress(message.ToRecipients);
+
+            if ((message.CcRecipients != null) && (message.CcRecipients.Count > 0))
+                result.CcAddress = GetEmailAddress(message.CcRecipients);
+
+            if ((message.ReplyTo != null) && (message.ReplyTo.Count > 0))
+                result.ReplyAddress = GetEmailAddress(message.ReplyTo);
+
+            if (!string.IsNullOrEmpty(message.Subject))
+            {
+                result.Subject = message.Subject;
+            }
+
+            if ((message.InternetMessageHeaders != null) && (message.InternetMessageHeaders.Count > 0))
+            {
+                var sb = new StringBuilder();
+                foreach (var header in message.InternetMessageHeaders)
+                {
+                    sb.AppendLine(string.Format("{0}:{1}", header.Name, header.Value));
+                }
+
+                // TrimEnd drops the newline after the last header, so the result is one
+                // "Name:Value" per line with no blank line at the end.
+                result.Headers = sb.ToString().TrimEnd();
+            }
+
+            if (message.InternetMessageId != null)
+                result.MessageID = message.InternetMessageId;
+
+            var date = message.DateTimeReceived;
+
+            result.DateReceived = message.DateTimeReceived.ToString();
+
+            return result;
+        }
+
+        /// <summary>
+        /// Same as the basic overload, plus the body, the raw extended body property and
+        /// attachments, which are handled by attachFilter.
+        /// </summary>
+        public static MessageDataset GetMessageDataset(EmailMessage message, AttachmentOptionsConstruct attachFilter)
+        {
+            var result = new MessageDataset();
+
+            if (message.From != null)
+                result.FromAddress = string.Format("{0} <{1}>", message.From.Name, message.From.Address);
+
+            if ((message.ToRecipients != null) && (message.ToRecipients.Count > 0))
+                result.ToAddress = GetEmailAddress(message.ToRecipients);
+
+            if ((message.CcRecipients != null) && (message.CcRecipients.Count > 0))
+                result.CcAddress = GetEmailAddress(message.CcRecipients);
+
+            if ((message.ReplyTo != null) && (message.ReplyTo.Count > 0))
+                result.ReplyAddress = GetEmailAddress(message.ReplyTo);
+
+            if (!string.IsNullOrEmpty(message.Subject))
+            {
+                result.Subject = message.Subject;
+            }
+
+            if (!string.IsNullOrEmpty(message.Body))
+            {
+                result.Body = message.Body.Text;
+            }
+
+            object ocontent = null;
+            ExtendedPropertyDefinition htmlContent = new ExtendedPropertyDefinition(0x1013, MapiPropertyType.Binary);
+            // The property is only present if it was requested when the message was loaded.
+            // Otherwise BodyHtml stays unset.
+            if (message.TryGetProperty(htmlContent, out ocontent))
+            {
+                result.BodyHtml = Encoding.ASCII.GetString((byte[])ocontent);
+            }
+
+            if ((message.InternetMessageHeaders != null) && (message.InternetMessageHeaders.Count > 0))
+            {
+                var sb = new StringBuilder();
+                foreach (var header in message.InternetMessageHeaders)
+                {
+                    sb.AppendLine(string.Format("{0}:{1}", header.Name, header.Value));
+                }
+
+                result.Headers = sb.ToString().TrimEnd();
+            }
+
+            if (message.InternetMessageId != null)
+                result.MessageID = message.InternetMessageId;
+
+            var date = message.DateTimeReceived;
+
+            result.DateReceived = message.DateTimeReceived.ToString();
+
+            // The attachment list, and any saving, happens only when the message reports
+            // attachments. Otherwise Attachments stays unset.
+            if (message.HasAttachments)
+                result.Attachments = GetAttachments(message, attachFilter);
+
+            return result;
+        }
+
+        /// <summary>
+        /// Same fields plus the body and attachment names, and it also writes the whole message as
+        /// an .eml file under destination.
+        /// </summary>
+        public static MessageDataset GetMessageDataset(EmailMessage message, string destination, SaveMode mode)
+        {
+            var result = new MessageDataset();
+
+            if (message.From != null)
+                result.FromAddress = string.Format("{0} <{1}>", message.From.Name, message.From.Address);
+
+            if ((message.ToRecipients != null) && (message.ToRecipients.Count > 0))
+                result.ToAddress = GetEmailAddress(message.ToRecipients);
+
+            if ((message.CcRecipients != null) && (message.CcRecipients.Count > 0))
+                result.CcAddress = GetEmailAddress(message.CcRecipients);
+
+            if ((message.ReplyTo != null) && (message.ReplyTo.Count > 0))
+                result.ReplyAddress = GetEmailAddress(message.ReplyTo);
+
+            if (!string.IsNullOrEmpty(message.Subject))
+            {
+                result.Subject = message.Subject;
+            }
+
+            if (!string.IsNullOrEmpty(message.Body))
+            {
+                result.Body = message.Body.Text;
+            }
+
+            if ((message.InternetMessageHeaders != null) && (message.InternetMessageHeaders.Count > 0))
+            {
+                var sb = new StringBuilder();
+                foreach (var header in message.InternetMessageHeaders)
+                {
+                    sb.AppendLine(string.Format("{0}:{1}", header.Name, header.Value));
+                }
+
+                result.Headers = sb.ToString().TrimEnd();
+            }
+
+            if (message.InternetMessageId != null)
+                result.MessageID = message.InternetMessageId;
+
+            var date = message.DateTimeReceived;
+
+            result.DateReceived = message.DateTimeReceived.ToString();
+
+            if (message.HasAttachments)
+                result.Attachments = GetAttachments(message);
+
+            // The message is saved after all the other fields are filled. File holds the target
+            // path even when the default mode skipped writing.
+            result.File = SaveEmail(message, destination, mode);
+
+            return result;
+        }
+
+        /// <summary>
+        /// Writes the message's MIME content to "&lt;destination&gt;\&lt;subject&gt;.eml" according
+        /// to mode and returns the chosen path.
+        /// </summary>
+        static string SaveEmail(EmailMessage message, string destination, SaveMode mode)
+        {
+            string name = message.Subject;
+            // A blank subject falls back to the resource text, so the file name is never empty.
+            if (string.IsNullOrWhiteSpace(name))
+            {
+                name = Resources.Plugins.Email.R.NoSubject;
+            }
+
+            // Any character not allowed in a file name becomes a space. For example, "Re: Q1/Q2"
+            // becomes "Re  Q1 Q2".
+            foreach (char c in System.IO.Path.GetInvalidFileNameChars())
+            {
+                name = name.Replace(c, ' ');
+            }
+
+            // The path is joined with a backslash, so the destination should not end with one.
+            string file = string.Format(@"{0}\{1}.eml", destination, name);
+
+            // Tells whether the MIME content is written. Unique and Overwrite always write. Any
+            // other mode writes only when the file is absent, and an existing file is left as it
+            // is.
+            bool check = false;
+
+            if (mode == SaveMode.Unique)
+            {
+                file = GetUniqueFileName(file);
+                check = true;
+            }
+            else if (mode == SaveMode.Overwrite)
+            {
+                if (File.Exists(file))
+                {
+                    File.Delete(file);
+                }
+
+                check = true;
+            }
+            else if (!System.IO.File.Exists(file))
+                check = true;
+
+            if(check)
+                if (message.MimeContent != null)
+                {
+                    var content = message.MimeContent;
+                    // FileMode.Create truncates any existing file. In Overwrite mode the earlier
+                    // delete therefore changes nothing for this write.
+                    using (FileStream fs = new FileStream(file, FileMode.Create))
+                    {
+                        fs.Write(content.Content, 0, content.Content.Length);
+                    }
+                }
+
+            // The path is returned even when nothing was written, because the file already existed
+            // or MimeContent was null.
+            return file;
+        }
+
+        /// <summary>
+        /// Lists the attachment names one per line. When options are given, it also saves file
+        /// attachments directly and item attachments as .eml files.
+        /// </summary>
+        static string GetAttachments(Item message, AttachmentOptionsConstruct attachFilter)
+        {
+            var sb = new StringBuilder();
+            foreach (var attachment in message.Attachments)
+            {
+                string name = attachment.Name;
+                if (string.IsNullOrWhiteSpace(name))
+                {
+                    // An attachment without a name gets a GUID, so it still yields a distinct file
+                    // name.
+                    name = Guid.NewGuid().ToString();
+                }
+
+                foreach (char c in System.IO.Path.GetInvalidFileNameChars())
+                {
+                    name = name.Replace(c, ' ');
+                }
+
+                // With no attachment options nothing is saved, and the cleaned name alone is
+                // listed.
+                string path = name;
+
+                if (attachFilter != null)
+                {
+                    path = string.Format(@"{0}\{1}", attachFilter.Destination, name);
+
+                    if (attachment is FileAttachment)
+                    {
+                        var fileAttachment = (attachment as FileAttachment);
+
+                        if (attachFilter.SaveAttachment)
+                        {
+                            if (attachFilter.Mode == SaveMode.Unique)
+                            {
+                                path = GetUniqueFileName(path);
+                                fileAttachment.Load(path);
+
+                            }
+                            else if (attachFilter.Mode == SaveMode.Overwrite)
+                            {
+                                if (File.Exists(path))
+                                {
+                                    File.Delete(path);
+                                }
+
+                                fileAttachment.Load(path);
+
+                            }
+                            else
+                            {
+                                // In the default mode an existing file is kept. Its name is still
+                                // added to the list below.
+                                if (!System.IO.File.Exists(path))
+                                    fileAttachment.Load(path);
+                            }
+                        }
+
+                    }
+                    else
+                    {
+                        var item = (attachment as ItemAttachment);
+
+                        if (attachFilter.SaveAttachment)
+                        {
+                            // ".eml" is appended before the uniqueness check, so the unique name
+                            // is worked out on the final file name.
+                            path = path + ".eml";
+                            bool check = false;
+
+                            if (attachFilter.Mode == SaveMode.Unique)
+                            {
+                                path = GetUniqueFileName(path);
+                                check = true;
+                            }
+                            else if (attachFilter.Mode == SaveMode.Overwrite)
+                            {
+                                if (File.Exists(path))
+                                {
+                                    File.Delete(path);
+                                }
+
+                                check = true;
+                            }
+                            else if (!System.IO.File.Exists(path))
+                                check = true;
+
+                            if (item != null && check)
+                            {
+                                // The attached item's MIME content has to be loaded before
+                                // item.Item.MimeContent can be read.
+                                item.Load(new PropertySet(ItemSchema.MimeContent));
+
+                                if ((item.Item != null) && (item.Item is EmailMessage))
+                                {
+                                    var email = (item.Item as EmailMessage);
+                                    var content = email.MimeContent;
+                                    if (content != null)
+                                    {
+                                        using (FileStream fs = new FileStream(path, FileMode.Create))
+                                        {
+                                            fs.Write(content.Content, 0, content.Content.Length);
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+
+                }
+
+                // Only the file name is listed, so a renamed unique file shows its new name.
+                // Without a filter this is just the cleaned attachment name.
+                sb.AppendLine(Path.GetFileName(path));
+            }
+
+            return sb.ToString().Trim();
+        }
+
+        /// <summary>
+        /// Lists the names of attachments one per line without saving anything.
+        /// </summary>
+        static string GetAttachments(Item message)
+        {
+            var sb = new StringBuilder();
+            foreach (var attachment in message.Attachments)
+            {
+                string name = attachment.Name;
+                // Unnamed attachments are skipped here, whereas the filtered overload gives them a
+                // GUID name.
+                if (!string.IsNullOrEmpty(name))
+                    sb.AppendLine(name);
+            }
+
+            return sb.ToString().Trim();
+        }
+
+        /// <summary>
+        /// Builds an appointment dataset in which every value is a string. Fields that cannot be
+        /// read are left unset.
+        /// </summary>
+        static AppointmentDataset GetAppointmentDataset(Appointment appointment, AttachmentOptionsConstruct attachOptions)
+        {
+            AppointmentDataset result = new AppointmentDataset();
+            // Each property is read in its own try block. If one is not loaded or not available,
+            // only that field stays unset and the rest are still filled.
+            try
+            {
+                if (!string.IsNullOrEmpty(appointment.Subject))
+                {
+                    result.Subject = appointment.Subject;
+                }
+            }
+            catch { }
+
+            try
+            {
+                if (!string.IsNullOrEmpty(appointment.Location))
+                {
+                    result.Location = appointment.Location;
+                }
+            }
+            catch { }
+
+            try
+            {
+                if (!string.IsNullOrEmpty(appointment.Body))
+                {
+                    result.Body = appointment.Body.Text;
+                }
+            }
+            catch { }
+
+            try
+            {
+                // The converted string is discarded. If reading Start throws, control leaves
+                // before the assignment, so StartTime stays unset.
+                Convert.ToString(appointment.Start);
+                result.StartTime = appointment.Start.ToString();
+            }
+            catch { }
+
+            try
+            {
+                Convert.ToString(appointment.End);
+                result.EndTime = appointment.End.ToString();
+            }
+            catch { }
+
+            try
+            {
+                result.AllDayEvent = appointment.IsAllDayEvent.ToString();
+            }
+            catch { }
+
+            try
+            {
+                result.IsMeeting = appointment.IsMeeting.ToString();
+            }
+            catch { }
+
+            try
+            {
+                if (appointment.Id != null)
+                    result.Id = appointment.Id.ToString();
+            }
+            catch { }
+
+            try
+            {
+                result.BusyStatus = appointment.LegacyFreeBusyStatus.ToString();
+            }
+            catch { }
+
+            try
+            {
+                // Categories are joined with commas and no spaces, for example "Red,Work".
+                if (appointment.Categories != null && appointment.Categories.Count > 0)
+                {
+                    result.Categorize = string.Join(",", appointment.Categories);
+                }
+            }
+            catch { }
+
+            try
+            {
+                result.Importance = appointment.Importance.ToString();
+            }
+            catch { }
+
+            try
+            {
+                result.Sensitivity = appointment.Sensitivity.ToString();
+            }
+            catch { }
+
+            try
+            {
+                if (appointment.RequiredAttendees != null && appointment.RequiredAttendees.Count > 0)
+                    result.RequiredAttendees = GetAttendees(appointment.RequiredAttendees);
+            }
+            catch { }
+
+            try
+            {
+                if (appointment.OptionalAttendees != null && appointment.OptionalAttendees.Count > 0)
+                    result.OptionalAttendees = GetAttendees(appointment.OptionalAttendees);
+            }
+            catch { }
+
+            try
+            {
+                if (appointment.Resources != null && appointment.Resources.Count > 0)
+                    result.Resources = GetAttendees(appointment.Resources);
+            }
+            catch { }
+
+            try
+            {
+                // Attachments are saved according to attachOptions. A failure during saving is
+                // swallowed, and the list is left unset.
+                if (appointment.HasAttachments)
+                    result.Attachments = GetAttachments(appointment, attachOptions);
+            }
+            catch { }
+
+            try
+            {
+                result.AppointmentType = appointment.AppointmentType.ToString();
+            }
+            catch { }
+
+            try
+            {
+                result.Reminder = appointment.ReminderMinutesBeforeStart.ToString();
+            }
+            catch { }
+
+            try
+            {
+                result.RequestResponses = appointment.IsResponseRequested.ToString();
+            }
+            catch { }
+
+            try
+            {
+                result.AllowNewTimeProposals = appointment.AllowNewTimeProposal.ToString();
+            }
+            catch { }
+
+            try
+            {
+                result.HasAttachments = appointment.HasAttachments.ToString();
+            }
+            catch { }
+
+            return result;
+        }
+
+        #endregion
+    }
+}
