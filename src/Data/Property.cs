@@ -1,4 +1,3 @@
-using Decipher.Server.Automation.Com;
 
 namespace AutoMate.Plugins.Email.Data
 {

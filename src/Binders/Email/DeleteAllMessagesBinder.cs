@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using AutoMate.Plugins.Email.IO;
 using AutoMate.Plugins.Email.Actions;
 using AutoMate.Utilities.v10;
 using AutoMate.Plugins.Email.Core;
@@ -227,7 +226,7 @@ namespace AutoMate.Plugins.Email.Binders.Email
 
             // The read-state filter is kept for POP3 only when the step runs inside a session;
             // POP3 without a session never stores it.
-            if (ProtocolType != EmailProtocol.Pop3 || ConnectionType == ConnectionType.Session)
+            if (ProtocolType != GetEmailProtocol.Pop3 || ConnectionType == ConnectionType.Session)
             {
                 if (HasRead != BoolFilter.None) p.Set(PHasRead, HasRead);
             }

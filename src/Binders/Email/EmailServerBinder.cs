@@ -1,8 +1,5 @@
 using AutoMate.Plugins.Email.Actions;
-using AutoMate.Plugins.Email.Api;
 using AutoMate.Plugins.Email.Core;
-using AutoMate.Plugins.Email.Models;
-using AutoMate.Plugins.Email.Utilities;
 using System;
 using AutoMate.Plugins.Email.Constructs;
 

@@ -183,7 +183,7 @@ namespace AutoMate.Plugins.Email.Binders.Email
 
             // The read-status filter is kept unless the protocol is POP3 without a session
             // connection; otherwise it is dropped and loads back as None.
-            if (ProtocolType != ProtocolType.Pop3
+            if (ProtocolType != GetEmailProtocol.Pop3
                 || ConnectionType == ConnectionType.Session)
             {
                 if (HasRead != AutoMate.Plugins.Email.Actions.BoolFilter.None)

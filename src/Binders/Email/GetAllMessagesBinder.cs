@@ -235,7 +235,7 @@ namespace AutoMate.Plugins.Email.Binders.Email
 
             // The read-status filter is kept for every protocol except POP3, and for POP3 only on
             // a session connection; otherwise it is left out and loads back as None.
-            if (ProtocolType != ProtocolType.Pop3 
+            if (ProtocolType != GetEmailProtocol.Pop3 
                 || ConnectionType == ConnectionType.Session)
             {
                 if (HasRead != AutoMate.Plugins.Email.Actions.BoolFilter.None)

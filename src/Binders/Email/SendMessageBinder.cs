@@ -1,4 +1,3 @@
-using AutoMate.Utilities.Views;
 
 namespace AutoMate.Plugins.Email.Binders.Email {
     using System;
@@ -6,7 +5,7 @@ namespace AutoMate.Plugins.Email.Binders.Email {
     using AutoMate.Plugins.Email.Actions;
     using AutoMate.Plugins.Email.Constructs;
 
-    using Utilities.v10;
+    using AutoMate.Utilities.v10;
 
     /// <summary>
     /// Editor binder for the send-e-mail step. Load reads the step's parameters into bindable

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using AutoMate.Plugins.Email.Actions;
 using AutoMate.Plugins.Email.Data;
-using AutoMate.Plugins.Email.Models;
 
 namespace AutoMate.Plugins.Email.Binders.Exchange
 {
@@ -61,7 +60,7 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
             ObjectProperties = new ObservableCollection<Property>();
         }
 
-        public override void Load(Data.AmlParam p, IContext context)
+        public override void Load(AmlParam p, IContext context)
         {
             base.Load(p, context);
 
@@ -85,7 +84,7 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
             }
         }
 
-        public override void Save(Data.AmlParam p, IContext context)
+        public override void Save(AmlParam p, IContext context)
         {
             base.Save(p, context);
 

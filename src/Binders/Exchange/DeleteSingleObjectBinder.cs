@@ -1,5 +1,4 @@
 using System;
-using AutoMate.Plugins.Email.Models;
 using AutoMate.Resources.Plugins;
 
 namespace AutoMate.Plugins.Email.Binders.Exchange
@@ -38,12 +37,12 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
         }
 
         
-        public override void Load(Data.AmlParam p, IContext context)
+        public override void Load(AmlParam p, IContext context)
         {
             base.Load(p, context);
             ObjectID = p.GetString(PObjectID);
         }
-        public override void Save(Data.AmlParam p, IContext context)
+        public override void Save(AmlParam p, IContext context)
         {
             base.Save(p, context);
             p.Set(PObjectID, ObjectID);

@@ -1,7 +1,6 @@
 using System;
 using AutoMate.Plugins.Email.Actions;
 using AutoMate.Plugins.Email.Constructs;
-using AutoMate.Plugins.Email.Models;
 using AutoMate.Utilities.v10;
 
 namespace AutoMate.Plugins.Email.Binders.Exchange
@@ -374,7 +373,7 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
         /// order matters: the protocol, server and authentication values are each set once and then
         /// may be corrected.
         /// </summary>
-        public override void Load(Data.AmlParam p, IContext context)
+        public override void Load(AmlParam p, IContext context)
         {
             base.Load(p, context);
             SessionName = context.Info.Action.GetSessionName(p);
@@ -496,7 +495,7 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
         /// Host connections write the full connection description. Session connections write only
         /// the session name, so the settings of a session step are not persisted.
         /// </summary>
-        public override void Save(Data.AmlParam p, IContext context)
+        public override void Save(AmlParam p, IContext context)
         {
             base.Save(p, context);
 

@@ -1,4 +1,3 @@
-using AutoMate.Plugins.Datasets;
 using AutoMate.Plugins.Email.Datasets;
 using System.Collections.ObjectModel;
 using AutoMate.Plugins.Email.Data;

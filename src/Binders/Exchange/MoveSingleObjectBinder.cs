@@ -62,7 +62,7 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
         }
 
         
-        public override void Load(Data.AmlParam p, IContext context)
+        public override void Load(AmlParam p, IContext context)
         {
             base.Load(p, context);
             ObjectID = p.GetString(PObjectID);
@@ -72,7 +72,7 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
         /// <summary>
         /// ID and folder are written even when null, unlike the connection values.
         /// </summary>
-        public override void Save(Data.AmlParam p, IContext context)
+        public override void Save(AmlParam p, IContext context)
         {
             base.Save(p, context);
             p.Set(PObjectID,ObjectID);
