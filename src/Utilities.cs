@@ -351,7 +351,7 @@ namespace AutoMate.Plugins.Email
                 subject = subject.Replace(c, ' ');
             }
 
-            string fName = string.Format("{0}\\{1}.eml", destination, subject);
+            string fName = System.IO.Path.Combine(destination, subject + ".eml");
 
             if (mode == SaveMode.Unique)
             {
@@ -449,9 +449,7 @@ namespace AutoMate.Plugins.Email
                         fName = fName.Replace(c, ' ');
                     }
 
-                    // The path is built with a backslash separator, so Destination is expected
-                    // without a trailing one; a trailing backslash yields a doubled separator.
-                    fName = string.Format("{0}\\{1}", attachFilter.Destination, fName);
+                    fName = System.IO.Path.Combine(attachFilter.Destination, fName);
 
                     if (attachFilter.SaveAttachment) // To save the attachment
                     {
@@ -508,7 +506,7 @@ namespace AutoMate.Plugins.Email
                         name = name.Replace(c, ' ');
                     }
 
-                    string fName = string.Format("{0}\\{1}", attachFilter.Destination, name);
+                    string fName = System.IO.Path.Combine(attachFilter.Destination, name);
 
                     if (attachFilter.SaveAttachment) // To save the attachment
                     {
@@ -580,7 +578,7 @@ namespace AutoMate.Plugins.Email
                             // Each pass rebuilds fName from its own previous value, so the number
                             // climbs by one per taken name rather than restarting from the
                             // caller's name.
-                            fName = string.Format("{0}\\{1}_{2}{3}", System.IO.Path.GetDirectoryName(fName), fNameNoExt.Substring(0, underScoreIndex), num, System.IO.Path.GetExtension(fName));
+                            fName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(fName), string.Format("{0}_{1}{2}", fNameNoExt.Substring(0, underScoreIndex), num, System.IO.Path.GetExtension(fName)));
 
                             if (!File.Exists(fName))
                                 done = true;
@@ -590,7 +588,7 @@ namespace AutoMate.Plugins.Email
                             // The text after the underscore is not a number, for example
                             // "my_file", so the whole stem is kept and "_1" is appended, giving
                             // "my_file_1".
-                            fName = string.Format("{0}\\{1}_1{2}", System.IO.Path.GetDirectoryName(fName), fNameNoExt, System.IO.Path.GetExtension(fName));
+                            fName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(fName), string.Format("{0}_1{1}", fNameNoExt, System.IO.Path.GetExtension(fName)));
 
                             if (!File.Exists(fName))
                                 done = true;
@@ -598,7 +596,7 @@ namespace AutoMate.Plugins.Email
                     }
                     else
                     {
-                        fName = string.Format("{0}\\{1}_1{2}", System.IO.Path.GetDirectoryName(fName), fNameNoExt, System.IO.Path.GetExtension(fName));
+                        fName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(fName), string.Format("{0}_1{1}", fNameNoExt, System.IO.Path.GetExtension(fName)));
 
                         if (!File.Exists(fName))
                             done = true;

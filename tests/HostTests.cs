@@ -66,8 +66,10 @@ public class HostTests
     [Fact]
     public void AStepMissingARequiredValueFails()
     {
-        Step step = NewRunner().Read("<AMEMAIL ACTIVITY=\"send\" SERVER=\"127.0.0.1\" TO=\"b@test.local\" />");
-        MissingRequiredParameterException e = Assert.Throws<MissingRequiredParameterException>(() => ((SendMessageBinder)step.Binder).RFrom);
-        Assert.Equal("The required parameter FROM is missing.", e.Message);
+        string task = Path.GetTempFileName();
+        File.WriteAllText(task, "<TASK><AMEMAIL ACTIVITY=\"send\" SERVER=\"127.0.0.1\" TO=\"b@test.local\" /></TASK>");
+        StringWriter output = new StringWriter();
+        Assert.Equal(1, NewRunner().RunTask(task, output, true));
+        Assert.Contains("error 1002: The required parameter FROM is missing.", output.ToString());
     }
 }

@@ -11,7 +11,6 @@ using Rebex.Mail;
 using Rebex.Mime.Headers;
 using SysFile = System.IO.File;
 using AutoMate.Utilities.v10;
-using AutoMate.Plugins.Library;
 
 namespace AutoMate.Plugins.Email.Exchange
 {

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -7,7 +9,9 @@ using Microsoft.Exchange.WebServices.Data;
 using AutoMate.Plugins.Email.Actions;
 using AutoMate.Plugins.Email.Constructs;
 using AutoMate.Plugins.Email.Core;
+using AutoMate.Plugins.Email.Data;
 using AutoMate.Plugins.Email.Datasets;
+using AutoMate.Plugins.Email.Filters;
 
 using AutoMate.Utilities.v10;
 using System.IO;
@@ -18,7 +22,7 @@ namespace AutoMate.Plugins.Email.Exchange
     {
         #region Methods [Private/Static]
 
-        static SearchFilter GetBaseSearchFilter(IndexedPropertyDefinition propDefination, string op, string value)
+        static SearchFilter GetBaseSearchFilter(PropertyDefinitionBase propDefination, string op, string value)
         {
             // Spaces become underscores so "Less Than" and "Less_Than" both match. The comparisons
             // below ignore case.
@@ -48,6 +52,187 @@ namespace AutoMate.Plugins.Email.Exchange
             // An unrecognised operator gives null rather than throwing, so callers must check for
             // a missing filter.
             return null;
+        }
+
+        // The property names of the object filters (Filters/*Filter.cs) and the fields they search.
+        static readonly Dictionary<string, PropertyDefinitionBase> AppointmentFields = new Dictionary<string, PropertyDefinitionBase>
+        {
+            { "Subject", ItemSchema.Subject }, { "Location", AppointmentSchema.Location }, { "StartTime", AppointmentSchema.Start },
+            { "EndTime", AppointmentSchema.End }, { "AllDayEvent", AppointmentSchema.IsAllDayEvent }, { "Body", ItemSchema.Body },
+            { "Importance", ItemSchema.Importance }, { "Sensitivity", ItemSchema.Sensitivity }, { "RequiredAttendees", AppointmentSchema.RequiredAttendees },
+            { "OptionalAttendees", AppointmentSchema.OptionalAttendees }, { "Resources", AppointmentSchema.Resources }, { "Categorize", ItemSchema.Categories },
+            { "BusyStatus", AppointmentSchema.LegacyFreeBusyStatus }, { "AllowNewTimeProposals", AppointmentSchema.AllowNewTimeProposal },
+            { "RequestResponses", AppointmentSchema.IsResponseRequested }, { "Reminder", ItemSchema.ReminderMinutesBeforeStart },
+            { "HasAttachments", ItemSchema.HasAttachments }, { "IsMeeting", AppointmentSchema.IsMeeting }, { "AppointmentType", AppointmentSchema.AppointmentType }
+        };
+
+        static readonly Dictionary<string, PropertyDefinitionBase> TaskFields = new Dictionary<string, PropertyDefinitionBase>
+        {
+            { "StartDate", TaskSchema.StartDate }, { "DueDate", TaskSchema.DueDate }, { "Status", TaskSchema.Status }, { "Subject", ItemSchema.Subject },
+            { "Body", ItemSchema.Body }, { "Importance", ItemSchema.Importance }, { "Sensitivity", ItemSchema.Sensitivity }, { "Categorize", ItemSchema.Categories },
+            { "Reminder", ItemSchema.ReminderDueBy }, { "ActualWork", TaskSchema.ActualWork }, { "TotalWork", TaskSchema.TotalWork },
+            { "BillingInformation", TaskSchema.BillingInformation }, { "Company", TaskSchema.Companies }, { "Mileage", TaskSchema.Mileage },
+            { "PercentComplete", TaskSchema.PercentComplete }, { "DateCompleted", TaskSchema.CompleteDate }, { "Owner", TaskSchema.Owner },
+            { "HasAttachments", ItemSchema.HasAttachments }, { "Mode", TaskSchema.Mode }, { "IsComplete", TaskSchema.IsComplete }
+        };
+
+        static readonly Dictionary<string, PropertyDefinitionBase> ContactFields = new Dictionary<string, PropertyDefinitionBase>
+        {
+            { "First", ContactSchema.GivenName }, { "Middle", ContactSchema.MiddleName }, { "Last", ContactSchema.Surname }, { "FileAs", ContactSchema.FileAs },
+            { "Company", ContactSchema.CompanyName }, { "Categorize", ItemSchema.Categories }, { "BusinessPhone", ContactSchema.BusinessPhone },
+            { "HomePhone", ContactSchema.HomePhone }, { "BusinessFax", ContactSchema.BusinessFax }, { "MobilePhone", ContactSchema.MobilePhone },
+            { "Email", ContactSchema.EmailAddress1 }, { "ImAddress", ContactSchema.ImAddress1 }, { "WebPage", ContactSchema.BusinessHomePage },
+            { "Street", ContactSchema.BusinessAddressStreet }, { "City", ContactSchema.BusinessAddressCity }, { "State", ContactSchema.BusinessAddressState },
+            { "ZIPOrPostalCode", ContactSchema.BusinessAddressPostalCode }, { "CountryOrRegion", ContactSchema.BusinessAddressCountryOrRegion },
+            { "Body", ItemSchema.Body }, { "JobTitle", ContactSchema.JobTitle }, { "Department", ContactSchema.Department }, { "Office", ContactSchema.OfficeLocation },
+            { "Profession", ContactSchema.Profession }, { "ManagerName", ContactSchema.Manager }, { "AssistantName", ContactSchema.AssistantName },
+            { "NickName", ContactSchema.NickName }, { "Spouse", ContactSchema.SpouseName }, { "Birthday", ContactSchema.Birthday },
+            { "Anniversary", ContactSchema.WeddingAnniversary }, { "HasAttachments", ItemSchema.HasAttachments }, { "FullName", ContactSchema.DisplayName },
+            { "DateTimeCreated", ItemSchema.DateTimeCreated }
+        };
+
+        static readonly Dictionary<string, PropertyDefinitionBase> EmailFields = new Dictionary<string, PropertyDefinitionBase>
+        {
+            { "From", EmailMessageSchema.From }, { "To", EmailMessageSchema.ToRecipients }, { "Cc", EmailMessageSchema.CcRecipients },
+            { "Bcc", EmailMessageSchema.BccRecipients }, { "Subject", ItemSchema.Subject }, { "Body", ItemSchema.Body }, { "Importance", ItemSchema.Importance },
+            { "Sensitivity", ItemSchema.Sensitivity }, { "RequestDeliveryReceipt", EmailMessageSchema.IsDeliveryReceiptRequested },
+            { "RequestReadReceipt", EmailMessageSchema.IsReadReceiptRequested }, { "ReplyTo", EmailMessageSchema.ReplyTo },
+            { "HasAttachments", ItemSchema.HasAttachments }, { "HasBeenRead", EmailMessageSchema.IsRead }, { "DateReceived", ItemSchema.DateTimeReceived }
+        };
+
+        /// <summary>
+        /// All the conditions of the property list joined with And; null when none applies, so
+        /// that the caller's query string or the whole folder is searched instead.
+        /// </summary>
+        static SearchFilter GetPropertySearchFilter(List<Property> properties, Dictionary<string, PropertyDefinitionBase> fields)
+        {
+            var filters = new SearchFilter.SearchFilterCollection(LogicalOperator.And);
+            foreach (Property property in properties)
+            {
+                PropertyDefinitionBase field;
+                if (property.Operator != null && fields.TryGetValue(property.Name, out field))
+                {
+                    SearchFilter filter = GetBaseSearchFilter(field, property.Operator, property.Value);
+                    if (filter != null)
+                        filters.Add(filter);
+                }
+            }
+            return filters.Count == 0 ? null : filters;
+        }
+
+        static SearchFilter GetAppointmentSearchFilter(List<Property> properties)
+        {
+            return GetPropertySearchFilter(properties, AppointmentFields);
+        }
+
+        static SearchFilter GetTaskSearchFilter(List<Property> properties)
+        {
+            return GetPropertySearchFilter(properties, TaskFields);
+        }
+
+        static SearchFilter GetContactSearchFilter(List<Property> properties)
+        {
+            return GetPropertySearchFilter(properties, ContactFields);
+        }
+
+        static SearchFilter GetEmailSearchFilter(List<Property> properties)
+        {
+            return GetPropertySearchFilter(properties, EmailFields);
+        }
+
+        /// <summary>
+        /// The e-mail action's filter: text criteria are substrings, the flags "yes" or "no", and
+        /// the dates bound the received time.
+        /// </summary>
+        static SearchFilter GetSearchFilter(MessageFilter msgFilter)
+        {
+            var properties = new List<Property>();
+            AddCondition(properties, "From", "Contains", msgFilter.From);
+            AddCondition(properties, "To", "Contains", msgFilter.To);
+            AddCondition(properties, "Cc", "Contains", msgFilter.CC);
+            AddCondition(properties, "Subject", "Contains", msgFilter.Subject);
+            AddCondition(properties, "Body", "Contains", msgFilter.Body);
+            if (!string.IsNullOrEmpty(msgFilter.HasAttachment) && msgFilter.HasAttachment != "none")
+                AddCondition(properties, "HasAttachments", "Equals", msgFilter.HasAttachment.Equals("yes", StringUtilities.OrdinalIgnoreCase).ToString());
+            if (!string.IsNullOrEmpty(msgFilter.HasBeenRead) && msgFilter.HasBeenRead != "none")
+                AddCondition(properties, "HasBeenRead", "Equals", msgFilter.HasBeenRead.Equals("yes", StringUtilities.OrdinalIgnoreCase).ToString());
+            if (msgFilter.UseNewerThanDate)
+                AddCondition(properties, "DateReceived", "Greater_Than", msgFilter.NewerThanDate.ToString("o"));
+            if (msgFilter.UseOlderThanDate)
+                AddCondition(properties, "DateReceived", "Less_Than", msgFilter.OlderThanDate.ToString("o"));
+            return GetEmailSearchFilter(properties);
+        }
+
+        static void AddCondition(List<Property> properties, string name, string op, string value)
+        {
+            if (!string.IsNullOrEmpty(value))
+                properties.Add(new Property { Name = name, Operator = op, Value = value });
+        }
+
+        /// <summary>
+        /// The appointment filter checked on one appointment in memory: each condition against
+        /// the appointment's value of that field.
+        /// </summary>
+        bool GetAppointmentSearchFilter(List<Property> properties, Appointment appointment)
+        {
+            foreach (Property property in properties)
+            {
+                PropertyDefinitionBase field;
+                object value;
+                if (property.Operator == null || !AppointmentFields.TryGetValue(property.Name, out field))
+                    continue;
+                if (!appointment.TryGetProperty(field, out value) || !IsMatch(value, property.Operator.Replace(' ', '_'), property.Value ?? string.Empty))
+                    return false;
+            }
+            return true;
+        }
+
+        static bool IsMatch(object value, string op, string text)
+        {
+            if (op.Equals("Contains", StringUtilities.OrdinalIgnoreCase))
+                return Convert.ToString(value).IndexOf(text, StringUtilities.OrdinalIgnoreCase) >= 0;
+            if (op.Equals("Not_Contains", StringUtilities.OrdinalIgnoreCase))
+                return Convert.ToString(value).IndexOf(text, StringUtilities.OrdinalIgnoreCase) < 0;
+            int order;
+            if (value is DateTime)
+                order = ((DateTime)value).CompareTo(DateTime.Parse(text));
+            else if (value is bool || value is Enum)
+                order = string.Compare(value.ToString(), text, StringUtilities.OrdinalIgnoreCase);
+            else if (value is IConvertible && !(value is string))
+                order = Convert.ToDouble(value).CompareTo(double.Parse(text, CultureInfo.InvariantCulture));
+            else
+                order = string.Compare(Convert.ToString(value), text, StringUtilities.OrdinalIgnoreCase);
+            if (op.Equals("Equals", StringUtilities.OrdinalIgnoreCase)) return order == 0;
+            if (op.Equals("Less_Than", StringUtilities.OrdinalIgnoreCase)) return order < 0;
+            if (op.Equals("Greater_Than", StringUtilities.OrdinalIgnoreCase)) return order > 0;
+            if (op.Equals("Less_Than_Or_Equal_To", StringUtilities.OrdinalIgnoreCase)) return order <= 0;
+            if (op.Equals("Greater_Than_Or_Equal_To", StringUtilities.OrdinalIgnoreCase)) return order >= 0;
+            return true;
+        }
+
+        /// <summary>
+        /// The child folder of that display name (any letter case), or null when there is none.
+        /// </summary>
+        FolderId GetChildFolderId(FolderId parentFolder, string folderName)
+        {
+            var view = new FolderView(1000);
+            view.PropertySet = new PropertySet(BasePropertySet.IdOnly);
+            view.PropertySet.Add(FolderSchema.DisplayName);
+            view.Traversal = FolderTraversal.Shallow;
+            foreach (var folder in Service.FindFolders(parentFolder, view).Folders)
+            {
+                if (folder.DisplayName.Equals(folderName, StringUtilities.OrdinalIgnoreCase))
+                    return folder.Id;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The attendees' addresses joined with ';', the form that creating an appointment reads.
+        /// </summary>
+        static string GetAttendees(AttendeeCollection attendees)
+        {
+            return string.Join(";", attendees.Select(a => a.Address));
         }
 
         static string GetEmailAddress(EmailAddressCollection emails)
@@ -254,8 +439,7 @@ namespace AutoMate.Plugins.Email.Exchange
                 name = name.Replace(c, ' ');
             }
 
-            // The path is joined with a backslash, so the destination should not end with one.
-            string file = string.Format(@"{0}\{1}.eml", destination, name);
+            string file = Path.Combine(destination, name + ".eml");
 
             // Tells whether the MIME content is written. Unique and Overwrite always write. Any
             // other mode writes only when the file is absent, and an existing file is left as it
@@ -324,7 +508,7 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 if (attachFilter != null)
                 {
-                    path = string.Format(@"{0}\{1}", attachFilter.Destination, name);
+                    path = Path.Combine(attachFilter.Destination, name);
 
                     if (attachment is FileAttachment)
                     {

@@ -494,18 +494,18 @@ namespace AutoMate.Plugins.Email.Exchange
 						if (int.TryParse(appendFix, out number))
 						{
 							number++;
-							fName = string.Format(@"{0}\{1}_{2}{3}", Path.GetDirectoryName(fName), filename.Substring(0, index), number, Path.GetExtension(fName));
+							fName = Path.Combine(Path.GetDirectoryName(fName), string.Format("{0}_{1}{2}", filename.Substring(0, index), number, Path.GetExtension(fName)));
 							if (!File.Exists(fName)) { existingFile = true; }
 						}
 						else
 						{
-							fName = string.Format(@"{0}\{1}_1{2}", Path.GetDirectoryName(fName), filename, Path.GetExtension(fName));
+							fName = Path.Combine(Path.GetDirectoryName(fName), string.Format("{0}_1{1}", filename, Path.GetExtension(fName)));
 							if (!File.Exists(fName)) { existingFile = true; }
 						}
 					}
 					else
 					{
-						fName = string.Format(@"{0}\{1}_1{2}", Path.GetDirectoryName(fName), filename, Path.GetExtension(fName));
+						fName = Path.Combine(Path.GetDirectoryName(fName), string.Format("{0}_1{1}", filename, Path.GetExtension(fName)));
 						if (!File.Exists(fName)) { existingFile = true; }
 					}
 				}

@@ -17,6 +17,7 @@ using Independentsoft.Webdav.Exchange.Sql;
 using AutoMate.Utilities.v10;
 using AutoMate.Plugins.Email.Data;
 using Property = AutoMate.Plugins.Email.Data.Property;
+using Operator = Independentsoft.Webdav.Exchange.Sql.Operator;
 
 namespace AutoMate.Plugins.Email.Exchange
 {
@@ -801,9 +802,7 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 if (attachFilter != null)
                 {
-                    // The join uses a backslash, so Destination is expected without a trailing
-                    // separator. "C:\out\" would give "C:\out\\a.txt".
-                    savedFile = String.Format("{0}\\{1}", attachFilter.Destination, fileName);
+                    savedFile = Path.Combine(attachFilter.Destination, fileName);
 
                     if (attachFilter.SaveAttachment)
                     {
@@ -894,7 +893,7 @@ namespace AutoMate.Plugins.Email.Exchange
             // This first value is replaced on the next line. The path always includes destination.
             string savedFile = fileName;
 
-            savedFile = String.Format("{0}\\{1}", destination, fileName);
+            savedFile = Path.Combine(destination, fileName);
 
             if (mode == SaveMode.Unique)
             {

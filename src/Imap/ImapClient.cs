@@ -8,6 +8,7 @@ using AutoMate.Plugins.Email.Actions;
 using AutoMate.Utilities.v10;
 using Rebex.Net;
 using Rebex.Mail;
+using ProxyType = Rebex.Net.ProxyType;
 
 namespace AutoMate.Plugins.Email.Imap
 {

@@ -107,7 +107,7 @@ namespace AutoMate.Core
         public void Run(Step step)
         {
             XElement element = step.Params.ToElement("STEP");
-            foreach (XAttribute a in element.Attributes()) a.Value = Context.Evaluate(a.Value);
+            foreach (XAttribute a in element.DescendantsAndSelf().Attributes()) a.Value = Context.Evaluate(a.Value);
             GenericBinder binder = Bind(step, new AmlParam(element));
             Context.Written.Clear();
             step.Activity.Execute(new ExecuteArgs { Binder = binder, Context = Context });
@@ -158,7 +158,7 @@ namespace AutoMate.Core
                 output.WriteLine("    " + string.Join("; ", row.GetType().GetProperties()
                     .Select(f => new { f.Name, Value = f.GetValue(row) })
                     .Where(f => f.Value != null && f.Value.ToString().Length > 0 && !(f.Value is IEnumerable && !(f.Value is string)))
-                    .Select(f => f.Name + "=" + f.Value)));
+                    .Select(f => f.Name + "=" + f.Value.ToString().Replace("\r", "").Replace("\n", "\\n"))));
         }
     }
 }

@@ -35,5 +35,14 @@ namespace AutoMate.Plugins.Email.Activities.Email
       if (bind.RemoveMessage)
         args.Builder.Append(R.ActivitySDEmailRemoveMail);
     }
+
+    public override void Execute(ExecuteArgs args)
+    {
+      ArchiveAllMessagesBinder bind = (ArchiveAllMessagesBinder)args.Binder;
+      Filters.MessageFilter filter = Connection.GetFilter(bind);
+      Connection.Run(args, c => args.Context.SetDataset(bind.RResultDataset, c.ImapPop3Server != null
+        ? c.ImapPop3Server.ArchiveAllMessages(filter, bind.RemoveMessage, bind.Destination, bind.SaveMode)
+        : c.ExchangeServer.ArchiveAllMessages(filter, bind.RemoveMessage, bind.Destination, bind.SaveMode)));
+    }
   }
 }

@@ -28,5 +28,14 @@ namespace AutoMate.Plugins.Email.Activities.Email
         args.Builder.AppendFormat(R.ActivitySDEmailServer, bind.Server);
       }
     }
+
+    /// <summary>
+    /// Connects with the step's protocol and keeps the connection under the session name.
+    /// </summary>
+    public override void Execute(ExecuteArgs args)
+    {
+      CreateSessionBinder bind = (CreateSessionBinder)args.Binder;
+      Connection.Guard(bind, () => args.Context.SetSession(bind.SessionName, Connection.Open(bind)));
+    }
   }
 }

@@ -31,5 +31,16 @@ namespace AutoMate.Plugins.Email.Activities.Email
       else
         args.Builder.AppendFormat(R.ActivitySDEmailDeleteAllMessagesSession, bind.SessionName);
     }
+
+    public override void Execute(ExecuteArgs args)
+    {
+      DeleteAllMessagesBinder bind = (DeleteAllMessagesBinder)args.Binder;
+      Filters.MessageFilter filter = Connection.GetFilter(bind);
+      Connection.Run(args, c =>
+      {
+        if (c.ImapPop3Server != null) c.ImapPop3Server.DeleteAllMessages(filter);
+        else c.ExchangeServer.DeleteAllMessages(filter);
+      });
+    }
   }
 }

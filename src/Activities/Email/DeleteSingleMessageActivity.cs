@@ -31,5 +31,16 @@ namespace AutoMate.Plugins.Email.Activities.Email
       else
         args.Builder.AppendFormat(R.ActivitySDEmailDeleteSingleMessageSession, bind.MessageID, bind.SessionName);
     }
+
+    public override void Execute(ExecuteArgs args)
+    {
+      DeleteSingleMessageBinder bind = (DeleteSingleMessageBinder)args.Binder;
+      bool bySequence = bind.MessageMode == Actions.MessageMode.Sequence;
+      Connection.Run(args, c =>
+      {
+        if (c.ImapPop3Server != null) c.ImapPop3Server.DeleteSingleMessages(bySequence ? int.Parse(bind.MessageID) : 0, bySequence ? null : bind.MessageID);
+        else c.ExchangeServer.DeleteSingleMessages(bind.MessageID);
+      });
+    }
   }
 }

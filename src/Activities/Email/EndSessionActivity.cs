@@ -17,5 +17,11 @@ namespace AutoMate.Plugins.Email.Activities.Email
       EndSessionBinder bind = (EndSessionBinder)args.Binder;
       args.Builder.AppendFormat(R.ActivitySDEmailEndSession, bind.SessionName);
     }
+
+    public override void Execute(ExecuteArgs args)
+    {
+      Connection.Guard(args.Binder, () => Connection.Close(Connection.Session(args.Context, args.Binder.SessionName)));
+      args.Context.EndSession(args.Binder.SessionName);
+    }
   }
 }

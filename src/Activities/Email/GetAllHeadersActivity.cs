@@ -36,5 +36,14 @@ namespace AutoMate.Plugins.Email.Activities.Email
       if (bind.RemoveMessage)
         args.Builder.Append(R.ActivitySDEmailRemoveMail);
     }
+
+    public override void Execute(ExecuteArgs args)
+    {
+      GetAllHeadersBinder bind = (GetAllHeadersBinder)args.Binder;
+      Filters.MessageFilter filter = Connection.GetFilter(bind);
+      Connection.Run(args, c => args.Context.SetDataset(bind.RResultDataset, c.ImapPop3Server != null
+        ? c.ImapPop3Server.GetAllHeaders(bind.RemoveMessage, filter)
+        : c.ExchangeServer.GetAllHeaders(bind.RemoveMessage, filter)));
+    }
   }
 }

@@ -47,5 +47,15 @@ namespace AutoMate.Plugins.Email.Activities.Email
       if (bind.RemoveMessage)
         args.Builder.Append(R.ActivitySDEmailRemoveMail);
     }
+
+    public override void Execute(ExecuteArgs args)
+    {
+      GetAllMessagesBinder bind = (GetAllMessagesBinder)args.Binder;
+      Filters.MessageFilter filter = Connection.GetFilter(bind);
+      Constructs.AttachmentOptionsConstruct options = Connection.GetAttachmentOptions(bind.SaveAttachments, bind.SaveMode, bind.AttachDestination);
+      Connection.Run(args, c => args.Context.SetDataset(bind.RResultDataset, c.ImapPop3Server != null
+        ? c.ImapPop3Server.GetAllMessages(filter, bind.RemoveMessage, options)
+        : c.ExchangeServer.GetAllMessages(filter, bind.RemoveMessage, options)));
+    }
   }
 }

@@ -46,5 +46,24 @@ namespace AutoMate.Plugins.Email.Activities.Email
       if (bind.RemoveMessage)
         args.Builder.Append(R.ActivitySDEmailRemoveMail);
     }
+
+    /// <summary>
+    /// The message is addressed by its ID or, for POP3 and IMAP, by its sequence number.
+    /// </summary>
+    public override void Execute(ExecuteArgs args)
+    {
+      GetSingleMessageBinder bind = (GetSingleMessageBinder)args.Binder;
+      Constructs.AttachmentOptionsConstruct options = Connection.GetAttachmentOptions(bind.SaveAttachments, bind.SaveMode, bind.AttachDestination);
+      bool bySequence = bind.MessageMode == Actions.MessageMode.Sequence;
+      Connection.Run(args, c =>
+      {
+        Datasets.MessageDataset message = c.ImapPop3Server != null
+          ? c.ImapPop3Server.GetSingleMessages(bySequence ? int.Parse(bind.MessageID) : 0, bySequence ? null : bind.MessageID, bind.RemoveMessage, options)
+          : c.ExchangeServer.GetSingleMessages(bind.MessageID, bind.RemoveMessage, options);
+        if (message == null)
+          throw new ActivityException(Actions.EmailErrors.MessageDoesNotExist, R.ErrorMessageDoesNotExist);
+        args.Context.SetDataset(bind.RResultDataset, new[] { message });
+      });
+    }
   }
 }

@@ -36,5 +36,34 @@ namespace AutoMate.Plugins.Email.Activities.Email
         args.Builder.AppendFormat(R.ActivitySDExchangeSession, bind.SessionName);
       }
     }
+
+    public override void Execute(ExecuteArgs args)
+    {
+      SendMessageBinder bind = (SendMessageBinder)args.Binder;
+      Constructs.MessageConstruct message = new Constructs.MessageConstruct
+      {
+        From = bind.RFrom,
+        To = bind.RTo,
+        Subject = bind.Subject,
+        IsBodyFile = bind.UseBodyFile,
+        Body = bind.UseBodyFile ? bind.BodyFile : bind.Body,
+        IsHTML = bind.IsHTML,
+        AttachmentPath = bind.Attach,
+        CC = bind.Cc,
+        BCC = bind.Bcc,
+        ReplyTo = bind.ReplyTo,
+        XMailer = bind.XMailer,
+        Importance = bind.Priority.ToString(),
+        Sensitivity = bind.Sensitivity.ToString(),
+        IsDeliveryReceiptRequested = bind.RequestDelivery,
+        IsReadReceiptRequested = bind.ReadReceipt,
+        CustomHeaders = bind.CustomHeaders
+      };
+      Connection.Run(args, c =>
+      {
+        if (c.SmtpServer != null) c.SmtpServer.SendEmail(message);
+        else c.ExchangeServer.SendEmail(message);
+      });
+    }
   }
 }

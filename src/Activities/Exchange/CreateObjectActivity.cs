@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using AutoMate.Plugins;
+using AutoMate.Plugins.Email.Data;
 using AutoMate.Plugins.Email.Actions;
 using AutoMate.Plugins.Email.Binders.Exchange;
 using AutoMate.Plugins.Email.Activities;
@@ -34,6 +36,24 @@ namespace AutoMate.Plugins.Email.Activities.Exchange
             {
                 args.Builder.AppendFormat(R.ActivitySDExchangeSession, activityBinder.SessionName);
             }
+        }
+
+        public override void Execute(ExecuteArgs args)
+        {
+            CreateObjectBinder bind = (CreateObjectBinder)args.Binder;
+            List<Property> properties = new List<Property>(bind.ObjectProperties);
+            Connection.Run(args, c =>
+            {
+                string id;
+                if (bind.ExchangeObjectType == SlimExchangeObjectType.Contact)
+                    id = c.ExchangeServer.CreateContact(properties);
+                else if (bind.ExchangeObjectType == SlimExchangeObjectType.Task)
+                    id = c.ExchangeServer.CreateTask(properties);
+                else
+                    id = c.ExchangeServer.CreateAppointment(properties);
+                if (!string.IsNullOrWhiteSpace(bind.ResultVariable))
+                    args.Context.SetVariable(bind.ResultVariable, id);
+            });
         }
     }
 }

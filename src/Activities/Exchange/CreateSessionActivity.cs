@@ -18,5 +18,15 @@ namespace AutoMate.Plugins.Email.Activities.Exchange
       args.Builder.AppendFormat(R.ActivitySDExchangeCreateSession, bind.SessionName, bind.ProtocolType);
       args.Builder.AppendFormat(R.ActivitySDExchangeEmail, bind.EmailAddress);
     }
+
+    /// <summary>
+    /// Connects with the step's protocol and keeps the connection under the session name.
+    /// </summary>
+    public override void Execute(ExecuteArgs args)
+    {
+      CreateSessionBinder bind = (CreateSessionBinder)args.Binder;
+      Connection.Guard(bind, () => args.Context.SetSession(bind.SessionName,
+        new Constructs.ExchangeConstruct { ExchangeServer = Connection.Open(bind).ExchangeServer, IsConnected = true }));
+    }
   }
 }

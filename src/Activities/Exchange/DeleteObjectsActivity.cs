@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using AutoMate.Plugins;
+using AutoMate.Plugins.Email.Data;
 using AutoMate.Plugins.Email.Actions;
 using AutoMate.Plugins.Email.Binders.Exchange;
 using AutoMate.Plugins.Email.Activities;
@@ -32,6 +34,23 @@ namespace AutoMate.Plugins.Email.Activities.Exchange
             {
                 args.Builder.AppendFormat(R.ActivitySDExchangeSession, activityBinder.SessionName);
             }
+        }
+
+        public override void Execute(ExecuteArgs args)
+        {
+            DeleteObjectsBinder bind = (DeleteObjectsBinder)args.Binder;
+            List<Property> properties = new List<Property>(bind.ObjectProperties);
+            Connection.Run(args, c =>
+            {
+                if (bind.ExchangeObjectType == ExchangeObjectType.Contact)
+                    c.ExchangeServer.DeleteContacts(properties, bind.Query);
+                else if (bind.ExchangeObjectType == ExchangeObjectType.Email)
+                    c.ExchangeServer.DeleteEmails(properties, bind.Query);
+                else if (bind.ExchangeObjectType == ExchangeObjectType.Task)
+                    c.ExchangeServer.DeleteTasks(properties, bind.Query);
+                else
+                    c.ExchangeServer.DeleteAppointments(properties, bind.Query, false, string.Empty);
+            });
         }
     }
 }

@@ -33,5 +33,11 @@ namespace AutoMate.Plugins.Email.Activities.Exchange
                 args.Builder.AppendFormat(R.ActivitySDExchangeSession, activityBinder.SessionName);
             }
         }
+
+        public override void Execute(ExecuteArgs args)
+        {
+            DeleteSingleObjectBinder bind = (DeleteSingleObjectBinder)args.Binder;
+            Connection.Run(args, c => c.ExchangeServer.DeleteSingleObject(bind.RObjectID));
+        }
     }
 }

@@ -18,5 +18,11 @@ namespace AutoMate.Plugins.Email.Activities.Exchange
       EndSessionBinder bind = (EndSessionBinder)args.Binder;
       args.Builder.AppendFormat(R.ActivitySDExchangeEndSession, bind.SessionName);
     }
+
+    public override void Execute(ExecuteArgs args)
+    {
+      args.Context.GetSession(args.Binder.SessionName);
+      args.Context.EndSession(args.Binder.SessionName);
+    }
   }
 }

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using AutoMate.Plugins;
+using AutoMate.Plugins.Email.Data;
 using AutoMate.Plugins.Email.Actions;
 using AutoMate.Plugins.Email.Binders.Exchange;
 using AutoMate.Plugins.Email.Activities;
@@ -68,6 +70,28 @@ namespace AutoMate.Plugins.Email.Activities.Exchange
             {
                 return test;
             }
+        }
+
+        public override void Execute(ExecuteArgs args)
+        {
+            GetObjectsBinder bind = (GetObjectsBinder)args.Binder;
+            List<Property> properties = new List<Property>(bind.ObjectProperties);
+            Constructs.AttachmentOptionsConstruct options = Connection.GetAttachmentOptions(bind.SaveAttachments, bind.SaveMode, bind.AttachDestination);
+            options.ReOcurrenceConstruct = new Constructs.ReOcurrenceConstruct { ReOcurrence = bind.Reoccurrences, StartDate = bind.StartDate, EndDate = bind.EndDate };
+            Connection.Run(args, c =>
+            {
+                System.Collections.IEnumerable found;
+                if (bind.ExchangeObjectType == ExchangeObjectType.Contact)
+                    found = c.ExchangeServer.GetContacts(properties, bind.Query, options);
+                else if (bind.ExchangeObjectType == ExchangeObjectType.Email)
+                    found = c.ExchangeServer.GetEmails(properties, bind.Query, options);
+                else if (bind.ExchangeObjectType == ExchangeObjectType.Task)
+                    found = c.ExchangeServer.GetTasks(properties, bind.Query, options);
+                else
+                    found = c.ExchangeServer.GetAppointments(properties, bind.Query, options);
+                if (!string.IsNullOrWhiteSpace(bind.ResultDataset))
+                    args.Context.SetDataset(bind.ResultDataset, found);
+            });
         }
     }
 }

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using AutoMate.Plugins;
+using AutoMate.Plugins.Email.Data;
 using AutoMate.Plugins.Email.Actions;
 using AutoMate.Plugins.Email.Binders.Exchange;
 using AutoMate.Plugins.Email.Activities;
@@ -31,6 +33,21 @@ namespace AutoMate.Plugins.Email.Activities.Exchange
             {
                 args.Builder.AppendFormat(R.ActivitySDExchangeSession, activityBinder.SessionName);
             }
+        }
+
+        public override void Execute(ExecuteArgs args)
+        {
+            ModifyObjectBinder bind = (ModifyObjectBinder)args.Binder;
+            List<Property> properties = new List<Property>(bind.ObjectProperties);
+            Connection.Run(args, c =>
+            {
+                if (bind.ExchangeObjectType == SlimExchangeObjectType.Contact)
+                    c.ExchangeServer.ModifyContact(bind.RObjectID, properties);
+                else if (bind.ExchangeObjectType == SlimExchangeObjectType.Task)
+                    c.ExchangeServer.ModifyTask(bind.RObjectID, properties);
+                else
+                    c.ExchangeServer.ModifyAppointment(bind.RObjectID, properties);
+            });
         }
     }
 }

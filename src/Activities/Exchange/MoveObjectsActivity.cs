@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using AutoMate.Plugins;
+using AutoMate.Plugins.Email.Data;
 using AutoMate.Plugins.Email.Actions;
 using AutoMate.Plugins.Email.Binders.Exchange;
 using AutoMate.Plugins.Email.Activities;
@@ -30,6 +32,26 @@ namespace AutoMate.Plugins.Email.Activities.Exchange
             {
                 args.Builder.AppendFormat(R.ActivitySDExchangeSession, activityBinder.SessionName);
             }
+        }
+
+        public override void Execute(ExecuteArgs args)
+        {
+            MoveObjectsBinder bind = (MoveObjectsBinder)args.Binder;
+            List<Property> properties = new List<Property>(bind.ObjectProperties);
+            Connection.Run(args, c =>
+            {
+                System.Collections.IEnumerable moved;
+                if (bind.ExchangeObjectType == ExchangeObjectType.Contact)
+                    moved = c.ExchangeServer.MoveContacts(properties, bind.Query, bind.RFolder);
+                else if (bind.ExchangeObjectType == ExchangeObjectType.Email)
+                    moved = c.ExchangeServer.MoveEmails(properties, bind.Query, bind.RFolder);
+                else if (bind.ExchangeObjectType == ExchangeObjectType.Task)
+                    moved = c.ExchangeServer.MoveTasks(properties, bind.Query, bind.RFolder);
+                else
+                    moved = c.ExchangeServer.MoveAppointments(properties, bind.Query, bind.RFolder);
+                if (!string.IsNullOrWhiteSpace(bind.ResultDataset))
+                    args.Context.SetDataset(bind.ResultDataset, moved);
+            });
         }
     }
 }

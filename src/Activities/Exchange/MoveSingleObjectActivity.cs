@@ -31,5 +31,11 @@ namespace AutoMate.Plugins.Email.Activities.Exchange
                 args.Builder.AppendFormat(R.ActivitySDExchangeSession, activityBinder.SessionName);
             }
         }
+
+        public override void Execute(ExecuteArgs args)
+        {
+            MoveSingleObjectBinder bind = (MoveSingleObjectBinder)args.Binder;
+            Connection.Run(args, c => c.ExchangeServer.MoveSingleObject(bind.RObjectID, bind.RFolder));
+        }
     }
 }
