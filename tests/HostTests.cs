@@ -8,12 +8,10 @@ using Xunit;
 
 public class HostTests
 {
-    private static TaskRunner NewRunner() { return new TaskRunner(typeof(AutoMate.Plugins.Email.EmailPlugin).Assembly); }
-
     [Fact]
     public void DescribesAStep()
     {
-        TaskRunner runner = NewRunner();
+        TaskRunner runner = Tasks.NewRunner();
         Step step = runner.Read("<AMEMAIL ACTIVITY=\"send\" SERVER=\"127.0.0.1\" FROM=\"a@test.local\" TO=\"b@test.local\" SUBJECT=\"Hi\" BODY=\"Hello\" />");
         Assert.Equal("Send e-mail with subject \"Hi\" to \"b@test.local\" from \"a@test.local\" using Smtp", runner.Describe(step));
     }
@@ -30,7 +28,7 @@ public class HostTests
     [InlineData("<AMEXCHANGE ACTIVITY=\"move_single\" SESSION=\"x1\" EXCHANGEOBJECTADDRESS=\"id1\" FOLDER=\"Inbox/Archive\" />")]
     public void LoadOfSaveKeepsTheKeys(string line)
     {
-        TaskRunner runner = NewRunner();
+        TaskRunner runner = Tasks.NewRunner();
         Step given = runner.Read(line);
         string tag = line.Substring(1, line.IndexOf(' ') - 1);
         string saved = runner.Save(given).ToElement(tag).ToString();
@@ -42,7 +40,7 @@ public class HostTests
     public void UpgradesLegacyLinesAndRunsTheLegacyActivity()
     {
         EmailAction_Upgrade();
-        TaskRunner runner = NewRunner();
+        TaskRunner runner = Tasks.NewRunner();
         Step step = runner.Read("<AMGETEMAIL SERVER=\"h\" USERNAME=\"u\" RESULTDATASET=\"d\" />");
         Assert.IsType<GetAllHeadersActivity>(step.Activity);
         Assert.IsType<SendMessageActivity>(runner.Read("<AMSENDEMAIL SERVER=\"h\" FROM=\"a@x\" TO=\"b@x\">Text</AMSENDEMAIL>").Activity);
@@ -57,19 +55,28 @@ public class HostTests
     }
 
     [Fact]
+    public void ListsTheDeclaredExceptionsWithTheirCodes()
+    {
+        TaskRunner runner = Tasks.NewRunner();
+        var codes = runner.Actions.ToDictionary(a => a.GetType().Name, a => runner.DeclaredExceptions(a).Select(e => e.Code).ToList());
+        Assert.Contains(28039, codes["EmailAction"]);
+        Assert.Contains(28050, codes["EmailAction"]);
+        Assert.Contains(28037, codes["ExchangeAction"]);
+        Assert.DoesNotContain(28039, codes["ExchangeAction"]);
+    }
+
+    [Fact]
     public void ReadsTimoutAsTimeout()
     {
-        Step step = NewRunner().Read("<AMEMAIL ACTIVITY=\"all_headers\" SERVER=\"h\" TIMOUT=\"30\" RESULTDATASET=\"d\" />");
+        Step step = Tasks.NewRunner().Read("<AMEMAIL ACTIVITY=\"all_headers\" SERVER=\"h\" TIMOUT=\"30\" RESULTDATASET=\"d\" />");
         Assert.Equal("30", ((GetAllHeadersBinder)step.Binder).Timeout);
     }
 
     [Fact]
     public void AStepMissingARequiredValueFails()
     {
-        string task = Path.GetTempFileName();
-        File.WriteAllText(task, "<TASK><AMEMAIL ACTIVITY=\"send\" SERVER=\"127.0.0.1\" TO=\"b@test.local\" /></TASK>");
-        StringWriter output = new StringWriter();
-        Assert.Equal(1, NewRunner().RunTask(task, output, true));
-        Assert.Contains("error 1002: The required parameter FROM is missing.", output.ToString());
+        string output;
+        Tasks.Run("<AMEMAIL ACTIVITY=\"send\" SERVER=\"127.0.0.1\" TO=\"b@test.local\" />", out output);
+        Assert.Contains("error 1002: The required parameter FROM is missing.", output);
     }
 }

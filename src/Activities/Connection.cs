@@ -13,6 +13,7 @@ using AutoMate.Plugins.Email.Pop3;
 using AutoMate.Plugins.Email.Smtp;
 using AutoMate.Resources.Plugins.Email;
 using AutoMate.Utilities.v10;
+using Microsoft.Exchange.WebServices.Data;
 
 namespace AutoMate.Plugins.Email.Activities
 {
@@ -271,6 +272,9 @@ namespace AutoMate.Plugins.Email.Activities
                     return new ActivityException(EmailErrors.InvalidURI, R.ErrorInvalidURI);
                 if (e is UnauthorizedAccessException)
                     return new ActivityException(EmailErrors.UnauthorizedAccess, R.ErrorUnauthorizedAccess);
+                ServiceResponseException response = e as ServiceResponseException;
+                if (response != null && response.ErrorCode == ServiceError.ErrorItemNotFound)
+                    return new ActivityException(EmailErrors.ExchangeObjectNotFound, R.ErrorExchangeObjectNotFound);
             }
             return new ActivityException(general, (general == EmailErrors.EmailFailed ? R.ErrorEmailFailed : R.ErrorExchangeFailed) + " " + error.Message);
         }

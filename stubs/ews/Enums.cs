@@ -59,4 +59,6 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         SendToNone, SendOnlyToAll, SendOnlyToChanged, SendToAllAndSaveCopy, SendToChangedAndSaveCopy
     }
+
+    public enum ServiceError { ErrorInvalidRequest, ErrorItemNotFound, ErrorFolderNotFound }
 }

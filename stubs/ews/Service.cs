@@ -25,7 +25,9 @@ namespace Microsoft.Exchange.WebServices.Data
     /// <summary>An error the (in-memory) server reports for a request.</summary>
     public class ServiceResponseException : Exception
     {
-        public ServiceResponseException(string message) : base(message) { }
+        public ServiceResponseException(string message) : this(ServiceError.ErrorInvalidRequest, message) { }
+        public ServiceResponseException(ServiceError errorCode, string message) : base(message) { ErrorCode = errorCode; }
+        public ServiceError ErrorCode { get; }
     }
 
     public sealed class WebCredentials
@@ -357,7 +359,7 @@ namespace Microsoft.Exchange.WebServices.Data
             Folder f = id == null ? null
                 : id.FolderName != null ? Folders.FirstOrDefault(x => x.WellKnown == id.FolderName)
                 : Folders.FirstOrDefault(x => x.Key == id.UniqueId);
-            if (f == null) throw new ServiceResponseException("The specified folder could not be found in the store.");
+            if (f == null) throw new ServiceResponseException(ServiceError.ErrorFolderNotFound, "The specified folder could not be found in the store.");
             return f.Key;
         }
 
@@ -366,7 +368,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public Item Find(ItemId id)
         {
             if (id?.UniqueId != null && Items.TryGetValue(id.UniqueId, out Item item)) return item;
-            throw new ServiceResponseException("The specified object was not found in the store.");
+            throw new ServiceResponseException(ServiceError.ErrorItemNotFound, "The specified object was not found in the store.");
         }
     }
 
