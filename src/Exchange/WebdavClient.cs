@@ -1652,12 +1652,13 @@ namespace AutoMate.Plugins.Email.Exchange
 
         /// <summary>
         /// Appends "AND &lt;condition&gt;" to where, so where must already hold at least one
-        /// condition. Operator names are matched case-insensitively. Contains and Not_Contains
+        /// condition. Operator names are matched case-insensitively, spaces read as underscores. Contains and Not_Contains
         /// become LIKE and NOT LIKE on the raw value. The value is passed through as written, so
         /// any wildcard must be part of it.
         /// </summary>
         private static void GetBaseWhere(Where where, PropertyName propName, string op, string value)
         {
+            op = op.Replace(' ', '_');
             where.Add(LogicalOperator.And);
             if (op.Equals("Contains", StringUtilities.OrdinalIgnoreCase))
                 where.Add(new Like(propName, value));
@@ -1685,6 +1686,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// </summary>
         private static void GetBaseWhere(Where where, PropertyName propName, string op, bool value)
         {
+            op = op.Replace(' ', '_');
             where.Add(LogicalOperator.And);
             if (op.Equals("Equals", StringUtilities.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.Equals, value));
@@ -1703,6 +1705,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// </summary>
         private static void GetBaseWhere(Where where, PropertyName propName, string op, DateTime value)
         {
+            op = op.Replace(' ', '_');
 
             where.Add(LogicalOperator.And);
             if (op.Equals("Equals", StringUtilities.OrdinalIgnoreCase))
