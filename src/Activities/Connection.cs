@@ -262,6 +262,8 @@ namespace AutoMate.Plugins.Email.Activities
                     return new ActivityException(EmailErrors.ConnectionRefused, R.ErrorConnectionRefused);
                 if (e is System.Security.Authentication.AuthenticationException)
                     return new ActivityException(EmailErrors.InvalidCertificate, R.ErrorInvalidCertificate);
+                if (e is MailKit.Security.AuthenticationException)
+                    return new ActivityException(EmailErrors.CouldNotLogOnUser, R.ErrorCouldNotLogOnUser);
                 if (e is FileNotFoundException)
                     return new ActivityException(EmailErrors.FileNotExist, R.ErrorFileNotExist);
                 if (e is DirectoryNotFoundException)

@@ -148,6 +148,13 @@ namespace AutoMate.Core
             finally { Context.EndAllSessions(); }
         }
 
+        /// <summary>One line per row: line breaks shown as \n, long values cut.</summary>
+        private static string Shorten(string value)
+        {
+            value = value.Replace("\r", "").Replace("\n", "\\n").Replace("\t", " ");
+            return value.Length > 120 ? value.Substring(0, 120) + "..." : value;
+        }
+
         private void Print(string name, TextWriter output)
         {
             if (Context.Variables.ContainsKey(name)) output.WriteLine("  variable " + name + " = " + Context.Variables[name]);
@@ -158,7 +165,7 @@ namespace AutoMate.Core
                 output.WriteLine("    " + string.Join("; ", row.GetType().GetProperties()
                     .Select(f => new { f.Name, Value = f.GetValue(row) })
                     .Where(f => f.Value != null && f.Value.ToString().Length > 0 && !(f.Value is IEnumerable && !(f.Value is string)))
-                    .Select(f => f.Name + "=" + f.Value.ToString().Replace("\r", "").Replace("\n", "\\n"))));
+                    .Select(f => f.Name + "=" + Shorten(f.Value.ToString()))));
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Rebex.Net
     internal static class Session
     {
         // Explicit is STARTTLS, Implicit is TLS from the first byte; anything else is a plain connection.
-        internal static SecureSocketOptions Socket(string security)
+        internal static SecureSocketOptions SocketOptions(string security)
         {
             switch (security)
             {
@@ -35,7 +35,7 @@ namespace Rebex.Net
                     (sender, certificate, chain, errors) =>
                         verifier.Verify(null, host, CertificateChain.FromServer(certificate, chain)) == TlsCertificateAcceptance.Accept;
             }
-            client.Connect(host, port, Socket(security));
+            client.Connect(host, port, SocketOptions(security));
         }
 
         // Adds the client certificate that the request handler gives, asked for when the TLS handshake wants one.

@@ -27,6 +27,7 @@ namespace Rebex.Net
             {
                 Session.Connect(client, serverName, serverPort, parameters, security.ToString(), Proxy);
             }
+            // MailKit reports a server that hangs up as "The SMTP server has unexpectedly disconnected."
             catch (SmtpProtocolException ex) when (!client.IsConnected && ex.Message.Contains("disconnected"))
             {
                 throw new SmtpException(ex.Message, SmtpExceptionStatus.ConnectionClosed, ex);
