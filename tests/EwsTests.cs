@@ -65,6 +65,16 @@ public class EwsTests
         Assert.Empty(runner.Context.Datasets["gone"]);
     }
 
+    [Fact]
+    public void DeletesEveryMatchAcrossPages()
+    {
+        string steps = string.Concat(Enumerable.Range(1, 25).Select(i => Task("pag", "task " + i, i)));
+        TaskRunner runner = Tasks.Run(steps +
+            "<AMEXCHANGE ACTIVITY=\"delete\" EXCHANGEOBJECTTYPE=\"task\" " + Mailbox("pag", "Tasks") + " />" +
+            "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"task\" RESULTDATASET=\"left\" " + Mailbox("pag", "Tasks") + " />");
+        Assert.Empty(runner.Context.Datasets["left"]);
+    }
+
     // Each operator of GetBaseSearchFilter, as the get step's property filter.
     [Theory]
     [InlineData("Contains", "Subject", "ET", "beta")]

@@ -92,8 +92,9 @@ namespace AutoMate.Plugins.Email.Exchange
                 if (!mailItems.MoreAvailable)
                     moreMessages = false;
                 // Move to the next page only while the server reports more results. This avoids an
-                // extra empty request after the last page.
-                if (moreMessages)
+                // extra empty request after the last page. Removed messages leave the view, so the
+                // next page then starts at the same offset.
+                if (moreMessages && !removeMail)
                     offset += pageSize;
             }
 
@@ -323,6 +324,7 @@ namespace AutoMate.Plugins.Email.Exchange
 
             SearchFilter appointmentFilter = GetAppointmentSearchFilter(appointmentProperties);
             FolderId folId = GetFolderIdFromPath(Server.CurrentFolder);
+            // Deleted items leave the view, so every request starts at offset 0.
             int offset = 0;
             bool moreAppointments = true;
 
@@ -353,9 +355,6 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 if (!findResults.MoreAvailable)
                     moreAppointments = false;
-
-                if (moreAppointments)
-                    offset += pageSize;
             }
 
             return appointments;

@@ -35,6 +35,7 @@ namespace AutoMate.Plugins.Email.Exchange
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 
+            // Deleted items leave the view, so every request starts at offset 0.
             int offset = 0;
             bool moreItemsExists = true;
 
@@ -66,11 +67,6 @@ namespace AutoMate.Plugins.Email.Exchange
                 // ends after one request.
                 if (!finditemResults.MoreAvailable)
                     moreItemsExists = false;
-
-                // The offset only moves on while more pages exist. With a page size of 50, the
-                // second request starts at item 50.
-                if (moreItemsExists)
-                    offset = offset + pageSize;
             }
 
             return datasetCollection;
@@ -242,6 +238,7 @@ namespace AutoMate.Plugins.Email.Exchange
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 
+            // Deleted items leave the view, so every request starts at offset 0.
             int offset = 0;
             bool moreItemsExists = true;
 
@@ -264,9 +261,6 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 if (!finditemResults.MoreAvailable)
                     moreItemsExists = false;
-
-                if (moreItemsExists)
-                    offset = offset + pageSize;
             }
 
             return datasetCollection;
@@ -384,6 +378,7 @@ namespace AutoMate.Plugins.Email.Exchange
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 
+            // Deleted items leave the view, so every request starts at offset 0.
             int offset = 0;
             bool moreItemsExists = true;
 
@@ -407,9 +402,6 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 if (!finditemResults.MoreAvailable)
                     moreItemsExists = false;
-
-                if (moreItemsExists)
-                    offset = offset + pageSize;
             }
 
             return datasetCollection;

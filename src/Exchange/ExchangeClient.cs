@@ -322,7 +322,7 @@ namespace AutoMate.Plugins.Email.Exchange
 				// Paging stops once the server reports no more items for the current query.
 				if (!results.MoreAvailable)
 					moreItems = false;
-				if (moreItems)
+				if (moreItems && !removeMail)
 					offset += pageSize;
 			}
 
@@ -400,7 +400,7 @@ namespace AutoMate.Plugins.Email.Exchange
 				}
 				if (!results.MoreAvailable)
 					moreItems = false;
-				if (moreItems)
+				if (moreItems && !removeMail)
 					offset += pageSize;
 			}
 
@@ -462,7 +462,7 @@ namespace AutoMate.Plugins.Email.Exchange
 				}
 				if (!results.MoreAvailable)
 					moreItems = false;
-				if (moreItems)
+				if (moreItems && !removeMail)
 					offset += pageSize;
 			}
 
