@@ -39,6 +39,17 @@ public class EwsTests
         Assert.Equal(new DateTime(2026, 12, 21, 10, 0, 0), DateTime.Parse(found.StartTime));
         Assert.Equal("Stone, Bob", ((ContactDataset)Assert.Single(runner.Context.Datasets["contacts"])).FileAs);
         Assert.Empty(runner.Context.Sessions);
+        Assert.Contains("ann@ews.test|https://ews.test/EWS/Exchange.asmx|Exchange2013", File.ReadAllText(AutoMate.Utilities.v10.InfoManager.GetEmailSettingFilePath()));
+    }
+
+    [Fact]
+    public void ConnectsWithDefaultCredentialsAndImpersonation()
+    {
+        TaskRunner runner = Tasks.Run(
+            "<AMEXCHANGE ACTIVITY=\"create\" EXCHANGEOBJECTTYPE=\"contact\" EMAILADDRESS=\"ivy@ews.test\" SERVER=\"ews.test\" AUTHTYPE=\"default\" IMPERSONATE=\"yes\" CURRENTFOLDER=\"Contacts\">" +
+            "<PROPERTY NAME=\"First\" VALUE=\"Ida\" /></AMEXCHANGE>" +
+            "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"contact\" RESULTDATASET=\"found\" " + Mailbox("ivy", "Contacts") + " />");
+        Assert.Equal("Ida", ((ContactDataset)Assert.Single(runner.Context.Datasets["found"])).First);
     }
 
     [Fact]

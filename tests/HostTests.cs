@@ -66,6 +66,20 @@ public class HostTests
     }
 
     [Fact]
+    public void ListsTheEditorsNames()
+    {
+        Assert.Contains("Ntlm", AutoMate.Plugins.Email.Utilities.GetSmtpAuthentication());
+        Assert.Contains("Auto", AutoMate.Plugins.Email.Utilities.GetImapAuthentication());
+        Assert.Contains("Apop", AutoMate.Plugins.Email.Utilities.GetPop3Authentication());
+        Assert.Contains("Less Than Or Equal To", AutoMate.Plugins.Email.Utilities.GetEnumNames());
+        Assert.Contains("Exchange2013", AutoMate.Plugins.Email.Utilities.GetExchangeVersionNames());
+        Assert.Equal(typeof(bool), AutoMate.Plugins.Email.Utilities.GetEmailNames(true)["HasBeenRead"]);
+        Assert.Equal(typeof(Microsoft.Exchange.WebServices.Data.TaskMode), AutoMate.Plugins.Email.Utilities.GetTaskNames(true)["Mode"]);
+        Assert.Contains("StartTime", AutoMate.Plugins.Email.Utilities.GetAppointmentNames(false).Keys);
+        Assert.Contains("FullName", AutoMate.Plugins.Email.Utilities.GetContactNames(true).Keys);
+    }
+
+    [Fact]
     public void ReadsTimoutAsTimeout()
     {
         Step step = Tasks.NewRunner().Read("<AMEMAIL ACTIVITY=\"all_headers\" SERVER=\"h\" TIMOUT=\"30\" RESULTDATASET=\"d\" />");
