@@ -27,6 +27,14 @@ public static class Tasks
         return runner;
     }
 
+    /// <summary>An Exchange create step of a task in the mailbox that the step's other attributes name.</summary>
+    public static string CreateTask(string mailbox, string subject, int percent)
+    {
+        return "<AMEXCHANGE ACTIVITY=\"create\" EXCHANGEOBJECTTYPE=\"task\" " + mailbox + ">" +
+            "<PROPERTY NAME=\"Subject\" VALUE=\"" + subject + "\" /><PROPERTY NAME=\"PercentComplete\" VALUE=\"" + percent + "\" />" +
+            "<PROPERTY NAME=\"StartDate\" VALUE=\"2026-12-21 09:00\" /><PROPERTY NAME=\"DueDate\" VALUE=\"2026-12-23 09:00\" /></AMEXCHANGE>";
+    }
+
     public static string NewFolder()
     {
         string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());

@@ -15,9 +15,7 @@ public class WebdavTests
 
     private static string Task(string user, string subject, int percent)
     {
-        return "<AMEXCHANGE ACTIVITY=\"create\" EXCHANGEOBJECTTYPE=\"task\" " + Mailbox(user, "Tasks") + ">" +
-            "<PROPERTY NAME=\"Subject\" VALUE=\"" + subject + "\" /><PROPERTY NAME=\"PercentComplete\" VALUE=\"" + percent + "\" />" +
-            "<PROPERTY NAME=\"StartDate\" VALUE=\"2026-12-21 09:00\" /><PROPERTY NAME=\"DueDate\" VALUE=\"2026-12-23 09:00\" /></AMEXCHANGE>";
+        return Tasks.CreateTask(Mailbox(user, "Tasks"), subject, percent);
     }
 
     [Fact]

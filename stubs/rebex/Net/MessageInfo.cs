@@ -8,11 +8,12 @@ using Rebex.Mime.Headers;
 
 namespace Rebex.Net
 {
-    // The fields read from a list entry; all stay null when no headers were fetched.
-    internal class EntryFields
+    // A list entry: the fields read from its headers; all stay null when no headers were fetched.
+    public abstract class MessageInfo
     {
-        internal EntryFields(HeaderList headers)
+        internal MessageInfo(int sequenceNumber, HeaderList headers)
         {
+            SequenceNumber = sequenceNumber;
             if (headers == null)
                 return;
             // A MimeMessage of the headers alone parses them exactly as for a whole message.
@@ -27,55 +28,26 @@ namespace Rebex.Net
             Date = MimeView.Date(message);
         }
 
-        internal readonly MailAddressCollection From, To, CC, ReplyTo;
-        internal readonly string Subject;
-        internal readonly MimeHeaderCollection Headers;
-        internal readonly MessageId MessageId;
-        internal readonly MailDateTime Date;
-    }
-
-    public class ImapMessageInfo
-    {
-        private readonly EntryFields fields;
-
-        internal ImapMessageInfo(int sequenceNumber, HeaderList headers)
-        {
-            SequenceNumber = sequenceNumber;
-            fields = new EntryFields(headers);
-        }
-
         // 1-based, as the server numbers messages.
         public int SequenceNumber { get; }
-        public MailAddressCollection From { get { return fields.From; } }
-        public MailAddressCollection To { get { return fields.To; } }
-        public MailAddressCollection CC { get { return fields.CC; } }
-        public MailAddressCollection ReplyTo { get { return fields.ReplyTo; } }
-        public string Subject { get { return fields.Subject; } }
-        public MimeHeaderCollection Headers { get { return fields.Headers; } }
-        public MessageId MessageId { get { return fields.MessageId; } }
-        public MailDateTime Date { get { return fields.Date; } }
+        public MailAddressCollection From { get; }
+        public MailAddressCollection To { get; }
+        public MailAddressCollection CC { get; }
+        public MailAddressCollection ReplyTo { get; }
+        public string Subject { get; }
+        public MimeHeaderCollection Headers { get; }
+        public MessageId MessageId { get; }
+        public MailDateTime Date { get; }
     }
 
-    public class Pop3MessageInfo
+    public class ImapMessageInfo : MessageInfo
     {
-        private readonly EntryFields fields;
+        internal ImapMessageInfo(int sequenceNumber, HeaderList headers) : base(sequenceNumber, headers) { }
+    }
 
-        internal Pop3MessageInfo(int sequenceNumber, HeaderList headers)
-        {
-            SequenceNumber = sequenceNumber;
-            fields = new EntryFields(headers);
-        }
-
-        // 1-based, as the server numbers messages.
-        public int SequenceNumber { get; }
-        public MailAddressCollection From { get { return fields.From; } }
-        public MailAddressCollection To { get { return fields.To; } }
-        public MailAddressCollection CC { get { return fields.CC; } }
-        public MailAddressCollection ReplyTo { get { return fields.ReplyTo; } }
-        public string Subject { get { return fields.Subject; } }
-        public MimeHeaderCollection Headers { get { return fields.Headers; } }
-        public MessageId MessageId { get { return fields.MessageId; } }
-        public MailDateTime Date { get { return fields.Date; } }
+    public class Pop3MessageInfo : MessageInfo
+    {
+        internal Pop3MessageInfo(int sequenceNumber, HeaderList headers) : base(sequenceNumber, headers) { }
     }
 
     // In ascending sequence-number order.
