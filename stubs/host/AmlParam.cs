@@ -85,6 +85,7 @@ namespace AutoMate.Plugins
             return value.ToString();
         }
 
+        /// <summary>Like a parameter, a missing attribute reads as "" (and "" is not written back).</summary>
         public IEnumerable<T> GetObjects<T>() where T : new()
         {
             return objects.Select(e =>
@@ -93,7 +94,7 @@ namespace AutoMate.Plugins
                 foreach (PropertyInfo prop in SerializedProperties(typeof(T)))
                 {
                     XAttribute a = e.Attributes().FirstOrDefault(x => x.Name.LocalName.Equals(prop.Name, StringComparison.OrdinalIgnoreCase));
-                    if (a != null) prop.SetValue(item, a.Value);
+                    prop.SetValue(item, a != null ? a.Value : string.Empty);
                 }
                 return item;
             }).ToList();
@@ -103,7 +104,7 @@ namespace AutoMate.Plugins
         {
             foreach (T item in items)
                 objects.Add(new XElement(typeof(T).Name.ToUpperInvariant(), SerializedProperties(typeof(T))
-                    .Where(p => p.GetValue(item) != null)
+                    .Where(p => !string.IsNullOrEmpty(Convert.ToString(p.GetValue(item))))
                     .Select(p => new XAttribute(p.Name.ToUpperInvariant(), p.GetValue(item)))));
         }
 
