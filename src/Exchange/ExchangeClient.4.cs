@@ -152,10 +152,8 @@ namespace AutoMate.Plugins.Email.Exchange
             AddCondition(properties, "Cc", "Contains", msgFilter.CC);
             AddCondition(properties, "Subject", "Contains", msgFilter.Subject);
             AddCondition(properties, "Body", "Contains", msgFilter.Body);
-            if (!string.IsNullOrEmpty(msgFilter.HasAttachment) && msgFilter.HasAttachment != "none")
-                AddCondition(properties, "HasAttachments", "Equals", msgFilter.HasAttachment.Equals("yes", StringUtilities.OrdinalIgnoreCase).ToString());
-            if (!string.IsNullOrEmpty(msgFilter.HasBeenRead) && msgFilter.HasBeenRead != "none")
-                AddCondition(properties, "HasBeenRead", "Equals", msgFilter.HasBeenRead.Equals("yes", StringUtilities.OrdinalIgnoreCase).ToString());
+            AddFlagCondition(properties, "HasAttachments", msgFilter.HasAttachment);
+            AddFlagCondition(properties, "HasBeenRead", msgFilter.HasBeenRead);
             if (msgFilter.UseNewerThanDate)
                 AddCondition(properties, "DateReceived", "Greater_Than", msgFilter.NewerThanDate.ToString("o"));
             if (msgFilter.UseOlderThanDate)
@@ -167,6 +165,14 @@ namespace AutoMate.Plugins.Email.Exchange
         {
             if (!string.IsNullOrEmpty(value))
                 properties.Add(new Property { Name = name, Operator = op, Value = value });
+        }
+
+        /// <summary>Only "yes" or "no" (any letter case) add a condition on the flag.</summary>
+        static void AddFlagCondition(List<Property> properties, string name, string flag)
+        {
+            bool yes = "yes".Equals(flag, StringUtilities.OrdinalIgnoreCase);
+            if (yes || "no".Equals(flag, StringUtilities.OrdinalIgnoreCase))
+                AddCondition(properties, name, "Equals", yes.ToString());
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace AutoMate.Core
             Type activity = null;
             if (action == null)
             {
-                activity = activities.FirstOrDefault(t => t.GetCustomAttribute<LegacyActivityAttribute>() != null && tag.Equals(t.GetCustomAttribute<LegacyActivityAttribute>().ActionTag, StringComparison.OrdinalIgnoreCase));
+                activity = activities.FirstOrDefault(t => Legacy(t) != null && tag.Equals(Legacy(t).ActionTag, StringComparison.OrdinalIgnoreCase));
                 if (activity == null) throw new AutoMateException(1000, "Unknown step " + tag + ".");
                 action = actions.First(a => a.GetType() == activity.GetCustomAttribute<ActivityAttribute>().BelongsTo);
             }
@@ -65,8 +65,7 @@ namespace AutoMate.Core
                 if (activity == null) throw new AutoMateException(1000, "Unknown activity " + p.GetString(PActivity) + ".");
             }
             if (activity == null)
-                activity = own.FirstOrDefault(t => t.GetCustomAttribute<LegacyActivityAttribute>() != null && t.GetCustomAttribute<LegacyActivityAttribute>().Selector != null &&
-                    Id(t).Equals(p.GetString(t.GetCustomAttribute<LegacyActivityAttribute>().Selector), StringComparison.OrdinalIgnoreCase))
+                activity = own.FirstOrDefault(t => Legacy(t) != null && Legacy(t).Selector != null && Id(t).Equals(p.GetString(Legacy(t).Selector), StringComparison.OrdinalIgnoreCase))
                     ?? action.GetType().GetCustomAttribute<ActionAttribute>().DefaultActivity;
             string defaultKey = activity.GetCustomAttribute<ActivityAttribute>().DefaultAttribute;
             if (defaultKey != null && !p.Has(defaultKey) && !string.IsNullOrWhiteSpace(element.Value)) p.Set(defaultKey, element.Value.Trim());
@@ -76,6 +75,8 @@ namespace AutoMate.Core
         }
 
         private static string Id(Type activity) { return activity.GetCustomAttribute<ActivityAttribute>().Id; }
+
+        private static LegacyActivityAttribute Legacy(Type activity) { return activity.GetCustomAttribute<LegacyActivityAttribute>(); }
 
         private GenericBinder Bind(Step step, AmlParam p)
         {
