@@ -113,4 +113,12 @@ public class WebdavTests
         Assert.True(((AppointmentDataset)Assert.Single(runner.Context.Datasets["found"])).HasAttachments == "True");
         Assert.Equal("agenda", File.ReadAllText(Path.Combine(saved, "notes.txt")));
     }
+
+    [Fact]
+    public void AnUnknownItemUrlIsNotFound()
+    {
+        string output;
+        Tasks.Run("<AMEXCHANGE ACTIVITY=\"delete_single\" EXCHANGEOBJECTADDRESS=\"http://dav.test/exchange/hal/Inbox/none.EML\" " + Mailbox("hal") + " />", out output);
+        Assert.Contains("error 28037", output);
+    }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -275,7 +277,8 @@ namespace AutoMate.Plugins.Email.Activities
                 if (e is UnauthorizedAccessException)
                     return new ActivityException(EmailErrors.UnauthorizedAccess, R.ErrorUnauthorizedAccess);
                 ServiceResponseException response = e as ServiceResponseException;
-                if (response != null && response.ErrorCode == ServiceError.ErrorItemNotFound)
+                HttpRequestException http = e as HttpRequestException;
+                if ((response != null && response.ErrorCode == ServiceError.ErrorItemNotFound) || (http != null && http.StatusCode == HttpStatusCode.NotFound))
                     return new ActivityException(EmailErrors.ExchangeObjectNotFound, R.ErrorExchangeObjectNotFound);
             }
             return new ActivityException(general, (general == EmailErrors.EmailFailed ? R.ErrorEmailFailed : R.ErrorExchangeFailed) + " " + error.Message);

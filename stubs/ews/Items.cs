@@ -20,6 +20,8 @@ namespace Microsoft.Exchange.WebServices.Data
         internal string ParentKey;
         internal long Seq;
         internal DateTime? SentAt;
+        /// <summary>The message as stored, kept when a bind asks for another body type.</summary>
+        internal MimeMessage StoredMime;
         internal Dictionary<string, KeyValuePair<ExtendedPropertyDefinition, object>> Extended =
             new Dictionary<string, KeyValuePair<ExtendedPropertyDefinition, object>>();
 
@@ -37,14 +39,14 @@ namespace Microsoft.Exchange.WebServices.Data
         public DateTime DateTimeCreated { get; internal set; }
         public DateTime DateTimeReceived { get; internal set; }
         public InternetMessageHeaderCollection InternetMessageHeaders { get; internal set; } = new InternetMessageHeaderCollection();
-        /// <summary>The item as an RFC 822 (.eml) message.</summary>
+        /// <summary>The item as an RFC 822 (.eml) message, as stored whatever body type was asked for.</summary>
         public MimeContent MimeContent
         {
             get
             {
                 using (var stream = new MemoryStream())
                 {
-                    ToMime().WriteTo(stream);
+                    (StoredMime ?? ToMime()).WriteTo(stream);
                     return new MimeContent("UTF-8", stream.ToArray());
                 }
             }
@@ -65,7 +67,10 @@ namespace Microsoft.Exchange.WebServices.Data
                     foreach (var def in propertySet.Properties.OfType<ExtendedPropertyDefinition>().Where(d => d.Tag == 0x1013))
                         item.Extended[def.Key] = new KeyValuePair<ExtendedPropertyDefinition, object>(def, Encoding.UTF8.GetBytes(item.Body.Text ?? ""));
                     if (propertySet.RequestedBodyType == BodyType.Text)
+                    {
+                        item.StoredMime = found.ToMime();
                         item.Body = new MessageBody(BodyType.Text, HtmlToText(item.Body.Text));
+                    }
                 }
                 return item;
             }
@@ -152,6 +157,7 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             var copy = (Item)MemberwiseClone();
             copy.Service = service;
+            copy.StoredMime = null;
             copy.Categories = new StringList(Categories);
             copy.Attachments = new AttachmentCollection(Attachments);
             copy.InternetMessageHeaders = new InternetMessageHeaderCollection(InternetMessageHeaders);
@@ -244,7 +250,7 @@ namespace Microsoft.Exchange.WebServices.Data
                 foreach (string address in recipients.Select(r => r.Address.Trim().ToLowerInvariant()).Distinct())
                 {
                     BccRecipients = new EmailAddressCollection();
-                    Deliver(MailStore.Get(Service.ServerKey, address), WellKnownFolderName.Inbox, false);
+                    Deliver(MailStore.Get(address), WellKnownFolderName.Inbox, false);
                 }
                 BccRecipients = bcc;
                 Deliver(box, WellKnownFolderName.SentItems, true);

@@ -51,8 +51,8 @@ namespace Microsoft.Exchange.WebServices.Data
     }
 
     /// <summary>
-    /// Talks to an in-memory store: each Url (the server) holds mailboxes keyed by address. The
-    /// mailbox used is the impersonated address, else the address given to AutodiscoverUrl, else
+    /// Talks to an in-memory store of one organisation: mailboxes keyed by address, the same
+    /// whichever Url (server, scheme) reaches them. The mailbox used is the impersonated address, else the address given to AutodiscoverUrl, else
     /// the credentials' user (user@domain-of-Url when the name has no '@').
     /// </summary>
     public class ExchangeService
@@ -151,12 +151,10 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             if (Url == null)
                 throw new ServiceLocalException("The Url property on the ExchangeService object must be set.");
-            Mailbox box = MailStore.Get(ServerKey, MailboxAddress());
+            Mailbox box = MailStore.Get(MailboxAddress());
             if (ServerInfo == null) ServerInfo = new ExchangeServerInfo { MajorVersion = 15, MinorVersion = 0 };
             return box;
         }
-
-        internal string ServerKey => Url.GetLeftPart(UriPartial.Path).TrimEnd('/').ToLowerInvariant();
 
         internal string MailboxAddress()
         {
@@ -372,17 +370,16 @@ namespace Microsoft.Exchange.WebServices.Data
         }
     }
 
-    /// <summary>The process-wide store: server key (normalised Url) -> mailbox address (lower case) -> mailbox.</summary>
+    /// <summary>The process-wide store: mailbox address (lower case) -> mailbox.</summary>
     internal static class MailStore
     {
         public static readonly object Sync = new object();
-        static readonly Dictionary<string, Dictionary<string, Mailbox>> servers = new Dictionary<string, Dictionary<string, Mailbox>>();
+        static readonly Dictionary<string, Mailbox> boxes = new Dictionary<string, Mailbox>();
         static DateTime lastStamp;
         static long seq;
 
-        public static Mailbox Get(string server, string address)
+        public static Mailbox Get(string address)
         {
-            if (!servers.TryGetValue(server, out var boxes)) servers[server] = boxes = new Dictionary<string, Mailbox>();
             string key = address.Trim().ToLowerInvariant();
             if (!boxes.TryGetValue(key, out var box)) boxes[key] = box = new Mailbox(key);
             return box;

@@ -36,6 +36,7 @@ namespace AutoMate.Plugins
         private const string Marker = "enc:";
         private static readonly Regex DateForm = new Regex(@"%DateSerial\((\d+),(\d+),(\d+)\)\+TimeSerial\((\d+),(\d+),(\d+)\)%");
         private static readonly Regex VariableForm = new Regex(@"%([A-Za-z_][A-Za-z0-9_]*)%");
+        private static readonly Regex FieldForm = new Regex(@"%([A-Za-z_][A-Za-z0-9_]*)\.([A-Za-z_][A-Za-z0-9_]*)%");
 
         public HostContext() { Info = new StepInfo(); DefaultMailServer = Environment.GetEnvironmentVariable("AM_DEFAULT_MAIL_SERVER") ?? string.Empty; }
 
@@ -97,11 +98,20 @@ namespace AutoMate.Plugins
 
         public void SetVariable(string name, object value) { Variables[name] = Convert.ToString(value); Written.Add(name); }
 
-        /// <summary>Evaluates the date form and known variables; any other %...% text stays as it is.</summary>
+        /// <summary>Evaluates the date form, known variables and DATASET.FIELD of a dataset's first row; any other %...% text stays as it is.</summary>
         public string Evaluate(string text)
         {
             text = DateForm.Replace(text, m => new DateTime(N(m, 1), N(m, 2), N(m, 3), N(m, 4), N(m, 5), N(m, 6)).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+            text = FieldForm.Replace(text, m => Field(m.Groups[1].Value, m.Groups[2].Value) ?? m.Value);
             return VariableForm.Replace(text, m => Variables.ContainsKey(m.Groups[1].Value) ? Variables[m.Groups[1].Value] : m.Value);
+        }
+
+        private string Field(string dataset, string field)
+        {
+            List<object> rows;
+            if (!Datasets.TryGetValue(dataset, out rows) || rows.Count == 0) return null;
+            System.Reflection.PropertyInfo property = rows[0].GetType().GetProperty(field, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
+            return property == null ? null : Convert.ToString(property.GetValue(rows[0]));
         }
 
         private static int N(Match m, int group) { return int.Parse(m.Groups[group].Value, CultureInfo.InvariantCulture); }

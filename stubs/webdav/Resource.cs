@@ -17,15 +17,20 @@ namespace Independentsoft.Webdav.Exchange
     public class Resource
     {
         readonly WebdavSession session;
+        readonly string stored;
 
-        /// <summary>Opens the mailbox at session.UserMailbox, creating it in the store when new.</summary>
+        /// <summary>
+        /// Opens the mailbox at session.UserMailbox, creating it in the store when new. The URLs it hands
+        /// out are under session.UserMailbox, whichever scheme or form of the user the store knows it by.
+        /// </summary>
         public Resource(WebdavSession session)
         {
             this.session = session;
             string url = (session.UserMailbox ?? "").Trim().TrimEnd('/');
             if (!Uri.TryCreate(url, UriKind.Absolute, out Uri u) || u.AbsolutePath.Trim('/').Length == 0)
                 throw new ArgumentException("UserMailbox must be a mailbox URL such as http://server/exchange/user: " + session.UserMailbox);
-            lock (MailStore.Sync) Mailbox = MailStore.Open(url);
+            lock (MailStore.Sync) stored = MailStore.Open(url).Address;
+            Mailbox = new Mailbox(Uri.UnescapeDataString(url));
         }
 
         public Mailbox Mailbox { get; }
@@ -111,7 +116,7 @@ namespace Independentsoft.Webdav.Exchange
             lock (MailStore.Sync)
             {
                 return new MultiStatus(MailStore.Under(Absolute(url), query.From.Scope == Scope.Deep).Where(e => test(e.Props))
-                    .Select(e => new Response(e.IsFolder ? e.Url + "/" : e.Url, query.Select.Names
+                    .Select(e => new Response(Local(e.Url) + (e.IsFolder ? "/" : ""), query.Select.Names
                         .Select(n => new Property(n.Name, n.Namespace, SqlText.Format(e.Get(n)))).ToArray())).ToArray());
             }
         }
@@ -122,7 +127,7 @@ namespace Independentsoft.Webdav.Exchange
             lock (MailStore.Sync)
             {
                 var e = MailStore.Get(url);
-                return e.Files.Select(f => new Attachment(f.Name, e.Url + "/" + f.Name)).ToArray();
+                return e.Files.Select(f => new Attachment(f.Name, Local(e.Url) + "/" + f.Name)).ToArray();
             }
         }
 
@@ -165,6 +170,9 @@ namespace Independentsoft.Webdav.Exchange
         public Task GetTask(string url) => Load<Task>(url, ContentClassType.Task);
         public Contact GetContact(string url) => Load<Contact>(url, ContentClassType.Person);
 
+        /// <summary>A stored URL of this mailbox as this session reaches it.</summary>
+        string Local(string url) => MailStore.Key(url).StartsWith(MailStore.Key(stored) + "/") ? Mailbox.Address + url.Substring(stored.Length) : url;
+
         string Absolute(string url) => string.IsNullOrEmpty(url) ? Mailbox.Address
             : url.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? url : Mailbox.Address + "/" + url.Trim('/');
 
@@ -183,7 +191,7 @@ namespace Independentsoft.Webdav.Exchange
                 if (old != null) e.Files.AddRange(old.Files);
                 MailStore.Read(e, files);
                 Derive(e);
-                if (old == null) item.Url = MailStore.Add(Absolute(folder), e).Url;
+                if (old == null) item.Url = Local(MailStore.Add(Absolute(folder), e).Url);
                 else { old.Props = e.Props; old.Files = e.Files; }
                 return new MultiStatus(new Response(item.Url, null));
             }
@@ -196,7 +204,7 @@ namespace Independentsoft.Webdav.Exchange
                 var e = MailStore.Get(url);
                 if (!contentClass.Equals(e.Get(ItemProperty.ContentClass)))
                     throw new InvalidOperationException(url + " is not an item of class " + contentClass);
-                return new T { Url = e.Url, Props = new Dictionary<string, object>(e.Props, StringComparer.OrdinalIgnoreCase) };
+                return new T { Url = Local(e.Url), Props = new Dictionary<string, object>(e.Props, StringComparer.OrdinalIgnoreCase) };
             }
         }
 
@@ -319,7 +327,8 @@ namespace Independentsoft.Webdav.Exchange
     /// The static registry of mailboxes by URL (http://server/exchange/user). A new mailbox gets the
     /// folders Inbox, Calendar, Contacts, Tasks, Sent Items and Deleted Items. Folder URL = mailbox +
     /// "/" + path (e.g. Inbox/Archive); item URL = folder + "/" + subject-N.EML. URLs match without
-    /// regard to case, %-escaping or a trailing slash.
+    /// regard to case, %-escaping, a trailing slash, the scheme (http or https) or the user's domain
+    /// (user@domain is the mailbox of user on that server).
     /// </summary>
     internal static class MailStore
     {
@@ -328,8 +337,9 @@ namespace Independentsoft.Webdav.Exchange
         static readonly List<StoreEntry> all = new List<StoreEntry>();
         static int next;
 
-        internal static string Key(string url) => Uri.UnescapeDataString(url ?? "").Trim().TrimEnd('/').ToLowerInvariant();
-        internal static Exception NotFound(string url) => new InvalidOperationException("404 Not Found: " + url);
+        internal static string Key(string url) => Regex.Replace(Uri.UnescapeDataString(url ?? "").Trim().TrimEnd('/').ToLowerInvariant(),
+            @"^https?://([^/]*/[^/]*/[^/@]*)(@[^/]*)?", "$1");
+        internal static Exception NotFound(string url) => new System.Net.Http.HttpRequestException("404 Not Found: " + url, null, HttpStatusCode.NotFound);
         internal static StoreEntry Find(string url) { string k = Key(url); return all.Find(e => e.Key == k); }
         internal static StoreEntry Get(string url) => Find(url) ?? throw NotFound(url);
 
