@@ -23,12 +23,12 @@ public class WebdavTests
     {
         TaskRunner runner = Tasks.Run(
             "<AMEXCHANGE ACTIVITY=\"create_session\" SESSION=\"x\" " + Mailbox("ann", "Calendar") + " />" +
-            "<AMEXCHANGE ACTIVITY=\"create\" SESSION=\"x\" RESULTVARIABLE=\"id\"><PROPERTY NAME=\"Subject\" VALUE=\"Review\" />" +
+            "<AMEXCHANGE ACTIVITY=\"create\" SESSION=\"x\" RESULTVARIABLE=\"id\"><PROPERTY NAME=\"Subject\" VALUE=\"Review\" /><PROPERTY NAME=\"Sensitivity\" VALUE=\"Private\" />" +
             "<PROPERTY NAME=\"StartTime\" VALUE=\"2026-12-21 10:00\" /><PROPERTY NAME=\"EndTime\" VALUE=\"2026-12-21 11:00\" /></AMEXCHANGE>" +
             "<AMEXCHANGE ACTIVITY=\"create\" SESSION=\"x\" RESULTVARIABLE=\"id2\"><PROPERTY NAME=\"Subject\" VALUE=\"Planning\" />" +
             "<PROPERTY NAME=\"StartTime\" VALUE=\"2026-12-22 10:00\" /><PROPERTY NAME=\"EndTime\" VALUE=\"2026-12-22 11:00\" /></AMEXCHANGE>" +
             "<AMEXCHANGE ACTIVITY=\"modify\" SESSION=\"x\" EXCHANGEOBJECTADDRESS=\"%id%\"><PROPERTY NAME=\"Location\" VALUE=\"Room 2\" /></AMEXCHANGE>" +
-            "<AMEXCHANGE ACTIVITY=\"get\" SESSION=\"x\" RESULTDATASET=\"found\"><PROPERTY NAME=\"Subject\" OPERATOR=\"Equals\" VALUE=\"Review\" /></AMEXCHANGE>" +
+            "<AMEXCHANGE ACTIVITY=\"get\" SESSION=\"x\" RESULTDATASET=\"found\"><PROPERTY NAME=\"Sensitivity\" OPERATOR=\"Equals\" VALUE=\"Private\" /></AMEXCHANGE>" +
             "<AMEXCHANGE ACTIVITY=\"move_single\" SESSION=\"x\" EXCHANGEOBJECTADDRESS=\"%id%\" FOLDER=\"Calendar/Old\" />" +
             "<AMEXCHANGE ACTIVITY=\"move\" SESSION=\"x\" FOLDER=\"Calendar/Old\" RESULTDATASET=\"moved\"><PROPERTY NAME=\"Subject\" OPERATOR=\"Contains\" VALUE=\"%Plan%\" /></AMEXCHANGE>" +
             "<AMEXCHANGE ACTIVITY=\"end_session\" SESSION=\"x\" />" +
@@ -48,6 +48,21 @@ public class WebdavTests
             "<AMEXCHANGE ACTIVITY=\"get\" RESULTDATASET=\"none\" " + Mailbox("ann", "Calendar/Old") + " />");
         Assert.Equal("Planning", ((AppointmentDataset)Assert.Single(runner.Context.Datasets["left"])).Subject);
         Assert.Empty(runner.Context.Datasets["none"]);
+    }
+
+    // What create and modify write reads back and filters as given: a contact's modified company, a task's work in minutes.
+    [Fact]
+    public void ReadsBackModifiedCompanyAndGivenWork()
+    {
+        TaskRunner runner = Tasks.Run(
+            "<AMEXCHANGE ACTIVITY=\"create\" EXCHANGEOBJECTTYPE=\"contact\" RESULTVARIABLE=\"c\" " + Mailbox("hal", "Contacts") + "><PROPERTY NAME=\"Last\" VALUE=\"Kim\" /><PROPERTY NAME=\"Company\" VALUE=\"Contoso\" /></AMEXCHANGE>" +
+            "<AMEXCHANGE ACTIVITY=\"modify\" EXCHANGEOBJECTTYPE=\"contact\" EXCHANGEOBJECTADDRESS=\"%c%\" " + Mailbox("hal", "Contacts") + "><PROPERTY NAME=\"Company\" VALUE=\"Fabrikam\" /></AMEXCHANGE>" +
+            "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"contact\" RESULTDATASET=\"contacts\" " + Mailbox("hal", "Contacts") + " />" +
+            "<AMEXCHANGE ACTIVITY=\"create\" EXCHANGEOBJECTTYPE=\"task\" " + Mailbox("hal", "Tasks") + "><PROPERTY NAME=\"Subject\" VALUE=\"Report\" /><PROPERTY NAME=\"TotalWork\" VALUE=\"90\" />" +
+            "<PROPERTY NAME=\"StartDate\" VALUE=\"2026-12-21 09:00\" /><PROPERTY NAME=\"DueDate\" VALUE=\"2026-12-23 09:00\" /></AMEXCHANGE>" +
+            "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"task\" RESULTDATASET=\"tasks\" " + Mailbox("hal", "Tasks") + "><PROPERTY NAME=\"TotalWork\" OPERATOR=\"Equals\" VALUE=\"90\" /></AMEXCHANGE>");
+        Assert.Equal("Fabrikam", ((ContactDataset)Assert.Single(runner.Context.Datasets["contacts"])).Company);
+        Assert.Equal("90", ((TaskDataset)Assert.Single(runner.Context.Datasets["tasks"])).TotalWork);
     }
 
     // Each operator of GetBaseWhere, as the get step's property filter (Contains is a LIKE pattern).
@@ -87,7 +102,7 @@ public class WebdavTests
         Assert.Equal("one", first.Body.Trim());
         Assert.Equal("attached", File.ReadAllText(Path.Combine(folder, "a_1.txt")));
         Assert.Equal(2, runner.Context.Datasets["archived"].Count);
-        Assert.Contains("Subject: First", File.ReadAllText(Path.Combine(folder, "First")));
+        Assert.Contains("Subject: First", File.ReadAllText(Path.Combine(folder, "First.eml")));
 
         runner = Tasks.Run(
             "<AMEMAIL ACTIVITY=\"one_message\" " + bob + " MESSAGEID=\"" + System.Security.SecurityElement.Escape(first.MessageID) + "\" RESULTDATASET=\"one\" SAVEATTACHMENTS=\"no\" />" +

@@ -870,9 +870,8 @@ namespace AutoMate.Plugins.Email.Exchange
         }
 
         /// <summary>
-        /// Writes the whole item stream at messageUrl to destination\subject, with the same three
-        /// SaveMode rules as attachments. Returns the full path chosen. The file gets no extension
-        /// added.
+        /// Writes the whole item stream at messageUrl to destination\subject.eml, with the same three
+        /// SaveMode rules as attachments. Returns the full path chosen.
         /// </summary>
         public string SaveEmail(string messageUrl, string subject, string destination, SaveMode mode)
         {
@@ -893,7 +892,7 @@ namespace AutoMate.Plugins.Email.Exchange
             // This first value is replaced on the next line. The path always includes destination.
             string savedFile = fileName;
 
-            savedFile = Path.Combine(destination, fileName);
+            savedFile = Path.Combine(destination, fileName + ".eml");
 
             if (mode == SaveMode.Unique)
             {
@@ -1772,7 +1771,7 @@ namespace AutoMate.Plugins.Email.Exchange
                     }
                     else if (p.Name.Equals("Sensitivity", StringUtilities.OrdinalIgnoreCase))
                     {
-                        GetBaseWhere(where, AppointmentProperty.Priority, p.Operator, p.Value);
+                        GetBaseWhere(where, ItemProperty.Sensitivity, p.Operator, p.Value);
                     }
                     else if (p.Name.Equals("RequiredAttendees", StringUtilities.OrdinalIgnoreCase))
                     {
@@ -2741,15 +2740,13 @@ namespace AutoMate.Plugins.Email.Exchange
 
             if (!String.IsNullOrEmpty(task.TotalWork))
             {
-                // Work is given in minutes and stored in seconds. For example, 90 becomes 5400.
-                // The int product overflows past about 35.7 million minutes.
                 int minutes = Convert.ToInt32(task.TotalWork);
-                item.TotalWork = minutes * 60;
+                item.TotalWork = minutes;
             }
             if (!String.IsNullOrEmpty(task.ActualWork))
             {
                 int minutes = Convert.ToInt32(task.ActualWork);
-                item.ActualWork = minutes * 60;
+                item.ActualWork = minutes;
             }
 
             if (!String.IsNullOrEmpty(task.PercentComplete))
@@ -2845,12 +2842,12 @@ namespace AutoMate.Plugins.Email.Exchange
             if (!String.IsNullOrEmpty(task.TotalWork))
             {
                 int minutes = Convert.ToInt32(task.TotalWork);
-                item.TotalWork = minutes * 60;
+                item.TotalWork = minutes;
             }
             if (!String.IsNullOrEmpty(task.ActualWork))
             {
                 int minutes = Convert.ToInt32(task.ActualWork);
-                item.ActualWork = minutes * 60;
+                item.ActualWork = minutes;
             }
 
             if (!String.IsNullOrEmpty(task.PercentComplete))
@@ -3056,9 +3053,8 @@ namespace AutoMate.Plugins.Email.Exchange
                 item.Country = contact.CountryOrRegion;
             }
 
-            // On modify the company text goes to Companies, while create writes Organization.
             if (!String.IsNullOrEmpty(contact.Company))
-                item.Companies = contact.Company;
+                item.Organization = contact.Company;
             if (!String.IsNullOrEmpty(contact.AssistantName))
                 item.SecretaryName = contact.AssistantName;
             if (!String.IsNullOrEmpty(contact.Department))
