@@ -123,6 +123,9 @@ public class EwsTests
         Assert.Equal(2, runner.Context.Datasets["archived"].Count);
         Assert.True(File.Exists(Path.Combine(folder, "First.eml")));
 
+        string output;
+        Tasks.Run("<AMEMAIL ACTIVITY=\"one_message\" " + bob + " MESSAGEID=\"" + System.Security.SecurityElement.Escape(first.MessageID) + "\" REMOVEMESSAGE=\"yes\" SAVEATTACHMENTS=\"no\" />", out output);
+        Assert.Contains("error 1002: The required parameter RESULTDATASET is missing.", output);
         runner = Tasks.Run(
             "<AMEMAIL ACTIVITY=\"one_message\" " + bob + " MESSAGEID=\"" + System.Security.SecurityElement.Escape(first.MessageID) + "\" RESULTDATASET=\"one\" SAVEATTACHMENTS=\"no\" />" +
             "<AMEMAIL ACTIVITY=\"remove_message\" " + bob + " MESSAGEID=\"" + System.Security.SecurityElement.Escape(first.MessageID) + "\" />" +

@@ -163,6 +163,7 @@ public class MailTests
             "<AMEMAIL ACTIVITY=\"all_messages\" " + Pop3("bob") + " RESULTDATASET=\"body\" BODY=\"of lunch\" SAVEATTACHMENTS=\"no\" />" +
             "<AMEMAIL ACTIVITY=\"all_headers\" " + Imap("bob") + " RESULTDATASET=\"newer\" IFNEWERTHAN=\"%DateSerial(2000,01,01)+TimeSerial(00,00,00)%\" />" +
             "<AMEMAIL ACTIVITY=\"all_headers\" " + Pop3("bob") + " RESULTDATASET=\"older\" IFOLDERTHAN=\"%DateSerial(2000,01,01)+TimeSerial(00,00,00)%\" />" +
+            "<AMEMAIL ACTIVITY=\"all_messages\" " + Imap("bob", "REMOVEMESSAGE=\"yes\"") + " RESULTDATASET=\"taken\" HASATTACHMENT=\"yes\" SAVEATTACHMENTS=\"no\" />" +
             "<AMEMAIL ACTIVITY=\"remove_all_messages\" " + Pop3("bob") + " SUBJECT=\"report\" />" +
             "<AMEMAIL ACTIVITY=\"all_headers\" " + Imap("bob") + " RESULTDATASET=\"left\" />");
         Assert.Equal("Report June,Report May", Subjects(runner, "subject"));
@@ -172,6 +173,7 @@ public class MailTests
         Assert.Equal("Report June,Lunch".Split(',').OrderBy(x => x), Subjects(runner, "unread").Split(','));
         Assert.Equal(3, runner.Context.Datasets["newer"].Count);
         Assert.Empty(runner.Context.Datasets["older"]);
+        Assert.Equal("Report June", Subjects(runner, "taken"));
         Assert.Equal("Lunch", Subjects(runner, "left"));
     }
 

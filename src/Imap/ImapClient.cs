@@ -111,7 +111,7 @@ namespace AutoMate.Plugins.Email.Imap
                     }
                 }
                                             
-                if (removeMail) {
+                if (removeMail && (!msgFilter.UseFilter || IsMailMessageMatch(msgFilter, msg))) {
                     imap.DeleteMessage(seqNum);
                 }                    
             }
@@ -140,7 +140,7 @@ namespace AutoMate.Plugins.Email.Imap
                     }
                 }
                                             
-                if (removeMail) {
+                if (removeMail && (!msgFilter.UseFilter || IsMailMessageMatch(msgFilter, msg))) {
                     imap.DeleteMessage(email.SequenceNumber);
                 }                    
             }
@@ -167,7 +167,7 @@ namespace AutoMate.Plugins.Email.Imap
                     }
                 }
                                             
-                if (removeMail) {
+                if (removeMail && (!msgFilter.UseFilter || IsMailMessageMatch(msgFilter, msg))) {
                     imap.DeleteMessage(email.SequenceNumber);
                 }                    
             }

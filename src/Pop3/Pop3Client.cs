@@ -106,7 +106,7 @@ namespace AutoMate.Plugins.Email.Pop3
                 
                 // There is no purge step, so marked messages are removed only when the session is
                 // closed normally.
-                if (removeMail) pop3.Delete(seqNum);
+                if (removeMail && (!msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg))) pop3.Delete(seqNum);
             }
             
             return messageDatasets;
@@ -129,7 +129,7 @@ namespace AutoMate.Plugins.Email.Pop3
                     messageDatasets.Add(Utilities.GetMessageDatasetConstruct(msg, attachFilter));
                 }
                 
-                if (removeMail) pop3.Delete(email.SequenceNumber);
+                if (removeMail && (!msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg))) pop3.Delete(email.SequenceNumber);
             }
             
             return messageDatasets;
@@ -152,7 +152,7 @@ namespace AutoMate.Plugins.Email.Pop3
                     messageDatasets.Add(Utilities.GetArchiveMessageDatasetConstruct(msg, destination, mode));
                 }
                 
-                if (removeMail) pop3.Delete(email.SequenceNumber);
+                if (removeMail && (!msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg))) pop3.Delete(email.SequenceNumber);
             }
             
             return messageDatasets;

@@ -53,6 +53,7 @@ namespace AutoMate.Plugins.Email.Activities.Email
     public override void Execute(ExecuteArgs args)
     {
       GetSingleMessageBinder bind = (GetSingleMessageBinder)args.Binder;
+      string dataset = bind.RResultDataset;
       Constructs.AttachmentOptionsConstruct options = Connection.GetAttachmentOptions(bind.SaveAttachments, bind.SaveMode, bind.AttachDestination);
       bool bySequence = bind.MessageMode == Actions.MessageMode.Sequence;
       Connection.Run(args, c =>
@@ -62,7 +63,7 @@ namespace AutoMate.Plugins.Email.Activities.Email
           : c.ExchangeServer.GetSingleMessages(bind.MessageID, bind.RemoveMessage, options);
         if (message == null)
           throw new ActivityException(Actions.EmailErrors.MessageDoesNotExist, R.ErrorMessageDoesNotExist);
-        args.Context.SetDataset(bind.RResultDataset, new[] { message });
+        args.Context.SetDataset(dataset, new[] { message });
       });
     }
   }
