@@ -40,6 +40,23 @@ public class EwsTests
         Assert.Contains("ann@ews.test|https://ews.test/EWS/Exchange.asmx|Exchange2013", File.ReadAllText(AutoMate.Utilities.v10.InfoManager.GetEmailSettingFilePath()));
     }
 
+    // A modify changes what it gives and keeps the rest: the task's PercentComplete is set, the contact's address stays.
+    [Fact]
+    public void ModifiesTheGivenFieldsOnly()
+    {
+        TaskRunner runner = Tasks.Run(
+            "<AMEXCHANGE ACTIVITY=\"create\" EXCHANGEOBJECTTYPE=\"contact\" RESULTVARIABLE=\"c\" " + Mailbox("kim", "Contacts") + "><PROPERTY NAME=\"First\" VALUE=\"Kay\" /><PROPERTY NAME=\"City\" VALUE=\"Oslo\" /></AMEXCHANGE>" +
+            "<AMEXCHANGE ACTIVITY=\"modify\" EXCHANGEOBJECTTYPE=\"contact\" EXCHANGEOBJECTADDRESS=\"%c%\" " + Mailbox("kim", "Contacts") + "><PROPERTY NAME=\"JobTitle\" VALUE=\"Buyer\" /></AMEXCHANGE>" +
+            "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"contact\" RESULTDATASET=\"contacts\" " + Mailbox("kim", "Contacts") + " />" +
+            Task("kim", "Audit", 40).Replace("<AMEXCHANGE ", "<AMEXCHANGE RESULTVARIABLE=\"t\" ") +
+            "<AMEXCHANGE ACTIVITY=\"modify\" EXCHANGEOBJECTTYPE=\"task\" EXCHANGEOBJECTADDRESS=\"%t%\" " + Mailbox("kim", "Tasks") + "><PROPERTY NAME=\"PercentComplete\" VALUE=\"75\" /></AMEXCHANGE>" +
+            "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"task\" RESULTDATASET=\"tasks\" " + Mailbox("kim", "Tasks") + " />");
+        ContactDataset contact = (ContactDataset)Assert.Single(runner.Context.Datasets["contacts"]);
+        Assert.Equal("Oslo", contact.City);
+        Assert.Equal("Buyer", contact.JobTitle);
+        Assert.Equal("75", ((TaskDataset)Assert.Single(runner.Context.Datasets["tasks"])).PercentComplete);
+    }
+
     [Fact]
     public void ConnectsWithDefaultCredentialsAndImpersonation()
     {
@@ -74,14 +91,19 @@ public class EwsTests
         Assert.Empty(runner.Context.Datasets["gone"]);
     }
 
-    [Fact]
-    public void DeletesEveryMatchAcrossPages()
+    // Past the first page, delete and move take every match; a move into the searched folder itself keeps them there, and ends.
+    [Theory]
+    [InlineData("delete", "", 0)]
+    [InlineData("move", "FOLDER=\"DeletedItems\"", 0)]
+    [InlineData("move", "FOLDER=\"Tasks\"", 25)]
+    public void DeletesOrMovesEveryMatchAcrossPages(string activity, string folder, int left)
     {
-        string steps = string.Concat(Enumerable.Range(1, 25).Select(i => Task("pag", "task " + i, i)));
+        string user = "pag" + activity + left;
+        string steps = string.Concat(Enumerable.Range(1, 25).Select(i => Task(user, "task " + i, i)));
         TaskRunner runner = Tasks.Run(steps +
-            "<AMEXCHANGE ACTIVITY=\"delete\" EXCHANGEOBJECTTYPE=\"task\" " + Mailbox("pag", "Tasks") + " />" +
-            "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"task\" RESULTDATASET=\"left\" " + Mailbox("pag", "Tasks") + " />");
-        Assert.Empty(runner.Context.Datasets["left"]);
+            "<AMEXCHANGE ACTIVITY=\"" + activity + "\" EXCHANGEOBJECTTYPE=\"task\" " + folder + " " + Mailbox(user, "Tasks") + " />" +
+            "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"task\" RESULTDATASET=\"left\" " + Mailbox(user, "Tasks") + " />");
+        Assert.Equal(left, runner.Context.Datasets["left"].Count);
     }
 
     // Each operator of GetBaseSearchFilter, as the get step's property filter.
@@ -100,6 +122,21 @@ public class EwsTests
             "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"task\" RESULTDATASET=\"found\" " + Mailbox(user, "Tasks") + ">" +
             "<PROPERTY NAME=\"" + name + "\" OPERATOR=\"" + op + "\" VALUE=\"" + value + "\" /></AMEXCHANGE>");
         Assert.Equal(expected, string.Join(",", runner.Context.Datasets["found"].Cast<TaskDataset>().Select(t => t.Subject).OrderBy(s => s)));
+    }
+
+    // Editor fields of several values: a task's To, each of a contact's e-mail addresses.
+    [Fact]
+    public void FiltersOnEachValueOfAField()
+    {
+        TaskRunner runner = Tasks.Run(Task("lea", "Pay rent", 0) + Task("lea", "Call", 0).Replace("</AMEXCHANGE>", "<PROPERTY NAME=\"To\" VALUE=\"al@x.test;bea@x.test\" /></AMEXCHANGE>") +
+            "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"task\" RESULTDATASET=\"tasks\" " + Mailbox("lea", "Tasks") + "><PROPERTY NAME=\"To\" OPERATOR=\"Contains\" VALUE=\"bea@\" /></AMEXCHANGE>" +
+            "<AMEXCHANGE ACTIVITY=\"create\" EXCHANGEOBJECTTYPE=\"contact\" " + Mailbox("lea", "Contacts") + "><PROPERTY NAME=\"First\" VALUE=\"Mia\" /><PROPERTY NAME=\"Email\" VALUE=\"mia@x.test;mg@home.test\" /></AMEXCHANGE>" +
+            "<AMEXCHANGE ACTIVITY=\"create\" EXCHANGEOBJECTTYPE=\"contact\" " + Mailbox("lea", "Contacts") + "><PROPERTY NAME=\"First\" VALUE=\"Bo\" /></AMEXCHANGE>" +
+            "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"contact\" RESULTDATASET=\"home\" " + Mailbox("lea", "Contacts") + "><PROPERTY NAME=\"Email\" OPERATOR=\"Contains\" VALUE=\"home\" /></AMEXCHANGE>" +
+            "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"contact\" RESULTDATASET=\"other\" " + Mailbox("lea", "Contacts") + "><PROPERTY NAME=\"Email\" OPERATOR=\"Not Contains\" VALUE=\"home\" /></AMEXCHANGE>");
+        Assert.Equal("Call", ((TaskDataset)Assert.Single(runner.Context.Datasets["tasks"])).Subject);
+        Assert.Equal("Mia", ((ContactDataset)Assert.Single(runner.Context.Datasets["home"])).First);
+        Assert.Equal("Bo", ((ContactDataset)Assert.Single(runner.Context.Datasets["other"])).First);
     }
 
     [Fact]

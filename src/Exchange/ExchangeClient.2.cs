@@ -379,6 +379,8 @@ namespace AutoMate.Plugins.Email.Exchange
             FolderId destFolderId = GetFolderIdFromPath(destinationFolder);
             SearchFilter appointmentFilter = GetAppointmentSearchFilter(appointmentProperties);
             FolderId folId = GetFolderIdFromPath(Server.CurrentFolder);
+            // Moved items leave the view, so every request starts at offset 0, unless they are
+            // moved into the searched folder itself.
             int offset = 0;
             bool moreAppointments = true;
 
@@ -399,7 +401,7 @@ namespace AutoMate.Plugins.Email.Exchange
                 if (!findResults.MoreAvailable)
                     moreAppointments = false;
 
-                if (moreAppointments)
+                if (moreAppointments && destFolderId.Equals(folId))
                     offset += pageSize;
             }
 
@@ -426,6 +428,8 @@ namespace AutoMate.Plugins.Email.Exchange
             // GetTaskSearchFilter.
             SearchFilter taskFilter = GetTaskSearchFilter(appointmentProperties);
             FolderId folId = GetFolderIdFromPath(Server.CurrentFolder);
+            // Moved items leave the view, so every request starts at offset 0, unless they are
+            // moved into the searched folder itself.
             int offset = 0;
             bool moreAppointments = true;
 
@@ -445,7 +449,7 @@ namespace AutoMate.Plugins.Email.Exchange
                 if (!findResults.MoreAvailable)
                     moreAppointments = false;
 
-                if (moreAppointments)
+                if (moreAppointments && destFolderId.Equals(folId))
                     offset += pageSize;
             }
 

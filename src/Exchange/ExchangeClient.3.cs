@@ -190,6 +190,8 @@ namespace AutoMate.Plugins.Email.Exchange
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 
+            // Moved items leave the view, so every request starts at offset 0, unless they are
+            // moved into the searched folder itself.
             int offset = 0;
             bool moreItemsExists = true;
 
@@ -216,7 +218,7 @@ namespace AutoMate.Plugins.Email.Exchange
                 if (!finditemResults.MoreAvailable)
                     moreItemsExists = false;
 
-                if (moreItemsExists)
+                if (moreItemsExists && destinationFolderId.Equals(currentFolder))
                     offset = offset + pageSize;
             }
 
@@ -331,6 +333,8 @@ namespace AutoMate.Plugins.Email.Exchange
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 
+            // Moved items leave the view, so every request starts at offset 0, unless they are
+            // moved into the searched folder itself.
             int offset = 0;
             bool moreItemsExists = true;
 
@@ -356,7 +360,7 @@ namespace AutoMate.Plugins.Email.Exchange
                 if (!finditemResults.MoreAvailable)
                     moreItemsExists = false;
 
-                if (moreItemsExists)
+                if (moreItemsExists && destinationFolderId.Equals(currentFolder))
                     offset = offset + pageSize;
             }
 

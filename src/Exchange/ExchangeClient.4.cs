@@ -73,7 +73,8 @@ namespace AutoMate.Plugins.Email.Exchange
             { "Reminder", ItemSchema.ReminderDueBy }, { "ActualWork", TaskSchema.ActualWork }, { "TotalWork", TaskSchema.TotalWork },
             { "BillingInformation", TaskSchema.BillingInformation }, { "Company", TaskSchema.Companies }, { "Mileage", TaskSchema.Mileage },
             { "PercentComplete", TaskSchema.PercentComplete }, { "DateCompleted", TaskSchema.CompleteDate }, { "Owner", TaskSchema.Owner },
-            { "HasAttachments", ItemSchema.HasAttachments }, { "Mode", TaskSchema.Mode }, { "IsComplete", TaskSchema.IsComplete }
+            { "HasAttachments", ItemSchema.HasAttachments }, { "Mode", TaskSchema.Mode }, { "IsComplete", TaskSchema.IsComplete },
+            { "To", TaskSchema.Contacts }
         };
 
         static readonly Dictionary<string, PropertyDefinitionBase> ContactFields = new Dictionary<string, PropertyDefinitionBase>
@@ -89,6 +90,15 @@ namespace AutoMate.Plugins.Email.Exchange
             { "NickName", ContactSchema.NickName }, { "Spouse", ContactSchema.SpouseName }, { "Birthday", ContactSchema.Birthday },
             { "Anniversary", ContactSchema.WeddingAnniversary }, { "HasAttachments", ItemSchema.HasAttachments }, { "FullName", ContactSchema.DisplayName },
             { "DateTimeCreated", ItemSchema.DateTimeCreated }
+        };
+
+        // A contact keeps up to three e-mail and three IM addresses: a condition on Email or
+        // ImAddress is put on each of them, and holds when any address meets it (Not Contains:
+        // when none contains the text).
+        static readonly Dictionary<PropertyDefinitionBase, PropertyDefinitionBase[]> AddressEntries = new Dictionary<PropertyDefinitionBase, PropertyDefinitionBase[]>
+        {
+            { ContactSchema.EmailAddress1, new PropertyDefinitionBase[] { ContactSchema.EmailAddress1, ContactSchema.EmailAddress2, ContactSchema.EmailAddress3 } },
+            { ContactSchema.ImAddress1, new PropertyDefinitionBase[] { ContactSchema.ImAddress1, ContactSchema.ImAddress2, ContactSchema.ImAddress3 } }
         };
 
         static readonly Dictionary<string, PropertyDefinitionBase> EmailFields = new Dictionary<string, PropertyDefinitionBase>
@@ -110,9 +120,13 @@ namespace AutoMate.Plugins.Email.Exchange
             foreach (Property property in properties)
             {
                 PropertyDefinitionBase field;
+                PropertyDefinitionBase[] entries;
                 if (property.Operator != null && fields.TryGetValue(property.Name, out field))
                 {
                     SearchFilter filter = GetBaseSearchFilter(field, property.Operator, property.Value);
+                    if (filter != null && AddressEntries.TryGetValue(field, out entries))
+                        filter = new SearchFilter.SearchFilterCollection(filter is SearchFilter.Not ? LogicalOperator.And : LogicalOperator.Or,
+                            entries.Select(entry => GetBaseSearchFilter(entry, property.Operator, property.Value)));
                     if (filter != null)
                         filters.Add(filter);
                 }

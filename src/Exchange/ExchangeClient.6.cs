@@ -204,6 +204,8 @@ namespace AutoMate.Plugins.Email.Exchange
                 update.IsReminderSet = true;
                 update.ReminderDueBy = DateTime.Parse(task.Reminder);
             }
+            if (!string.IsNullOrEmpty(task.PercentComplete))
+                update.PercentComplete = Convert.ToDouble(task.PercentComplete);
             if (!string.IsNullOrEmpty(task.Importance))
                 update.Importance = StringUtilities.StringToEnum(task.Importance, Microsoft.Exchange.WebServices.Data.Importance.Normal);
             if (!string.IsNullOrEmpty(task.Sensitivity))
@@ -400,9 +402,8 @@ namespace AutoMate.Plugins.Email.Exchange
             if (!string.IsNullOrEmpty(contact.BusinessFax))
                 update.PhoneNumbers[Microsoft.Exchange.WebServices.Data.PhoneNumberKey.BusinessFax] = contact.BusinessFax;
 
-            // Unlike the other fields in this method, the address entry is built and assigned
-            // without an emptiness check, so null or empty parts of the input are written into the
-            // chosen address slot as well.
+            // Like the other fields in this method, the address stays as it is when no part of it
+            // is given; when any part is, the whole entry is written, blank parts included.
             Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry Entry1 = new Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry();
             Entry1.Street = contact.Street;
             Entry1.City = contact.City;
@@ -410,9 +411,10 @@ namespace AutoMate.Plugins.Email.Exchange
             Entry1.PostalCode = contact.ZIPOrPostalCode;
             Entry1.CountryOrRegion = contact.CountryOrRegion;
             // When AddressType is missing or not a PhysicalAddressKey name, the Business slot is
-            // used, so an update without a type writes over the business address.
+            // used, so address parts given without a type write over the business address.
             var type = StringUtilities.StringToEnum(contact.AddressType, Microsoft.Exchange.WebServices.Data.PhysicalAddressKey.Business);
-            update.PhysicalAddresses[type] = Entry1;
+            if (!string.IsNullOrEmpty(contact.Street + contact.City + contact.State + contact.ZIPOrPostalCode + contact.CountryOrRegion))
+                update.PhysicalAddresses[type] = Entry1;
 
             if (!string.IsNullOrEmpty(contact.Company))
                 update.CompanyName = contact.Company;

@@ -2978,9 +2978,8 @@ namespace AutoMate.Plugins.Email.Exchange
         }
 
         /// <summary>
-        /// Loads the contact and changes the fields that are given non-empty values. The address
-        /// fields are always written to the chosen set, so blank address parts replace what is
-        /// stored.
+        /// Loads the contact and changes the fields that are given non-empty values. When any
+        /// address part is given, all five are written to the chosen set, blank parts included.
         /// </summary>
         private void ModifyContact(string itemId, ContactConstruct contact)
         {
@@ -3031,29 +3030,32 @@ namespace AutoMate.Plugins.Email.Exchange
             if (!String.IsNullOrEmpty(contact.BusinessFax))
                 item.FacsimileTelephoneNumber = contact.BusinessFax;
 
-            if (contact.AddressType.Equals("home", StringUtilities.OrdinalIgnoreCase))
+            if (!String.IsNullOrEmpty(contact.Street + contact.City + contact.State + contact.ZIPOrPostalCode + contact.CountryOrRegion))
             {
-                item.HomeStreet = contact.Street;
-                item.HomeCity = contact.City;
-                item.HomeState = contact.State;
-                item.HomePostalCode = contact.ZIPOrPostalCode;
-                item.HomeCountry = contact.CountryOrRegion;
-            }
-            else if (contact.AddressType.Equals("other", StringUtilities.OrdinalIgnoreCase))
-            {
-                item.OtherStreet = contact.Street;
-                item.OtherCity = contact.City;
-                item.OtherState = contact.State;
-                item.OtherPostalCode = contact.ZIPOrPostalCode;
-                item.OtherCountry = contact.CountryOrRegion;
-            }
-            else
-            {
-                item.Street = contact.Street;
-                item.City = contact.City;
-                item.State = contact.State;
-                item.PostalCode = contact.ZIPOrPostalCode;
-                item.Country = contact.CountryOrRegion;
+                if (contact.AddressType.Equals("home", StringUtilities.OrdinalIgnoreCase))
+                {
+                    item.HomeStreet = contact.Street;
+                    item.HomeCity = contact.City;
+                    item.HomeState = contact.State;
+                    item.HomePostalCode = contact.ZIPOrPostalCode;
+                    item.HomeCountry = contact.CountryOrRegion;
+                }
+                else if (contact.AddressType.Equals("other", StringUtilities.OrdinalIgnoreCase))
+                {
+                    item.OtherStreet = contact.Street;
+                    item.OtherCity = contact.City;
+                    item.OtherState = contact.State;
+                    item.OtherPostalCode = contact.ZIPOrPostalCode;
+                    item.OtherCountry = contact.CountryOrRegion;
+                }
+                else
+                {
+                    item.Street = contact.Street;
+                    item.City = contact.City;
+                    item.State = contact.State;
+                    item.PostalCode = contact.ZIPOrPostalCode;
+                    item.Country = contact.CountryOrRegion;
+                }
             }
 
             // On modify the company text goes to Companies, while create writes Organization.

@@ -186,6 +186,9 @@ namespace Microsoft.Exchange.WebServices.Data
         public string UniqueId { get; }
         public static implicit operator FolderId(WellKnownFolderName folderName) => new FolderId(folderName);
         public override string ToString() => UniqueId ?? FolderName.ToString();
+        /// <summary>The same well-known name, or the same unique id.</summary>
+        public override bool Equals(object obj) => obj is FolderId other && FolderName == other.FolderName && UniqueId == other.UniqueId;
+        public override int GetHashCode() => ToString().GetHashCode();
     }
 
     public class Folder
