@@ -50,18 +50,20 @@ public class WebdavTests
         Assert.Empty(runner.Context.Datasets["none"]);
     }
 
-    // What create and modify write reads back and filters as given: a contact's modified company, a task's work in minutes.
+    // What create and modify write reads back and filters as given: a contact's modified company beside its kept address, a task's work in minutes.
     [Fact]
-    public void ReadsBackModifiedCompanyAndGivenWork()
+    public void ReadsBackAModifiedContactAndGivenWork()
     {
         TaskRunner runner = Tasks.Run(
-            "<AMEXCHANGE ACTIVITY=\"create\" EXCHANGEOBJECTTYPE=\"contact\" RESULTVARIABLE=\"c\" " + Mailbox("hal", "Contacts") + "><PROPERTY NAME=\"Last\" VALUE=\"Kim\" /><PROPERTY NAME=\"Company\" VALUE=\"Contoso\" /></AMEXCHANGE>" +
+            "<AMEXCHANGE ACTIVITY=\"create\" EXCHANGEOBJECTTYPE=\"contact\" RESULTVARIABLE=\"c\" " + Mailbox("hal", "Contacts") + "><PROPERTY NAME=\"Last\" VALUE=\"Kim\" /><PROPERTY NAME=\"Company\" VALUE=\"Contoso\" /><PROPERTY NAME=\"City\" VALUE=\"Bergen\" /></AMEXCHANGE>" +
             "<AMEXCHANGE ACTIVITY=\"modify\" EXCHANGEOBJECTTYPE=\"contact\" EXCHANGEOBJECTADDRESS=\"%c%\" " + Mailbox("hal", "Contacts") + "><PROPERTY NAME=\"Company\" VALUE=\"Fabrikam\" /></AMEXCHANGE>" +
             "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"contact\" RESULTDATASET=\"contacts\" " + Mailbox("hal", "Contacts") + " />" +
             "<AMEXCHANGE ACTIVITY=\"create\" EXCHANGEOBJECTTYPE=\"task\" " + Mailbox("hal", "Tasks") + "><PROPERTY NAME=\"Subject\" VALUE=\"Report\" /><PROPERTY NAME=\"TotalWork\" VALUE=\"90\" />" +
             "<PROPERTY NAME=\"StartDate\" VALUE=\"2026-12-21 09:00\" /><PROPERTY NAME=\"DueDate\" VALUE=\"2026-12-23 09:00\" /></AMEXCHANGE>" +
             "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"task\" RESULTDATASET=\"tasks\" " + Mailbox("hal", "Tasks") + "><PROPERTY NAME=\"TotalWork\" OPERATOR=\"Equals\" VALUE=\"90\" /></AMEXCHANGE>");
-        Assert.Equal("Fabrikam", ((ContactDataset)Assert.Single(runner.Context.Datasets["contacts"])).Company);
+        ContactDataset contact = (ContactDataset)Assert.Single(runner.Context.Datasets["contacts"]);
+        Assert.Equal("Fabrikam", contact.Company);
+        Assert.Equal("Bergen", contact.City);
         Assert.Equal("90", ((TaskDataset)Assert.Single(runner.Context.Datasets["tasks"])).TotalWork);
     }
 

@@ -3027,32 +3027,30 @@ namespace AutoMate.Plugins.Email.Exchange
             if (!String.IsNullOrEmpty(contact.BusinessFax))
                 item.FacsimileTelephoneNumber = contact.BusinessFax;
 
-            if (!String.IsNullOrEmpty(contact.Street + contact.City + contact.State + contact.ZIPOrPostalCode + contact.CountryOrRegion))
+            bool address = !String.IsNullOrEmpty(contact.Street + contact.City + contact.State + contact.ZIPOrPostalCode + contact.CountryOrRegion);
+            if (address && contact.AddressType.Equals("home", StringUtilities.OrdinalIgnoreCase))
             {
-                if (contact.AddressType.Equals("home", StringUtilities.OrdinalIgnoreCase))
-                {
-                    item.HomeStreet = contact.Street;
-                    item.HomeCity = contact.City;
-                    item.HomeState = contact.State;
-                    item.HomePostalCode = contact.ZIPOrPostalCode;
-                    item.HomeCountry = contact.CountryOrRegion;
-                }
-                else if (contact.AddressType.Equals("other", StringUtilities.OrdinalIgnoreCase))
-                {
-                    item.OtherStreet = contact.Street;
-                    item.OtherCity = contact.City;
-                    item.OtherState = contact.State;
-                    item.OtherPostalCode = contact.ZIPOrPostalCode;
-                    item.OtherCountry = contact.CountryOrRegion;
-                }
-                else
-                {
-                    item.Street = contact.Street;
-                    item.City = contact.City;
-                    item.State = contact.State;
-                    item.PostalCode = contact.ZIPOrPostalCode;
-                    item.Country = contact.CountryOrRegion;
-                }
+                item.HomeStreet = contact.Street;
+                item.HomeCity = contact.City;
+                item.HomeState = contact.State;
+                item.HomePostalCode = contact.ZIPOrPostalCode;
+                item.HomeCountry = contact.CountryOrRegion;
+            }
+            else if (address && contact.AddressType.Equals("other", StringUtilities.OrdinalIgnoreCase))
+            {
+                item.OtherStreet = contact.Street;
+                item.OtherCity = contact.City;
+                item.OtherState = contact.State;
+                item.OtherPostalCode = contact.ZIPOrPostalCode;
+                item.OtherCountry = contact.CountryOrRegion;
+            }
+            else if (address)
+            {
+                item.Street = contact.Street;
+                item.City = contact.City;
+                item.State = contact.State;
+                item.PostalCode = contact.ZIPOrPostalCode;
+                item.Country = contact.CountryOrRegion;
             }
 
             if (!String.IsNullOrEmpty(contact.Company))
