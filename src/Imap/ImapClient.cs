@@ -103,15 +103,12 @@ namespace AutoMate.Plugins.Email.Imap
                 
                 // Messages already narrowed by the server search are checked again locally for
                 // attachment and exact date bounds.
-                if (!msgFilter.UseFilter) {
+                bool matched = !msgFilter.UseFilter || IsMailMessageMatch(msgFilter, msg);
+                if (matched) {
                     messageDatasets.Add(Utilities.GetMessageDatasetConstruct(msg));
-                } else {
-                    if (IsMailMessageMatch(msgFilter, msg)) {
-                        messageDatasets.Add(Utilities.GetMessageDatasetConstruct(msg));
-                    }
                 }
                                             
-                if (removeMail && (!msgFilter.UseFilter || IsMailMessageMatch(msgFilter, msg))) {
+                if (removeMail && matched) {
                     imap.DeleteMessage(seqNum);
                 }                    
             }
@@ -132,15 +129,12 @@ namespace AutoMate.Plugins.Email.Imap
                 ImapMessageInfo email = allEmails[i];
                 MailMessage msg = imap.GetMailMessage(email.SequenceNumber);
                 
-                if (!msgFilter.UseFilter) {
+                bool matched = !msgFilter.UseFilter || IsMailMessageMatch(msgFilter, msg);
+                if (matched) {
                     messageDatasets.Add(Utilities.GetMessageDatasetConstruct(msg, attachFilter));
-                } else {
-                    if (IsMailMessageMatch(msgFilter, msg)) {
-                        messageDatasets.Add(Utilities.GetMessageDatasetConstruct(msg, attachFilter));
-                    }
                 }
                                             
-                if (removeMail && (!msgFilter.UseFilter || IsMailMessageMatch(msgFilter, msg))) {
+                if (removeMail && matched) {
                     imap.DeleteMessage(email.SequenceNumber);
                 }                    
             }
@@ -159,15 +153,12 @@ namespace AutoMate.Plugins.Email.Imap
                 ImapMessageInfo email = allEmails[i];
                 MailMessage msg = imap.GetMailMessage(email.SequenceNumber);
                 
-                if (!msgFilter.UseFilter) {
+                bool matched = !msgFilter.UseFilter || IsMailMessageMatch(msgFilter, msg);
+                if (matched) {
                     messageDatasets.Add(Utilities.GetArchiveMessageDatasetConstruct(msg, destination, mode));
-                } else {                  
-                    if (IsMailMessageMatch(msgFilter, msg)) {
-                        messageDatasets.Add(Utilities.GetArchiveMessageDatasetConstruct(msg, destination, mode));
-                    }
                 }
                                             
-                if (removeMail && (!msgFilter.UseFilter || IsMailMessageMatch(msgFilter, msg))) {
+                if (removeMail && matched) {
                     imap.DeleteMessage(email.SequenceNumber);
                 }                    
             }

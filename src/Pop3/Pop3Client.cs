@@ -96,17 +96,14 @@ namespace AutoMate.Plugins.Email.Pop3
                 int seqNum = allEmails[i].SequenceNumber;
                 MailMessage msg = pop3.GetMailMessage(seqNum);
                 
-                if (!msgFilter.UseFilter) {
+                bool matched = !msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg);
+                if (matched) {
                     messageDatasets.Add(Utilities.GetMessageDatasetConstruct(msg));
-                } else {
-                    if (Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg)) {
-                        messageDatasets.Add(Utilities.GetMessageDatasetConstruct(msg));
-                    }
                 }                
                 
                 // There is no purge step, so marked messages are removed only when the session is
                 // closed normally.
-                if (removeMail && (!msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg))) pop3.Delete(seqNum);
+                if (removeMail && matched) pop3.Delete(seqNum);
             }
             
             return messageDatasets;
@@ -121,15 +118,12 @@ namespace AutoMate.Plugins.Email.Pop3
                 var email = allEmails[i];    
                 MailMessage msg = pop3.GetMailMessage(email.SequenceNumber);                             
                 
-                if (msgFilter.UseFilter) {
-                    if (Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg)) {
-                        messageDatasets.Add(Utilities.GetMessageDatasetConstruct(msg, attachFilter));
-                    }
-                } else {
+                bool matched = !msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg);
+                if (matched) {
                     messageDatasets.Add(Utilities.GetMessageDatasetConstruct(msg, attachFilter));
                 }
                 
-                if (removeMail && (!msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg))) pop3.Delete(email.SequenceNumber);
+                if (removeMail && matched) pop3.Delete(email.SequenceNumber);
             }
             
             return messageDatasets;
@@ -144,15 +138,12 @@ namespace AutoMate.Plugins.Email.Pop3
                 var email = allEmails[i];    
                 MailMessage msg = pop3.GetMailMessage(email.SequenceNumber);                             
                 
-                if (msgFilter.UseFilter) {
-                    if (Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg)) {
-                        messageDatasets.Add(Utilities.GetArchiveMessageDatasetConstruct(msg, destination, mode));
-                    }
-                } else {
+                bool matched = !msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg);
+                if (matched) {
                     messageDatasets.Add(Utilities.GetArchiveMessageDatasetConstruct(msg, destination, mode));
                 }
                 
-                if (removeMail && (!msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg))) pop3.Delete(email.SequenceNumber);
+                if (removeMail && matched) pop3.Delete(email.SequenceNumber);
             }
             
             return messageDatasets;

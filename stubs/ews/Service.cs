@@ -52,8 +52,9 @@ namespace Microsoft.Exchange.WebServices.Data
 
     /// <summary>
     /// Talks to an in-memory store of one organisation: mailboxes keyed by address, the same
-    /// whichever Url (server, scheme) reaches them. The mailbox used is the impersonated address, else the address given to AutodiscoverUrl, else
-    /// the credentials' user (user@domain-of-Url when the name has no '@').
+    /// whichever Url (server, scheme) reaches them. The mailbox used is the impersonated address,
+    /// else the address given to AutodiscoverUrl, else the credentials' user (user@domain-of-Url
+    /// when the name has no '@').
     /// </summary>
     public class ExchangeService
     {
