@@ -40,14 +40,15 @@ public class EwsTests
         Assert.Contains("ann@ews.test|https://ews.test/EWS/Exchange.asmx|Exchange2013", File.ReadAllText(AutoMate.Utilities.v10.InfoManager.GetEmailSettingFilePath()));
     }
 
-    // A modify changes what it gives and keeps the rest: the task's PercentComplete is set, the contact's address stays.
+    // A modify changes what it gives and keeps the rest: the task's PercentComplete is set, the contact's address stays;
+    // its e-mail addresses are split on semicolons, as on create.
     [Fact]
     public void ModifiesTheGivenFieldsOnly()
     {
         TaskRunner runner = Tasks.Run(
             "<AMEXCHANGE ACTIVITY=\"create\" EXCHANGEOBJECTTYPE=\"contact\" RESULTVARIABLE=\"c\" " + Mailbox("kim", "Contacts") + "><PROPERTY NAME=\"First\" VALUE=\"Kay\" /><PROPERTY NAME=\"City\" VALUE=\"Oslo\" /></AMEXCHANGE>" +
-            "<AMEXCHANGE ACTIVITY=\"modify\" EXCHANGEOBJECTTYPE=\"contact\" EXCHANGEOBJECTADDRESS=\"%c%\" " + Mailbox("kim", "Contacts") + "><PROPERTY NAME=\"JobTitle\" VALUE=\"Buyer\" /></AMEXCHANGE>" +
-            "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"contact\" RESULTDATASET=\"contacts\" " + Mailbox("kim", "Contacts") + " />" +
+            "<AMEXCHANGE ACTIVITY=\"modify\" EXCHANGEOBJECTTYPE=\"contact\" EXCHANGEOBJECTADDRESS=\"%c%\" " + Mailbox("kim", "Contacts") + "><PROPERTY NAME=\"JobTitle\" VALUE=\"Buyer\" /><PROPERTY NAME=\"Email\" VALUE=\"a@x.test;b@x.test\" /></AMEXCHANGE>" +
+            "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"contact\" RESULTDATASET=\"contacts\" " + Mailbox("kim", "Contacts") + "><PROPERTY NAME=\"Email\" OPERATOR=\"Equals\" VALUE=\"b@x.test\" /></AMEXCHANGE>" +
             Task("kim", "Audit", 40).Replace("<AMEXCHANGE ", "<AMEXCHANGE RESULTVARIABLE=\"t\" ") +
             "<AMEXCHANGE ACTIVITY=\"modify\" EXCHANGEOBJECTTYPE=\"task\" EXCHANGEOBJECTADDRESS=\"%t%\" " + Mailbox("kim", "Tasks") + "><PROPERTY NAME=\"PercentComplete\" VALUE=\"75\" /></AMEXCHANGE>" +
             "<AMEXCHANGE ACTIVITY=\"get\" EXCHANGEOBJECTTYPE=\"task\" RESULTDATASET=\"tasks\" " + Mailbox("kim", "Tasks") + " />");
@@ -146,7 +147,7 @@ public class EwsTests
         File.WriteAllText(Path.Combine(folder, "a.txt"), "attached");
         string bob = "PROTOCOLTYPE=\"ews\" " + Mailbox("dan");
         TaskRunner runner = Tasks.Run(
-            "<AMEMAIL ACTIVITY=\"send\" PROTOCOLTYPE=\"ews\" SERVER=\"ews.test\" USERNAME=\"eve@ews.test\" PASSWORD=\"p\" FROM=\"eve@ews.test\" TO=\"dan@ews.test\" SUBJECT=\"First\" BODY=\"one\" ATTACH=\"" + folder + "/*.txt\" />" +
+            "<AMEMAIL ACTIVITY=\"send\" PROTOCOLTYPE=\"ews\" SERVER=\"ews.test\" USERNAME=\"eve@ews.test\" PASSWORD=\"p\" FROM=\"eve@ews.test\" TO=\"dan@ews.test\" SUBJECT=\"First\" BODY=\"&lt;p&gt;oné&lt;/p&gt;\" HTML=\"yes\" ATTACH=\"" + folder + "/*.txt\" />" +
             "<AMEMAIL ACTIVITY=\"create_session\" SESSION=\"eve\" PROTOCOLTYPE=\"ews\" " + Mailbox("eve") + " />" +
             "<AMEMAIL ACTIVITY=\"send\" SESSION=\"eve\" FROM=\"eve@ews.test\" TO=\"dan@ews.test\" SUBJECT=\"Second\" BODY=\"two\" />" +
             "<AMEMAIL ACTIVITY=\"end_session\" SESSION=\"eve\" />" +
@@ -155,7 +156,8 @@ public class EwsTests
             "<AMEMAIL ACTIVITY=\"archive_messages\" " + bob + " RESULTDATASET=\"archived\" DEST=\"" + folder + "\" />");
         Assert.Equal("Second", ((MessageDataset)Assert.Single(runner.Context.Datasets["headers"])).Subject);
         MessageDataset first = Assert.IsType<MessageDataset>(Assert.Single(runner.Context.Datasets["messages"]));
-        Assert.Equal("one", first.Body.Trim());
+        Assert.Equal("oné", first.Body.Trim());
+        Assert.Equal("<p>oné</p>", first.BodyHtml);
         Assert.Equal("attached", File.ReadAllText(Path.Combine(folder, "a_1.txt")));
         Assert.Equal(2, runner.Context.Datasets["archived"].Count);
         Assert.True(File.Exists(Path.Combine(folder, "First.eml")));

@@ -94,12 +94,14 @@ public class WebdavTests
         TaskRunner runner = Tasks.Run(
             "<AMEMAIL ACTIVITY=\"send\" PROTOCOLTYPE=\"webdav\" MAILBOXURL=\"http://dav.test/exchange/eve\" USERNAME=\"eve\" PASSWORD=\"p\" FROM=\"eve@dav.test\" TO=\"dan@dav.test\" SUBJECT=\"First\" BODY=\"one\" ATTACH=\"" + folder + "/*.txt\" />" +
             "<AMEMAIL ACTIVITY=\"create_session\" SESSION=\"eve\" " + Mailbox("eve") + " USEFORM=\"yes\" />" +
-            "<AMEMAIL ACTIVITY=\"send\" SESSION=\"eve\" FROM=\"eve@dav.test\" TO=\"dan@dav.test\" SUBJECT=\"Second\" BODY=\"two\" />" +
+            "<AMEMAIL ACTIVITY=\"send\" SESSION=\"eve\" FROM=\"eve@dav.test\" TO=\"dan@dav.test\" REPLYTO=\"help@dav.test\" SUBJECT=\"Second\" BODY=\"two\" />" +
             "<AMEMAIL ACTIVITY=\"end_session\" SESSION=\"eve\" />" +
             "<AMEMAIL ACTIVITY=\"all_headers\" " + bob + " RESULTDATASET=\"headers\" SUBJECT=\"Sec%\" />" +
             "<AMEMAIL ACTIVITY=\"all_messages\" " + bob + " RESULTDATASET=\"messages\" ATTACHMENTDEST=\"" + folder + "\" SAVEMODE=\"unique\" HASATTACHMENT=\"yes\" />" +
             "<AMEMAIL ACTIVITY=\"archive_messages\" " + bob + " RESULTDATASET=\"archived\" DEST=\"" + folder + "\" />");
-        Assert.Equal("Second", ((MessageDataset)Assert.Single(runner.Context.Datasets["headers"])).Subject);
+        MessageDataset second = (MessageDataset)Assert.Single(runner.Context.Datasets["headers"]);
+        Assert.Equal("Second", second.Subject);
+        Assert.Equal("help@dav.test", second.ReplyAddress);
         MessageDataset first = Assert.IsType<MessageDataset>(Assert.Single(runner.Context.Datasets["messages"]));
         Assert.Equal("one", first.Body.Trim());
         Assert.Equal("attached", File.ReadAllText(Path.Combine(folder, "a_1.txt")));

@@ -249,14 +249,15 @@ namespace AutoMate.Plugins.Email.Exchange
                 }
 
                 // Recurrence expansion runs only when a recurrence construct is supplied and its
-                // flag is set. A null construct means none is wanted.
+                // flag is set, and only with the first page, since it does not depend on the page.
+                // A null construct means none is wanted.
                 bool reOccurence = false;
                 if (attachFilter.ReOcurrenceConstruct != null)
                 {
                     reOccurence = attachFilter.ReOcurrenceConstruct.ReOcurrence;
                 }
 
-                if (reOccurence)
+                if (reOccurence && offset == 0)
                 {
                     // DateTime.Parse uses the current culture and throws FormatException on text
                     // it cannot read. The start and end strings must therefore be valid dates

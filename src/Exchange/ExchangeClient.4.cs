@@ -352,7 +352,7 @@ namespace AutoMate.Plugins.Email.Exchange
             // Otherwise BodyHtml stays unset.
             if (message.TryGetProperty(htmlContent, out ocontent))
             {
-                result.BodyHtml = Encoding.ASCII.GetString((byte[])ocontent);
+                result.BodyHtml = Encoding.UTF8.GetString((byte[])ocontent);
             }
 
             if ((message.InternetMessageHeaders != null) && (message.InternetMessageHeaders.Count > 0))

@@ -574,12 +574,13 @@ namespace AutoMate.Plugins.Email.Exchange
 			}
 
 			//There are errors in the certificate chain. Examine the errors, and return true only
-			//if the only error is an untrusted root.
-			if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateChainErrors) != 0)
+			//if the chain itself reports no error and the name matches the host.
+			if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateNameMismatch) == 0 &&
+				(sslPolicyErrors & SslPolicyErrors.RemoteCertificateChainErrors) != 0)
 			{
 				//When working against on-premise Exchange Server we can get errors in 
-				// the chain if the root CA isn't trusted on this machine. Check to see if 
-				// the error is untrusted root - this is OK since were going against a known host
+				// the chain if the root CA isn't trusted on this machine. Such a server is
+				// reached with IgnoreServerCertificate set.
 				if (chain != null && chain.ChainStatus != null)
 				{
 					foreach (X509ChainStatus status in chain.ChainStatus)
@@ -587,8 +588,8 @@ namespace AutoMate.Plugins.Email.Exchange
 						if ((certificate.Subject == certificate.Issuer) &&
 							(status.Status == X509ChainStatusFlags.UntrustedRoot))
 						{
-							// Self-signed certificates with an untrusted root are valid. 
-							continue;
+							// A self-signed certificate with an untrusted root proves no identity.
+							return false;
 						}
 						else
 						{
@@ -602,9 +603,7 @@ namespace AutoMate.Plugins.Email.Exchange
 					}
 				}
 
-				// When processing reaches this line, the only errors in the certificate chain are 
-				// untrusted root errors for self-signed certificates. These certificates are valid
-				// for default Exchange Server installations, so return true.
+				// When processing reaches this line, no element of the chain reports an error.
 				return true;
 			}
 			else

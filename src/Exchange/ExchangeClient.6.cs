@@ -366,10 +366,7 @@ namespace AutoMate.Plugins.Email.Exchange
             {
                 int i = 0;
 
-                // This method splits e-mail addresses on commas, while CreateContact splits them
-                // on semicolons, so one input string can give a different number of addresses here
-                // than on create.
-                foreach (var contact_s in contact.Email.Split(','))
+                foreach (var contact_s in contact.Email.Split(';'))
                 {
                     update.EmailAddresses[(Microsoft.Exchange.WebServices.Data.EmailAddressKey)i++] = new Microsoft.Exchange.WebServices.Data.EmailAddress(contact_s);
                     if (i > 2)
@@ -381,9 +378,7 @@ namespace AutoMate.Plugins.Email.Exchange
             {
                 int i = 0;
 
-                // IM addresses are likewise split on commas here and on semicolons in
-                // CreateContact.
-                foreach (var contact_s in contact.ImAddress.Split(','))
+                foreach (var contact_s in contact.ImAddress.Split(';'))
                 {
                     update.ImAddresses[(Microsoft.Exchange.WebServices.Data.ImAddressKey)i++] = contact_s;
                     if (i > 2)

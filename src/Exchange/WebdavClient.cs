@@ -58,7 +58,7 @@ namespace AutoMate.Plugins.Email.Exchange
             msgMapping.Add(MessageProperty.FromEmail.Name, "FromAddress");
             msgMapping.Add(MessageProperty.To.Name, "ToAddress");
             msgMapping.Add(MessageProperty.Cc.Name, "CcAddress");
-            msgMapping.Add(MessageProperty.InReplyTo.Name, "ReplyAddress");
+            msgMapping.Add(MessageProperty.ReplyTo.Name, "ReplyAddress");
             msgMapping.Add(MessageProperty.DateReceived.Name, "DateReceived");
             msgMapping.Add(ItemProperty.Subject.Name, "Subject");
             msgMapping.Add(ItemProperty.Body.Name, "Body");
@@ -2141,7 +2141,7 @@ namespace AutoMate.Plugins.Email.Exchange
                     }
                     else if (p.Name.Equals("ReplyTo", StringUtilities.OrdinalIgnoreCase))
                     {
-                        GetBaseWhere(where, MessageProperty.InReplyTo, p.Operator, p.Value);
+                        GetBaseWhere(where, MessageProperty.ReplyTo, p.Operator, p.Value);
                     }
                     else if (p.Name.Equals("HasAttachments", StringUtilities.OrdinalIgnoreCase))
                     {
@@ -3081,7 +3081,7 @@ namespace AutoMate.Plugins.Email.Exchange
             if (!String.IsNullOrEmpty(contact.Categorize))
                 item.Keywords = contact.Categorize.Split(new char[] { ',' });
             
-            resource.CreateItem(item);
+            resource.SaveItem(item);
         }
     }
 }

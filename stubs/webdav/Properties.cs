@@ -25,7 +25,7 @@ namespace Independentsoft.Webdav.Exchange.Properties
         public static readonly PropertyName MessageID = SchemaNs.N(SchemaNs.M, "message-id"),
             FromEmail = SchemaNs.N(SchemaNs.H, "fromemail"), From = SchemaNs.N(SchemaNs.H, "from"),
             To = SchemaNs.N(SchemaNs.H, "to"), Cc = SchemaNs.N(SchemaNs.H, "cc"), Bcc = SchemaNs.N(SchemaNs.H, "bcc"),
-            InReplyTo = SchemaNs.N(SchemaNs.M, "in-reply-to"), ReplyTo = SchemaNs.N(SchemaNs.H, "reply-to"),
+            ReplyTo = SchemaNs.N(SchemaNs.H, "reply-to"),
             DateReceived = SchemaNs.N(SchemaNs.H, "datereceived"), XRef = SchemaNs.N(SchemaNs.M, "xref"),
             HasAttachment = SchemaNs.N(SchemaNs.H, "hasattachment"),
             AttachmentFileName = SchemaNs.N(SchemaNs.H, "attachmentfilename"),

@@ -165,6 +165,7 @@ namespace Independentsoft.Webdav.Exchange
         public MultiStatus CreateItem(Contact contact) => Save(contact, "Contacts", ContentClassType.Person, null);
         public MultiStatus SaveItem(Appointment appointment) => CreateItem(appointment);
         public MultiStatus SaveItem(Task task) => CreateItem(task);
+        public MultiStatus SaveItem(Contact contact) => CreateItem(contact);
 
         public Appointment GetAppointment(string url) => Load<Appointment>(url, ContentClassType.Appointment);
         public Task GetTask(string url) => Load<Task>(url, ContentClassType.Task);
