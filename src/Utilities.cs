@@ -701,10 +701,11 @@ namespace AutoMate.Plugins.Email
                     return false;
             }
 
-            // Both date bounds are exclusive and compare the message time converted to local time.
+            // Both date bounds are exclusive and compare the message time converted to local time;
+            // a message without a date passes neither.
             if (msgFilter.UseNewerThanDate)
             {
-                if (mailMessage.Date.LocalTime > msgFilter.NewerThanDate)
+                if (mailMessage.Date != null && mailMessage.Date.LocalTime > msgFilter.NewerThanDate)
                     match = true;
                 else
                     return false;
@@ -712,7 +713,7 @@ namespace AutoMate.Plugins.Email
 
             if (msgFilter.UseOlderThanDate)
             {
-                if (mailMessage.Date.LocalTime < msgFilter.OlderThanDate)
+                if (mailMessage.Date != null && mailMessage.Date.LocalTime < msgFilter.OlderThanDate)
                     match = true;
                 else
                     return false;

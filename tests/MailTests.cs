@@ -196,6 +196,8 @@ public class MailTests
         string output;
         Tasks.Run("<AMEMAIL ACTIVITY=\"all_headers\" " + Imap("bob").Replace("secret", "wrong") + " RESULTDATASET=\"h\" />", out output);
         Assert.Contains("error 28041", output);
+        Tasks.Run("<AMEMAIL ACTIVITY=\"all_headers\" " + Pop3("bob").Replace("secret", "wrong") + " RESULTDATASET=\"h\" />", out output);
+        Assert.Contains("error 28041", output);
         Tasks.Run(Send("bob", "s", "USERNAME=\"alice@test.local\" PASSWORD=\"wrong\""), out output);
         Assert.Contains("error 28041", output);
     }

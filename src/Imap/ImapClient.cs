@@ -38,8 +38,8 @@ namespace AutoMate.Plugins.Email.Imap
                 ImapSecurity imapSecurity = serverConstruct.Security.StringToEnum<ImapSecurity>(ImapSecurity.None);
                 TlsParameters tlsParams = new TlsParameters()
                 {
-                    Version = TlsVersion.Any,
-                    AllowedSuites = TlsCipherSuite.All
+                    Version = TlsVersion.TLS12 | TlsVersion.TLS13,
+                    AllowedSuites = TlsCipherSuite.Secure
                 };
             
                 if (imapSecurity != ImapSecurity.None) {
@@ -325,8 +325,9 @@ namespace AutoMate.Plugins.Email.Imap
             
         	//--- MIN DATE
             if (msgFilter.UseNewerThanDate) {
-                // Both date bounds are strict, so a message dated exactly on a bound is excluded.
-                if (mailMessage.Date.LocalTime > msgFilter.NewerThanDate) {
+                // Both date bounds are strict, so a message dated exactly on a bound is excluded;
+                // a message without a date passes neither.
+                if (mailMessage.Date != null && mailMessage.Date.LocalTime > msgFilter.NewerThanDate) {
                     criMatch = true;
                 } else {                  
                     return false;
@@ -335,7 +336,7 @@ namespace AutoMate.Plugins.Email.Imap
             
             //--- MAX DATE
             if (msgFilter.UseOlderThanDate) {
-                if (mailMessage.Date.LocalTime < msgFilter.OlderThanDate) {
+                if (mailMessage.Date != null && mailMessage.Date.LocalTime < msgFilter.OlderThanDate) {
                     criMatch = true;
                 } else {                  
                     return false;

@@ -35,8 +35,8 @@ namespace AutoMate.Plugins.Email.Pop3
 			    Pop3Security pop3Security = serverConstruct.Security.StringToEnum<Pop3Security>(Pop3Security.None);
                 TlsParameters tlsParams = new TlsParameters()
                 {
-                    Version = TlsVersion.Any,
-                    AllowedSuites = TlsCipherSuite.All
+                    Version = TlsVersion.TLS12 | TlsVersion.TLS13,
+                    AllowedSuites = TlsCipherSuite.Secure
                 };
                 
                 if (pop3Security != Pop3Security.None)
@@ -71,11 +71,11 @@ namespace AutoMate.Plugins.Email.Pop3
                     pop3.Login(serverConstruct.UserName, serverConstruct.Password, authType);
                 }
             } catch (Exception ex) {
-				// A failed login is swallowed after disconnecting; other errors disconnect and are
-				// rethrown.
+				// A failed login disconnects and is rethrown, as other errors are.
 				var Pop3Exception = ex as Rebex.Net.Pop3Exception;
                 if (Pop3Exception != null && Pop3Exception.Status == Pop3ExceptionStatus.ServerLoginFailed) {
                     pop3.Disconnect();
+                    throw ex;
                 } else {
                     if (disconnectPop3) pop3.Disconnect();
                     throw ex;

@@ -29,10 +29,10 @@ namespace AutoMate.Plugins.Email.Smtp
                 SmtpSecurity securityProtocol = serverConstruct.Security.StringToEnum(SmtpSecurity.Unsecure);
 
                 // build TLS parameters object in case we will use it
-                // allow any protocol version and all cipher suites
+                // allow TLS 1.2 and 1.3 with secure cipher suites only
                 TlsParameters tlsParameters = new TlsParameters();
-                tlsParameters.Version = TlsVersion.Any;
-                tlsParameters.AllowedSuites = TlsCipherSuite.All;
+                tlsParameters.Version = TlsVersion.TLS12 | TlsVersion.TLS13;
+                tlsParameters.AllowedSuites = TlsCipherSuite.Secure;
 
                 if (securityProtocol != SmtpSecurity.Unsecure)
                 {
@@ -76,6 +76,7 @@ namespace AutoMate.Plugins.Email.Smtp
                 {
                     // the connection was closed, release the session
                     smtp.Disconnect();
+                    throw exSmtp;
                 }
                 else
                 {
@@ -144,6 +145,7 @@ namespace AutoMate.Plugins.Email.Smtp
                 smtp.DeliveryStatusNotificationConditions = Rebex.Net.DeliveryStatusNotificationConditions.Delay | Rebex.Net.DeliveryStatusNotificationConditions.Success | Rebex.Net.DeliveryStatusNotificationConditions.Failure;
                 smtp.DeliveryStatusNotificationOriginalMessageMethod = Rebex.Net.DeliveryStatusNotificationOriginalMessageMethod.HeadersOnly;
             }
+            else smtp.DeliveryStatusNotificationConditions = Rebex.Net.DeliveryStatusNotificationConditions.None;
 
             message.Priority = msgConstruct.Importance.StringToEnum(MailPriority.Normal);
 

@@ -16,7 +16,7 @@ namespace Rebex.Net
     public enum SmtpExtensions { Pipelining = 1, Chunking = 2 }
 
     [Flags]
-    public enum DeliveryStatusNotificationConditions { Success = 1, Failure = 2, Delay = 4 }
+    public enum DeliveryStatusNotificationConditions { None = 0, Success = 1, Failure = 2, Delay = 4 }
 
     public enum DeliveryStatusNotificationOriginalMessageMethod { HeadersOnly = 1 }
 

@@ -28,8 +28,7 @@ namespace Rebex.Net
             client.ProxyClient = proxy == null ? null : proxy.ToProxyClient();
             if (tls != null)
             {
-                // TlsVersion.Any: let the operating system choose the protocol versions.
-                client.SslProtocols = SslProtocols.None;
+                client.SslProtocols = (SslProtocols)tls.Version;
                 ICertificateVerifier verifier = tls.CertificateVerifier;
                 client.ServerCertificateValidationCallback = verifier == null ? null :
                     (sender, certificate, chain, errors) =>

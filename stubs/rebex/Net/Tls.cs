@@ -1,11 +1,16 @@
 // Replaces Rebex.Net's TLS settings and certificate callbacks (Rebex is not used): .NET's SslStream under MailKit does the TLS.
+using System;
+using System.Security.Authentication;
 using Rebex.Security.Certificates;
 
 namespace Rebex.Net
 {
-    public enum TlsVersion { Any }
+    // Values of the matching SslProtocols, so a set of them is the SslProtocols to allow.
+    [Flags]
+    public enum TlsVersion { TLS12 = SslProtocols.Tls12, TLS13 = SslProtocols.Tls13 }
 
-    public enum TlsCipherSuite { All }
+    // Secure: the system's default cipher suites, which leave the weak ones out.
+    public enum TlsCipherSuite { Secure }
 
     public enum TlsCertificateAcceptance { Accept, Expired, Revoked, UnknownAuthority, Other, Bad }
 
