@@ -107,6 +107,19 @@ public class EwsTests
         Assert.Equal(left, runner.Context.Datasets["left"].Count);
     }
 
+    // Reading with REMOVEMESSAGE past the first page returns and removes every message.
+    [Fact]
+    public void ReadsAndRemovesEveryMessageAcrossPages()
+    {
+        string send = "<AMEMAIL ACTIVITY=\"send\" PROTOCOLTYPE=\"ews\" SERVER=\"ews.test\" USERNAME=\"eve@ews.test\" PASSWORD=\"p\" FROM=\"eve@ews.test\" TO=\"pam@ews.test\" SUBJECT=\"Note\" BODY=\"b\" />";
+        string box = "PROTOCOLTYPE=\"ews\" " + Mailbox("pam");
+        TaskRunner runner = Tasks.Run(string.Concat(Enumerable.Repeat(send, 25)) +
+            "<AMEMAIL ACTIVITY=\"all_headers\" " + box + " REMOVEMESSAGE=\"yes\" RESULTDATASET=\"taken\" />" +
+            "<AMEMAIL ACTIVITY=\"all_headers\" " + box + " RESULTDATASET=\"left\" />");
+        Assert.Equal(25, runner.Context.Datasets["taken"].Count);
+        Assert.Empty(runner.Context.Datasets["left"]);
+    }
+
     // Each operator of GetBaseSearchFilter, as the get step's property filter.
     [Theory]
     [InlineData("Contains", "Subject", "ET", "beta")]
