@@ -2,8 +2,10 @@ using System.IO;
 using System.Linq;
 using AutoMate.Core;
 using AutoMate.Plugins;
+using AutoMate.Plugins.Email.Actions;
 using AutoMate.Plugins.Email.Activities.Email;
 using AutoMate.Plugins.Email.Binders.Email;
+using AutoMate.Plugins.Email.Data;
 using Xunit;
 
 public class HostTests
@@ -19,6 +21,7 @@ public class HostTests
     // One step per binder family: the editor's path load(save(x)) keeps exactly the keys it was given.
     [Theory]
     [InlineData("<AMEMAIL ACTIVITY=\"create_session\" SESSION=\"s1\" PROTOCOLTYPE=\"imap\" SERVER=\"h\" PORT=\"1143\" USERNAME=\"u\" PASSWORD=\"p\" />")]
+    [InlineData("<AMEMAIL ACTIVITY=\"create_session\" SESSION=\"s1\" PROTOCOLTYPE=\"pop3\" SERVER=\"h\" PORT=\"1110\" USERNAME=\"u\" PASSWORD=\"p\" DISABLECHUNKING=\"yes\" />")]
     [InlineData("<AMEMAIL ACTIVITY=\"end_session\" SESSION=\"s1\" />")]
     [InlineData("<AMEMAIL ACTIVITY=\"send\" SERVER=\"h\" PORT=\"2525\" FROM=\"a@x\" TO=\"b@x\" SUBJECT=\"S\" BODY=\"B\" PRIORITY=\"high\" />")]
     [InlineData("<AMEMAIL ACTIVITY=\"all_messages\" PROTOCOLTYPE=\"imap\" SERVER=\"h\" USERNAME=\"u\" PASSWORD=\"p\" RESULTDATASET=\"d\" ATTACHMENTDEST=\"/tmp\" SAVEMODE=\"unique\" SUBJECT=\"x\" HASATTACHMENT=\"yes\" />")]
@@ -34,6 +37,38 @@ public class HostTests
         string saved = runner.Save(given).ToElement(tag).ToString();
         Assert.Equal(given.Params.Keys.OrderBy(k => k), runner.Read(saved).Params.Keys.OrderBy(k => k));
         Assert.Equal(saved, runner.Save(runner.Read(saved)).ToElement(tag).ToString());
+    }
+
+    [Theory]
+    [InlineData("webdav")]
+    [InlineData("ews")]
+    public void ASendStepSwitchedToSmtpWithAuthenticationSaves(string protocol)
+    {
+        TaskRunner runner = Tasks.NewRunner();
+        Step step = runner.Read("<AMEMAIL ACTIVITY=\"send\" PROTOCOLTYPE=\"" + protocol + "\" SERVER=\"h\" FROM=\"a@x\" TO=\"b@x\" />");
+        SendMessageBinder binder = (SendMessageBinder)step.Binder;
+        binder.ProtocolType = SendEmailProtocol.Smtp;
+        binder.SmtpUseAuth = true;
+        binder.Username = "u";
+        Assert.Equal("u", runner.Save(step).GetString("USERNAME"));
+    }
+
+    // The editor saves into the step's own parameters: a query left for filters, and filters all
+    // removed, must not come back.
+    [Theory]
+    [InlineData("get")]
+    [InlineData("delete")]
+    [InlineData("move")]
+    public void SavingEmptiedFiltersDropsTheOldQueryAndFilters(string activity)
+    {
+        TaskRunner runner = Tasks.NewRunner();
+        Step step = runner.Read("<AMEXCHANGE ACTIVITY=\"" + activity + "\" SESSION=\"x1\" FOLDER=\"Archive\" QUERY=\"subject:R\"><PROPERTY NAME=\"Subject\" OPERATOR=\"Equals\" VALUE=\"R\" /></AMEXCHANGE>");
+        dynamic binder = step.Binder;
+        binder.FilterType = FilterType.Custom;
+        binder.ObjectProperties.Clear();
+        step.Binder.Save(step.Params, runner.Context);
+        Assert.False(step.Params.Has("QUERY"));
+        Assert.Empty(step.Params.GetObjects<Property>());
     }
 
     [Fact]

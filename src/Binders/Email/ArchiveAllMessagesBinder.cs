@@ -180,11 +180,10 @@ namespace AutoMate.Plugins.Email.Binders.Email
             Body = p.GetString(PBody);
             HasAttachments = p.GetEnum<BoolFilter>(PHasAttachments, BoolFilter.None);
             HasRead = p.GetEnum<BoolFilter>(PHasRead, BoolFilter.None);
-            // The Has flags are only ever set to true here, never reset, while the expressions are
-            // always assigned.
-            if (p.Has(PIfNewer)) HasIfNewerThan = true;
+            // The Has flags follow the keys' presence, and the expressions are always assigned.
+            HasIfNewerThan = p.Has(PIfNewer);
             IfNewerThan.DateTimeExpression = p.GetString(PIfNewer);
-            if (p.Has(PIfOlder)) HasIfOlderThan = true;
+            HasIfOlderThan = p.Has(PIfOlder);
             IfOlderThan.DateTimeExpression = p.GetString(PIfOlder);
         }
 

@@ -640,11 +640,10 @@ namespace AutoMate.Plugins.Email.Binders.Email
             {
                 p.Set(PServer, Server);
                 p.Set(PPort, Port);
+                if (DisableChunking) p.Set(PDisableChunking, DisableChunking);
 
                 if (ProtocolType == EmailProtocol.Smtp)
                 {
-                    if (DisableChunking) p.Set(PDisableChunking, DisableChunking);
-
                     if (SmtpUseAuth)
                     {
                         // Here AuthType is dereferenced directly, so it must not be null when SMTP

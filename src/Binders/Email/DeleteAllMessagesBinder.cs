@@ -198,16 +198,10 @@ namespace AutoMate.Plugins.Email.Binders.Email
 
             // The flag records whether a date limit was stored. The expression is read either way,
             // so an absent key still overwrites the expression.
-            if (p.Has(PIfNewer))
-            {
-                HasIfNewerThan = true;
-            }
+            HasIfNewerThan = p.Has(PIfNewer);
             IfNewerThan.DateTimeExpression = p.GetString(PIfNewer);
 
-            if (p.Has(PIfOlder))
-            {
-                HasIfOlderThan = true;
-            }
+            HasIfOlderThan = p.Has(PIfOlder);
             // Same handling for the older-than limit.
             IfOlderThan.DateTimeExpression = p.GetString(PIfOlder);
         }

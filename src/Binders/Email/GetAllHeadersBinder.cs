@@ -90,8 +90,7 @@ namespace AutoMate.Plugins.Email.Binders.Email
         }
 
         /// <summary>
-        /// Tells whether the IfNewerThan limit applies; Load sets it only from the key's presence
-        /// and never clears it.
+        /// Tells whether the IfNewerThan limit applies; Load sets it from the key's presence.
         /// </summary>
         private bool _HasIfNewerThan = false;
         public bool HasIfNewerThan
@@ -148,11 +147,9 @@ namespace AutoMate.Plugins.Email.Binders.Email
             Cc = p.GetString(PCc);
             HasAttachments = p.GetEnum(PHasAttachments, BoolFilter.None);
             HasRead = p.GetEnum(PHasRead, BoolFilter.None);
-            if (p.Has(PIfNewer))
-                HasIfNewerThan = true;
+            HasIfNewerThan = p.Has(PIfNewer);
             IfNewerThan.DateTimeExpression = p.GetString(PIfNewer);
-            if (p.Has(PIfOlder))
-                HasIfOlderThan = true;
+            HasIfOlderThan = p.Has(PIfOlder);
             IfOlderThan.DateTimeExpression = p.GetString(PIfOlder);
         }
 

@@ -181,13 +181,11 @@ namespace AutoMate.Plugins.Email.Binders.Email
             Body = p.GetString(PBody);
             HasAttachments = p.GetEnum(PHasAttachments, BoolFilter.None);
             HasRead = p.GetEnum(PHasRead, BoolFilter.None);
-            // The flag is only ever set to true here, never reset, so a binder that is loaded
-            // twice keeps a limit switched on from the earlier load.
-            if (p.Has(PIfNewer))
-                HasIfNewerThan = true;
+            // The flag follows the key's presence on every load, so a binder that is loaded
+            // twice does not keep a limit switched on from the earlier load.
+            HasIfNewerThan = p.Has(PIfNewer);
             IfNewerThan.DateTimeExpression = p.GetString(PIfNewer);
-            if (p.Has(PIfOlder))
-                HasIfOlderThan = true;
+            HasIfOlderThan = p.Has(PIfOlder);
             IfOlderThan.DateTimeExpression = p.GetString(PIfOlder);
         }
 

@@ -396,7 +396,7 @@ namespace AutoMate.Plugins.Email.Binders.Email {
             }
         }
 
-        private string _AuthType;
+        private string _AuthType = DAuthType;
 
         public string AuthType {
             get {

@@ -65,10 +65,10 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
                 p.Set(PExchangeObjectType, ExchangeObjectType);
             if(!string.IsNullOrWhiteSpace(ResultVariable))
                 p.Set(PResultVariable, ResultVariable);
-            // With no properties, previously stored objects are not cleared.
+            // Previously stored objects are cleared even when no property is left.
+            p.RemoveObjects();
             if(ObjectProperties.Count > 0)
             {
-                p.RemoveObjects();
                 p.AddObjects(ObjectProperties);
             }
         }

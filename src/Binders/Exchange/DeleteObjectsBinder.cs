@@ -98,17 +98,20 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
             }
             else
             {
-                // Old objects are only replaced when there is at least one filter. Save rewrites
-                // the operators on the live objects.
+                // The old query and objects are removed even when no filter is left. Save
+                // rewrites the operators on the live objects and puts the spaces back after.
+                p.Set(PQuery, null);
+                p.RemoveObjects();
                 if (ObjectProperties.Count > 0)
                 {
-                    p.RemoveObjects();
                     foreach (var contract in ObjectProperties)
                     {
                         contract.Operator = contract.Operator.Replace(' ', '_');
                     }
 
                     p.AddObjects(ObjectProperties);
+                    foreach (var contract in ObjectProperties)
+                        contract.Operator = contract.Operator.Replace('_', ' ');
                 }
             }
         }

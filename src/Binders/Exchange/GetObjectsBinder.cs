@@ -183,14 +183,17 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
                 if (!string.IsNullOrWhiteSpace(Query))
                     p.Set(PQuery, Query);
             }
-            else if (ObjectProperties.Count > 0)
+            else
             {
-                // Existing objects are replaced only when there are properties to write; with an
-                // empty list, previously stored objects remain in the parameter.
+                // The old query and objects are removed, so an empty list stores no filters; the
+                // operators are written with underscores and then given their spaces back.
+                p.Set(PQuery, null);
                 p.RemoveObjects();
                 foreach (Property property in ObjectProperties)
                     property.Operator = property.Operator.Replace(' ', '_');
                 p.AddObjects(ObjectProperties);
+                foreach (Property property in ObjectProperties)
+                    property.Operator = property.Operator.Replace('_', ' ');
             }
         }
     }

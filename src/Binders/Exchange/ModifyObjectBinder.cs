@@ -79,11 +79,10 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
 
             p.Set(PObjectID, ObjectID);
 
-            // With no properties, the previously stored objects are left untouched rather than
-            // cleared.
+            // Previously stored objects are cleared even when no property is left.
+            p.RemoveObjects();
             if (ObjectProperties.Count > 0)
             {
-                p.RemoveObjects();
                 p.AddObjects<Property>(ObjectProperties);
             }
         }

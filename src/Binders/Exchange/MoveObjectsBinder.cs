@@ -134,8 +134,8 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
             p.Set(PFolder, Folder);
             p.Set(PResultDataset, ResultDataset);
 
-            // In query mode the filter list is not written. In custom mode, an empty list leaves
-            // the old objects in the parameters.
+            // In query mode the filter list is not written. In custom mode, the old query and
+            // objects are removed first, so an empty list stores no filters.
             if (FilterType == FilterType.Query)
             {
                 if (!String.IsNullOrWhiteSpace(Query))
@@ -143,17 +143,20 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
             }
             else
             {
+                p.Set(PQuery, null);
+                p.RemoveObjects();
                 if (ObjectProperties.Count > 0)
                 {
-                    p.RemoveObjects();
                     foreach (var contract in ObjectProperties)
                     {
-                        // This mutates the bound Property objects in place, so after Save the
-                        // collection shows underscored operators until the next Load.
+                        // This changes the bound Property objects in place for writing; the
+                        // spaces are put back once they are written.
                         contract.Operator = contract.Operator.Replace(' ', '_');
                     }
 
                     p.AddObjects(ObjectProperties);
+                    foreach (var contract in ObjectProperties)
+                        contract.Operator = contract.Operator.Replace('_', ' ');
                 }
             }
         }
