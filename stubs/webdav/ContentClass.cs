@@ -95,8 +95,7 @@ namespace Independentsoft.Webdav.Exchange.ContentClass
             homeStreet = N(SchemaNs.K, "homeStreet"), homeCity = N(SchemaNs.K, "homeCity"), homeState = N(SchemaNs.K, "homeState"),
             homePostalCode = N(SchemaNs.K, "homePostalCode"), homeCountry = N(SchemaNs.K, "homeCountry"),
             otherStreet = N(SchemaNs.K, "otherstreet"), otherCity = N(SchemaNs.K, "othercity"), otherState = N(SchemaNs.K, "otherstate"),
-            otherPostalCode = N(SchemaNs.K, "otherpostalcode"), otherCountry = N(SchemaNs.K, "othercountry"),
-            companies = TaskProperty.Companies;
+            otherPostalCode = N(SchemaNs.K, "otherpostalcode"), otherCountry = N(SchemaNs.K, "othercountry");
         public string GivenName { get => G<string>(ContactProperty.GivenName); set => S(ContactProperty.GivenName, value); }
         public string MiddleName { get => G<string>(ContactProperty.MiddleName); set => S(ContactProperty.MiddleName, value); }
         public string Surname { get => G<string>(ContactProperty.Surname); set => S(ContactProperty.Surname, value); }
@@ -126,7 +125,6 @@ namespace Independentsoft.Webdav.Exchange.ContentClass
         public string OtherPostalCode { get => G<string>(otherPostalCode); set => S(otherPostalCode, value); }
         public string OtherCountry { get => G<string>(otherCountry); set => S(otherCountry, value); }
         public string Organization { get => G<string>(ContactProperty.Organization); set => S(ContactProperty.Organization, value); }
-        public string Companies { get => G<string>(companies); set => S(companies, value); }
         public string SecretaryName { get => G<string>(ContactProperty.SecretaryName); set => S(ContactProperty.SecretaryName, value); }
         public string Department { get => G<string>(ContactProperty.Department); set => S(ContactProperty.Department, value); }
         public string JobTitle { get => G<string>(ContactProperty.JobTitle); set => S(ContactProperty.JobTitle, value); }
