@@ -38,21 +38,20 @@ namespace AutoMate.Plugins.Email.Actions
       exceptions.Add(new VariableNotFoundException());
       exceptions.Add(new VariableUpdateException());
 
-      // The casts to IConvertible pick the ActivityException overload that takes an error code.
-      exceptions.Add(new ActivityException((IConvertible)EmailErrors.HostNotFound, R.ErrorHostNotFound));
-      exceptions.Add(new ActivityException((IConvertible)EmailErrors.FileNotExist, R.ErrorFileNotExist));
-      exceptions.Add(new ActivityException((IConvertible)EmailErrors.InvalidCertificate, R.ErrorInvalidCertificate));
-      exceptions.Add(new ActivityException((IConvertible)EmailErrors.FilesNotFound, R.ErrorFilesNotFound));
-      exceptions.Add(new ActivityException((IConvertible)EmailErrors.ConnectionRefused, R.ErrorConnectionRefused));
-      exceptions.Add(new ActivityException((IConvertible)EmailErrors.CouldNotLogOnUser, R.ErrorCouldNotLogOnUser));
-      exceptions.Add(new ActivityException((IConvertible)EmailErrors.WrongFromEmail, R.ErrorWrongFromEmail));
-      exceptions.Add(new ActivityException((IConvertible)EmailErrors.TimeOut, R.ErrorTimeOut));
-      exceptions.Add(new ActivityException((IConvertible)EmailErrors.InvalidURI, R.ErrorInvalidURI));
-      exceptions.Add(new ActivityException((IConvertible)EmailErrors.UnauthorizedAccess, R.ErrorUnauthorizedAccess));
-      exceptions.Add(new ActivityException((IConvertible)EmailErrors.AutoDiscoveryFailed, R.ErrorAutoDiscoveryFailed1));
-      exceptions.Add(new ActivityException((IConvertible)EmailErrors.DefaultMailServerNotFound, R.ErrorDefaultMailServerNotFound));
-      exceptions.Add(new ActivityException((IConvertible)EmailErrors.MessageDoesNotExist, R.ErrorMessageDoesNotExist));
-      exceptions.Add(new ActivityException((IConvertible)EmailErrors.EmailFailed, R.ErrorEmailFailed));
+      exceptions.Add(new ActivityException(EmailErrors.HostNotFound, R.ErrorHostNotFound));
+      exceptions.Add(new ActivityException(EmailErrors.FileNotExist, R.ErrorFileNotExist));
+      exceptions.Add(new ActivityException(EmailErrors.InvalidCertificate, R.ErrorInvalidCertificate));
+      exceptions.Add(new ActivityException(EmailErrors.FilesNotFound, R.ErrorFilesNotFound));
+      exceptions.Add(new ActivityException(EmailErrors.ConnectionRefused, R.ErrorConnectionRefused));
+      exceptions.Add(new ActivityException(EmailErrors.CouldNotLogOnUser, R.ErrorCouldNotLogOnUser));
+      exceptions.Add(new ActivityException(EmailErrors.WrongFromEmail, R.ErrorWrongFromEmail));
+      exceptions.Add(new ActivityException(EmailErrors.TimeOut, R.ErrorTimeOut));
+      exceptions.Add(new ActivityException(EmailErrors.InvalidURI, R.ErrorInvalidURI));
+      exceptions.Add(new ActivityException(EmailErrors.UnauthorizedAccess, R.ErrorUnauthorizedAccess));
+      exceptions.Add(new ActivityException(EmailErrors.AutoDiscoveryFailed, R.ErrorAutoDiscoveryFailed1));
+      exceptions.Add(new ActivityException(EmailErrors.DefaultMailServerNotFound, R.ErrorDefaultMailServerNotFound));
+      exceptions.Add(new ActivityException(EmailErrors.MessageDoesNotExist, R.ErrorMessageDoesNotExist));
+      exceptions.Add(new ActivityException(EmailErrors.EmailFailed, R.ErrorEmailFailed));
     }
 
     /// <summary>
