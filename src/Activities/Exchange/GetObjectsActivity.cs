@@ -33,7 +33,7 @@ namespace AutoMate.Plugins.Email.Activities.Exchange
             {
                 if (activityBinder.Reoccurrences == true)
                 {
-                    args.Builder.AppendFormat(R.GetReoccurrence, GetDataTime(activityBinder.StartDate), GetDataTime(activityBinder.EndDate));
+                    args.Builder.AppendFormat(R.GetReoccurrence, GetDateTime(activityBinder.StartDate), GetDateTime(activityBinder.EndDate));
                 }
             }
 
@@ -47,28 +47,27 @@ namespace AutoMate.Plugins.Email.Activities.Exchange
             }
         }
 
-        public string GetDataTime(string date)
+        public string GetDateTime(string date)
         {
-            var test = date;
             try 
             {
-                if (test.Length == 45)
+                if (date.Length == 45)
                 {
-                    int year = Convert.ToInt32(test.Substring(12, 4));
-                    int month = Convert.ToInt32(test.Substring(17, 2));
-                    int day = Convert.ToInt32(test.Substring(20, 2));
-                    int hour = Convert.ToInt32(test.Substring(35, 2));
-                    int mintue = Convert.ToInt32(test.Substring(38, 2));
-                    int second = Convert.ToInt32(test.Substring(41, 2));
+                    int year = Convert.ToInt32(date.Substring(12, 4));
+                    int month = Convert.ToInt32(date.Substring(17, 2));
+                    int day = Convert.ToInt32(date.Substring(20, 2));
+                    int hour = Convert.ToInt32(date.Substring(35, 2));
+                    int minute = Convert.ToInt32(date.Substring(38, 2));
+                    int second = Convert.ToInt32(date.Substring(41, 2));
 
-                    System.DateTime data = new System.DateTime(year, month, day, hour, mintue, second);
-                    return data.ToString();
+                    System.DateTime dateTime = new System.DateTime(year, month, day, hour, minute, second);
+                    return dateTime.ToString();
                 }
-                return test;
+                return date;
             }
             catch
             {
-                return test;
+                return date;
             }
         }
 
