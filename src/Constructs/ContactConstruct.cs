@@ -39,8 +39,8 @@ namespace AutoMate.Plugins.Email.Constructs
         public string Anniversary { get; set; }
 
         /// <summary>
-        /// FileAs, WebPage, Body-adjacent fields aside, note that FileAs and WebPage are not
-        /// initialised here and start as null, while all other fields start empty.
+        /// FileAs and WebPage are not initialised here and start as null, while all other fields
+        /// start empty.
         /// </summary>
         public ContactConstruct()
         {

@@ -10,7 +10,7 @@ namespace AutoMate.Plugins.Email.Constructs {
     public bool IsConnected { get; set; }
 
     /// <summary>
-    /// Empty on purpose of the shown code: the server object is not released here.
+    /// Empty on purpose: the server object is not released here.
     /// </summary>
     public void Dispose() { }
   }
