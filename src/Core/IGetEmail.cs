@@ -66,11 +66,11 @@ namespace AutoMate.Plugins.Email.Core
         List<AppointmentDataset> GetAppointments(List<Data.Property> appointmentProperties, string queryString, AttachmentOptionsConstruct attachFilter);
 
         //Tasks
-        string CreateTask(List<Data.Property> appointmentProperties);
-        void ModifyTask(string itemId, List<Data.Property> appointmentProperties);
-        List<TaskDataset> MoveTasks(List<Data.Property> appointmentProperties, string queryString, string destinationFolder);
-        List<TaskDataset> DeleteTasks(List<Data.Property> appointmentProperties, string queryString);
-        List<TaskDataset> GetTasks(List<Data.Property> appointmentProperties, string queryString, AttachmentOptionsConstruct attachFilter);
+        string CreateTask(List<Data.Property> taskProperties);
+        void ModifyTask(string itemId, List<Data.Property> taskProperties);
+        List<TaskDataset> MoveTasks(List<Data.Property> taskProperties, string queryString, string destinationFolder);
+        List<TaskDataset> DeleteTasks(List<Data.Property> taskProperties, string queryString);
+        List<TaskDataset> GetTasks(List<Data.Property> taskProperties, string queryString, AttachmentOptionsConstruct attachFilter);
 
         //Contacts
         string CreateContact(List<Data.Property> contactProperties);
@@ -80,9 +80,9 @@ namespace AutoMate.Plugins.Email.Core
         List<ContactDataset> GetContacts(List<Data.Property> contactProperties, string queryString, AttachmentOptionsConstruct attachFilter);
 
         //Email
-        List<EmailDataset> MoveEmails(List<Data.Property> contactProperties, string queryString, string destinationFolder);
-        List<EmailDataset> DeleteEmails(List<Data.Property> contactProperties, string queryString);
-        List<EmailDataset> GetEmails(List<Data.Property> contactProperties, string queryString, AttachmentOptionsConstruct attachFilter);
+        List<EmailDataset> MoveEmails(List<Data.Property> emailProperties, string queryString, string destinationFolder);
+        List<EmailDataset> DeleteEmails(List<Data.Property> emailProperties, string queryString);
+        List<EmailDataset> GetEmails(List<Data.Property> emailProperties, string queryString, AttachmentOptionsConstruct attachFilter);
 
 
         /// <summary>
