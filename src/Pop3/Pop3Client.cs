@@ -29,9 +29,7 @@ namespace AutoMate.Plugins.Email.Pop3
         
         public void Connect() 
         {
-			var disconnectPop3 = false;
 			try {
-                disconnectPop3 = true;
 			    Pop3Security pop3Security = serverConstruct.Security.StringToEnum<Pop3Security>(Pop3Security.None);
                 TlsParameters tlsParams = new TlsParameters()
                 {
@@ -72,12 +70,12 @@ namespace AutoMate.Plugins.Email.Pop3
                 }
             } catch (Exception ex) {
 				// A failed login disconnects and is rethrown, as other errors are.
-				var Pop3Exception = ex as Rebex.Net.Pop3Exception;
-                if (Pop3Exception != null && Pop3Exception.Status == Pop3ExceptionStatus.ServerLoginFailed) {
+				var pop3Exception = ex as Rebex.Net.Pop3Exception;
+                if (pop3Exception != null && pop3Exception.Status == Pop3ExceptionStatus.ServerLoginFailed) {
                     pop3.Disconnect();
                     throw ex;
                 } else {
-                    if (disconnectPop3) pop3.Disconnect();
+                    pop3.Disconnect();
                     throw ex;
                 }   
 			}
@@ -96,7 +94,7 @@ namespace AutoMate.Plugins.Email.Pop3
                 int seqNum = allEmails[i].SequenceNumber;
                 MailMessage msg = pop3.GetMailMessage(seqNum);
                 
-                bool matched = !msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg);
+                bool matched = !msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCriteria(msgFilter, msg);
                 if (matched) {
                     messageDatasets.Add(Utilities.GetMessageDatasetConstruct(msg));
                 }                
@@ -118,7 +116,7 @@ namespace AutoMate.Plugins.Email.Pop3
                 var email = allEmails[i];    
                 MailMessage msg = pop3.GetMailMessage(email.SequenceNumber);                             
                 
-                bool matched = !msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg);
+                bool matched = !msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCriteria(msgFilter, msg);
                 if (matched) {
                     messageDatasets.Add(Utilities.GetMessageDatasetConstruct(msg, attachFilter));
                 }
@@ -138,7 +136,7 @@ namespace AutoMate.Plugins.Email.Pop3
                 var email = allEmails[i];    
                 MailMessage msg = pop3.GetMailMessage(email.SequenceNumber);                             
                 
-                bool matched = !msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg);
+                bool matched = !msgFilter.UseFilter || Utilities.IsMailMessageMatchAllCriteria(msgFilter, msg);
                 if (matched) {
                     messageDatasets.Add(Utilities.GetArchiveMessageDatasetConstruct(msg, destination, mode));
                 }
@@ -157,10 +155,10 @@ namespace AutoMate.Plugins.Email.Pop3
             {
                 // The envelope is needed to read message IDs; if none match, the given sequence
                 // number is used.
-                Pop3MessageCollection singleMessage = pop3.GetMessageList(Pop3ListFields.Envelope | Pop3ListFields.Size);
-                for (int i = singleMessage.Count - 1; i >= 0; i--)
+                Pop3MessageCollection messages = pop3.GetMessageList(Pop3ListFields.Envelope | Pop3ListFields.Size);
+                for (int i = messages.Count - 1; i >= 0; i--)
                 {                
-                    var email = singleMessage[i];
+                    var email = messages[i];
                     if (email.MessageId != null && email.MessageId.ToString().Equals(messageID, StringComparison.OrdinalIgnoreCase)) {
                         sequenceNumber = email.SequenceNumber;
                         break;
@@ -187,7 +185,7 @@ namespace AutoMate.Plugins.Email.Pop3
                 var email = messages[i];
                 if (msgFilter.UseFilter) {
                     MailMessage msg = pop3.GetMailMessage(email.SequenceNumber);
-                    bool messageMatched = Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg);
+                    bool messageMatched = Utilities.IsMailMessageMatchAllCriteria(msgFilter, msg);
                     if (messageMatched) {
                         pop3.Delete(email.SequenceNumber);
                     }                    
@@ -200,10 +198,10 @@ namespace AutoMate.Plugins.Email.Pop3
         public void DeleteSingleMessages(int sequenceNumber, String messageID)
         {
             if (!String.IsNullOrEmpty(messageID)) {
-                Pop3MessageCollection singleMessage = pop3.GetMessageList(Pop3ListFields.Envelope | Pop3ListFields.Size);
-                for (int i = singleMessage.Count - 1; i >= 0; i--)
+                Pop3MessageCollection messages = pop3.GetMessageList(Pop3ListFields.Envelope | Pop3ListFields.Size);
+                for (int i = messages.Count - 1; i >= 0; i--)
                 {
-                    var email = singleMessage[i];
+                    var email = messages[i];
                     if (email.MessageId != null && email.MessageId.ToString().Equals(messageID, StringComparison.OrdinalIgnoreCase)) {
                         sequenceNumber = email.SequenceNumber;
                         break;

@@ -56,7 +56,7 @@ namespace AutoMate.Plugins.Email.Smtp
                     }
                 }
 
-                if (serverConstruct.DisableChunkingandPipelining != false)
+                if (serverConstruct.DisableChunkingandPipelining)
                 {
                     smtp.EnabledExtensions = smtp.EnabledExtensions & ~(SmtpExtensions.Pipelining | SmtpExtensions.Chunking);
                 }
@@ -115,8 +115,7 @@ namespace AutoMate.Plugins.Email.Smtp
 
             if (msgConstruct.IsBodyFile)
             {
-                string fileContents = Utilities.GetFileContents(msgConstruct.Body);
-                msgConstruct.Body = fileContents;
+                msgConstruct.Body = Utilities.GetFileContents(msgConstruct.Body);
             }
             if (msgConstruct.IsHTML)
                 message.BodyHtml = msgConstruct.Body;
@@ -135,12 +134,12 @@ namespace AutoMate.Plugins.Email.Smtp
                 }
             }
 
-            if (msgConstruct.IsReadReceiptRequested != false)
+            if (msgConstruct.IsReadReceiptRequested)
             {
                 message.Headers.Add("Disposition-Notification-To", msgConstruct.From);
             }
 
-            if (msgConstruct.IsDeliveryReceiptRequested != false)
+            if (msgConstruct.IsDeliveryReceiptRequested)
             {
                 smtp.DeliveryStatusNotificationConditions = Rebex.Net.DeliveryStatusNotificationConditions.Delay | Rebex.Net.DeliveryStatusNotificationConditions.Success | Rebex.Net.DeliveryStatusNotificationConditions.Failure;
                 smtp.DeliveryStatusNotificationOriginalMessageMethod = Rebex.Net.DeliveryStatusNotificationOriginalMessageMethod.HeadersOnly;
