@@ -624,7 +624,7 @@ namespace AutoMate.Plugins.Email
         /// A filter field that is null or empty is skipped. The first criterion that fails returns
         /// false at once; all set criteria must pass for true.
         /// </summary>
-        public static bool IsMailMessageMatchAllCrietaria(MessageFilter msgFilter, MailMessage mailMessage)
+        public static bool IsMailMessageMatchAllCriteria(MessageFilter msgFilter, MailMessage mailMessage)
         {
             bool match = true;
 

@@ -29,10 +29,8 @@ namespace AutoMate.Plugins.Email.Imap
         
         public void Connect() 
         {       
-            var disconnectImap = false;
             try 
             {
-                disconnectImap = true;
                 // An unrecognised security setting falls back to a plain connection, in which case
                 // no certificate verifier or client certificate is set up.
                 ImapSecurity imapSecurity = serverConstruct.Security.StringToEnum<ImapSecurity>(ImapSecurity.None);
@@ -78,13 +76,13 @@ namespace AutoMate.Plugins.Email.Imap
                 imap.SelectFolder(serverConstruct.CurrentFolder);
 				
             } catch (Exception ex) {
-                // A failed login is swallowed after disconnecting, so Connect returns normally;
-                // every other error disconnects and is rethrown.
-                var ImapException = ex as Rebex.Net.Pop3Exception;
-                if (ImapException != null && ImapException.Status == Pop3ExceptionStatus.ServerLoginFailed) {
+                // A failed POP3 login is swallowed after disconnecting, so Connect returns
+                // normally; every other error, a failed IMAP login too, disconnects and is rethrown.
+                var pop3Exception = ex as Rebex.Net.Pop3Exception;
+                if (pop3Exception != null && pop3Exception.Status == Pop3ExceptionStatus.ServerLoginFailed) {
                     imap.Disconnect();
                 } else {
-                    if (disconnectImap) imap.Disconnect();
+                    imap.Disconnect();
                     throw ex;
                 }   
             }
@@ -176,11 +174,11 @@ namespace AutoMate.Plugins.Email.Imap
             // given sequence number is used unchanged.
             if (!String.IsNullOrEmpty(messageID))
             {
-                ImapMessageCollection singleMessage = imap.GetMessageList(ImapListFields.Envelope | ImapListFields.Flags | ImapListFields.Size);
-                for (int i = singleMessage.Count - 1; i >= 0; i--)
+                ImapMessageCollection messages = imap.GetMessageList(ImapListFields.Envelope | ImapListFields.Flags | ImapListFields.Size);
+                for (int i = messages.Count - 1; i >= 0; i--)
                 {
                     
-                    ImapMessageInfo email = singleMessage [i];
+                    ImapMessageInfo email = messages[i];
                     // Message IDs are compared ignoring case; the first match from the end of the
                     // list wins.
                     if (email.MessageId != null && email.MessageId.ToString().Equals(messageID, StringUtilities.OrdinalIgnoreCase)) {
@@ -214,7 +212,7 @@ namespace AutoMate.Plugins.Email.Imap
                     MailMessage msg = imap.GetMailMessage(email.SequenceNumber);
                     // Uses the shared all-criteria check rather than IsMailMessageMatch, as no
                     // server search has narrowed this list.
-                    bool messageMatched = Utilities.IsMailMessageMatchAllCrietaria(msgFilter, msg);
+                    bool messageMatched = Utilities.IsMailMessageMatchAllCriteria(msgFilter, msg);
                     if (messageMatched) {
                         imap.DeleteMessage(email.SequenceNumber);
                     }                                       
@@ -228,10 +226,10 @@ namespace AutoMate.Plugins.Email.Imap
         public void DeleteSingleMessages(int sequenceNumber, String messageID)
         {
             if (!String.IsNullOrEmpty(messageID)) {
-                ImapMessageCollection singleMessage = imap.GetMessageList(ImapListFields.Envelope | ImapListFields.Flags | ImapListFields.Size);
-                for (int i = singleMessage.Count - 1; i >= 0; i--)
+                ImapMessageCollection messages = imap.GetMessageList(ImapListFields.Envelope | ImapListFields.Flags | ImapListFields.Size);
+                for (int i = messages.Count - 1; i >= 0; i--)
                 {
-                    ImapMessageInfo email = singleMessage[i];
+                    ImapMessageInfo email = messages[i];
                     if ( email.MessageId != null && email.MessageId.ToString().Equals(messageID, StringUtilities.OrdinalIgnoreCase)) {
                         sequenceNumber = email.SequenceNumber;
                         break;
@@ -257,42 +255,42 @@ namespace AutoMate.Plugins.Email.Imap
         {
             if (msgFilter.UseFilter)
             {
-                List<ImapSearchParameter> esCritera = new List<ImapSearchParameter>();
+                List<ImapSearchParameter> criteria = new List<ImapSearchParameter>();
                 if (!String.IsNullOrEmpty(msgFilter.Subject)) 
-                    esCritera.Add( ImapSearchParameter.Subject(msgFilter.Subject));
+                    criteria.Add( ImapSearchParameter.Subject(msgFilter.Subject));
                 if (!String.IsNullOrEmpty(msgFilter.From))
-                    esCritera.Add( ImapSearchParameter.From(msgFilter.From));
+                    criteria.Add( ImapSearchParameter.From(msgFilter.From));
                 if (!String.IsNullOrEmpty(msgFilter.To))
-                    esCritera.Add( ImapSearchParameter.To(msgFilter.To));
+                    criteria.Add( ImapSearchParameter.To(msgFilter.To));
                 if (!String.IsNullOrEmpty(msgFilter.CC))
-                    esCritera.Add( ImapSearchParameter.CC(msgFilter.CC));
+                    criteria.Add( ImapSearchParameter.CC(msgFilter.CC));
                 if (!String.IsNullOrEmpty(msgFilter.Body))
-                    esCritera.Add( ImapSearchParameter.Body(msgFilter.Body));
+                    criteria.Add( ImapSearchParameter.Body(msgFilter.Body));
                 
                 
                 if (msgFilter.UseNewerThanDate) {
                     // The upper bound is one day ahead so messages arriving today are still inside
                     // the range.
-                    esCritera.Add(ImapSearchParameter.Arrived(msgFilter.NewerThanDate, DateTime.Now.AddDays(1)));
+                    criteria.Add(ImapSearchParameter.Arrived(msgFilter.NewerThanDate, DateTime.Now.AddDays(1)));
                 }
                 
                 if (msgFilter.UseOlderThanDate) {
                     // Lower bound forty years back stands in for an open start; one day past the
                     // cut-off covers the whole last day, and IsMailMessageMatch trims the exact
                     // time.
-                    esCritera.Add(ImapSearchParameter.Arrived(msgFilter.OlderThanDate.AddYears(-40), msgFilter.OlderThanDate.AddDays(1)));
+                    criteria.Add(ImapSearchParameter.Arrived(msgFilter.OlderThanDate.AddYears(-40), msgFilter.OlderThanDate.AddDays(1)));
                 }
                 
                 if (!String.IsNullOrEmpty(msgFilter.HasBeenRead)) {
                     // Only "yes" or "no" add a read-state term; other values are ignored.
                     if (msgFilter.HasBeenRead.Equals("no", StringUtilities.OrdinalIgnoreCase))
-                        esCritera.Add(ImapSearchParameter.HasFlagsNoneOf(ImapMessageFlags.Seen));
+                        criteria.Add(ImapSearchParameter.HasFlagsNoneOf(ImapMessageFlags.Seen));
                     if (msgFilter.HasBeenRead.Equals("yes", StringUtilities.OrdinalIgnoreCase))
-                        esCritera.Add(ImapSearchParameter.HasFlagsAllOf(ImapMessageFlags.Seen));   
+                        criteria.Add(ImapSearchParameter.HasFlagsAllOf(ImapMessageFlags.Seen));   
                 }
                 
-                if (esCritera.Count > 0)
-                    return imap.Search(ImapListFields.Envelope, ImapSearchParameter.And(esCritera.ToArray()));
+                if (criteria.Count > 0)
+                    return imap.Search(ImapListFields.Envelope, ImapSearchParameter.And(criteria.ToArray()));
             }
             return imap.GetMessageList(ImapListFields.Envelope);
         }
