@@ -450,12 +450,12 @@ namespace AutoMate.Plugins.Email.Binders.Email
             // enum read above, overriding whatever that read produced.
             if (p.Has(PProtocolType))
             {
-                string ProtocolType = p.GetString(PProtocolType);
-                if (ProtocolType.Equals("EWS2007", StringComparison.InvariantCultureIgnoreCase))
+                string protocolType = p.GetString(PProtocolType);
+                if (protocolType.Equals("EWS2007", StringComparison.InvariantCultureIgnoreCase))
                 {
                     this.ProtocolType = GetEmailProtocol.EWS;
                 }
-                else if (ProtocolType.Equals("EWS2010", StringComparison.InvariantCultureIgnoreCase))
+                else if (protocolType.Equals("EWS2010", StringComparison.InvariantCultureIgnoreCase))
                 {
                     this.ProtocolType = GetEmailProtocol.EWS;
                 }
@@ -519,11 +519,11 @@ namespace AutoMate.Plugins.Email.Binders.Email
 
                 IgnoreCertificate = p.GetBoolean(PIgnoreServerCert);
 
-                // This reads the raw AUTHTYPE, which shadows the AuthType property within this
-                // block. The comparison is case-insensitive, so "Default" or "DEFAULT" also select
+                // This reads the raw AUTHTYPE text and leaves the AuthType property as it is. The
+                // comparison is case-insensitive, so "Default" or "DEFAULT" also select
                 // default credentials.
-                var AuthType = p.GetString(PAuthType);
-                if (AuthType.Equals("default", StringComparison.InvariantCultureIgnoreCase))
+                var authType = p.GetString(PAuthType);
+                if (authType.Equals("default", StringComparison.InvariantCultureIgnoreCase))
                 {
                     EWSUseDefault = true;
                 }
