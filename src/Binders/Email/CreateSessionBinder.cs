@@ -586,10 +586,10 @@ namespace AutoMate.Plugins.Email.Binders.Email
 
                 // Exchange needs this done so we derive the EWS UseDefaultCredentials in the binder
                 // versus the adapter
-                var tempAuthType = p.GetString(PAuthType);
+                var authType = p.GetString(PAuthType);
                 // Equals is called on the result of GetString without a default, so this relies on
                 // GetString returning a non-null value when AUTHTYPE is absent.
-                if (tempAuthType.Equals("default", StringComparison.InvariantCultureIgnoreCase))
+                if (authType.Equals("default", StringComparison.InvariantCultureIgnoreCase))
                 {
                     EWSUseDefault = true;
                 }
@@ -785,13 +785,13 @@ namespace AutoMate.Plugins.Email.Binders.Email
             if (!string.IsNullOrWhiteSpace(externalEWSUrl))
             {
                 // Breaks down a URL of the form protocol://server/path/emailaddress
-                string[] temp = externalEWSUrl.Split(new char[] { ':', '/' }, StringSplitOptions.RemoveEmptyEntries);
-                if (temp.Length == 4)
+                string[] splitEWSUrl = externalEWSUrl.Split(new char[] { ':', '/' }, StringSplitOptions.RemoveEmptyEntries);
+                if (splitEWSUrl.Length == 4)
                 {
                     // An unrecognised protocol text falls back to HTTPS.
-                    ret.Protocol = temp[0].StringToEnum<HttpProtocol>(HttpProtocol.Https);
-                    ret.Server = temp[1];
-                    ret.EmailAddress = temp[3];
+                    ret.Protocol = splitEWSUrl[0].StringToEnum<HttpProtocol>(HttpProtocol.Https);
+                    ret.Server = splitEWSUrl[1];
+                    ret.EmailAddress = splitEWSUrl[3];
                 }
             }
             return ret;
