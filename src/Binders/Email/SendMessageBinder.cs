@@ -719,18 +719,18 @@ namespace AutoMate.Plugins.Email.Binders.Email {
         /// expected four-part shape. A scheme that cannot be parsed becomes HTTPS.
         /// </summary>
         private static EWSUrlConstruct BuildEWSUrlConstruct(string externalEWSUrl) {
-            EWSUrlConstruct eWSInfo = new EWSUrlConstruct();
+            EWSUrlConstruct ewsInfo = new EWSUrlConstruct();
             if (!String.IsNullOrWhiteSpace(externalEWSUrl)) {
-                string[] tempUrl = externalEWSUrl.Split(new char[] { ':', '/' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] splitEWSUrl = externalEWSUrl.Split(new char[] { ':', '/' }, StringSplitOptions.RemoveEmptyEntries);
                 // Any other shape leaves the construct as newly created, and its fields are then
                 // copied into HttpProtocol, Server and From unchanged.
-                if (tempUrl.Length == 4) {
-                    eWSInfo.Protocol = StringUtilities.StringToEnum<HttpProtocol>(tempUrl[0], HttpProtocol.Https);
-                    eWSInfo.Server = tempUrl[1];
-                    eWSInfo.EmailAddress = tempUrl[3];
+                if (splitEWSUrl.Length == 4) {
+                    ewsInfo.Protocol = StringUtilities.StringToEnum<HttpProtocol>(splitEWSUrl[0], HttpProtocol.Https);
+                    ewsInfo.Server = splitEWSUrl[1];
+                    ewsInfo.EmailAddress = splitEWSUrl[3];
                 }
             }
-            return eWSInfo;
+            return ewsInfo;
         }
 
         public override void Load(AmlParam p, IContext context) {
@@ -812,10 +812,10 @@ namespace AutoMate.Plugins.Email.Binders.Email {
                 }
             } else if (ProtocolType == SendEmailProtocol.Webdav) {
                 if (HasMailBoxURL) {
-                    EWSUrlConstruct eWSInfo = BuildEWSUrlConstruct(p.GetString(PMailBoxURL));
-                    HttpProtocol = eWSInfo.Protocol;
-                    Server = eWSInfo.Server;
-                    From = eWSInfo.EmailAddress;
+                    EWSUrlConstruct ewsInfo = BuildEWSUrlConstruct(p.GetString(PMailBoxURL));
+                    HttpProtocol = ewsInfo.Protocol;
+                    Server = ewsInfo.Server;
+                    From = ewsInfo.EmailAddress;
                 }
                 // WebDAV authentication counts as on when either a username or an auth type was
                 // stored. Under Default authentication, Save writes only the auth type, so that
