@@ -757,7 +757,7 @@ namespace AutoMate.Plugins.Email.Binders.Email {
 
             ProtocolType = p.GetEnum<SendEmailProtocol>(PProtocolType, SendEmailProtocol.Smtp);
             Security = p.GetEnum<Security>(PSecurity, Security.None);
-            // This reads the same AUTHTYPE key that SMTP reads as text at 761. Which meaning
+            // This reads the same AUTHTYPE key that SMTP reads as text further down. Which meaning
             // applies depends on the protocol.
             WebDavAuthentication = p.GetEnum<WebDavAuthentication>(PAuthType, WebDavAuthentication.Basic);
 
@@ -766,7 +766,7 @@ namespace AutoMate.Plugins.Email.Binders.Email {
             // protocol is known.
             Port = p.GetString(PPort, DSmtpPort);
             // The scheme is HTTPS unless the HTTP flag is set. A mailbox URL can later replace it
-            // at 774.
+            // in the WebDAV branch.
             if (p.GetBoolean(PUseHttp)) HttpProtocol = HttpProtocol.Http;
             else HttpProtocol = HttpProtocol.Https;
 
@@ -794,7 +794,7 @@ namespace AutoMate.Plugins.Email.Binders.Email {
             Impersonate = p.GetBoolean(PImpersonate);
 
             if (ProtocolType == SendEmailProtocol.Smtp) {
-                // A missing auth type falls back to "Auto", the same value Save leaves out at 841.
+                // A missing auth type falls back to "Auto", the same value Save leaves out.
                 AuthType = p.GetString(PAuthType, DAuthType);
                 // The NTLM flag overrides whatever auth type was stored.
                 if (p.GetBoolean(PUseNtlm)) {
@@ -804,7 +804,7 @@ namespace AutoMate.Plugins.Email.Binders.Email {
                 // which writes the username only when SmtpUseAuth is set.
                 SmtpUseAuth = p.Has(PUsername);
                 // Certificate settings are read only when some security mode is set, which mirrors
-                // the condition Save uses at 846.
+                // the condition Save uses.
                 if (Security != Security.None) {
                     Certificate = p.GetString(PCertificate);
                     if (p.Has(PPassphrase)) Passphrase = context.Decrypt(p.GetString(PPassphrase));
@@ -1008,8 +1008,8 @@ namespace AutoMate.Plugins.Email.Binders.Email {
             if (Sensitivity != EmailSensitivity.Normal) p.Set(PSensitivity, Sensitivity);
             if (RequestDelivery) p.Set(PRequestDelivery, RequestDelivery);
             if (ReadReceipt) p.Set(PReadReceipt, ReadReceipt);
-            // Whitespace-only headers are treated as none and not written, like attachments at
-            // 907.
+            // Whitespace-only headers are treated as none and not written, like attachments
+            // above.
             if (!String.IsNullOrWhiteSpace(CustomHeaders)) {
                 p.Set(PCustomHeaders, CustomHeaders);
             }
