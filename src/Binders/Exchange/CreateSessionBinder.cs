@@ -325,11 +325,11 @@ namespace AutoMate.Plugins.Email.Binders.Exchange {
             // Older steps stored the protocol as EWS2007 or EWS2010; both map to EWS, so those
             // values are read as EWS even where the enum parse above gave its fallback.
             if (p.Has(PProtocolType)) {
-                string pType = p.GetString(PProtocolType);
-                if (pType.Equals("EWS2007", StringComparison.InvariantCultureIgnoreCase)) {
+                string protocolType = p.GetString(PProtocolType);
+                if (protocolType.Equals("EWS2007", StringComparison.InvariantCultureIgnoreCase)) {
                     this.ProtocolType = ExchangeProtocol.EWS;
                 }
-                else if (pType.Equals("EWS2010", StringComparison.InvariantCultureIgnoreCase)) {
+                else if (protocolType.Equals("EWS2010", StringComparison.InvariantCultureIgnoreCase)) {
                     this.ProtocolType = ExchangeProtocol.EWS;
                 }
             }
@@ -469,11 +469,11 @@ namespace AutoMate.Plugins.Email.Binders.Exchange {
         private static EWSUrlConstruct BuildEWSUrlConstruct(string externalEWSUrl) {
             EWSUrlConstruct result = new EWSUrlConstruct();
             if (!string.IsNullOrWhiteSpace(externalEWSUrl)) {
-                string[] str = externalEWSUrl.Split(new char[] { ':', '/' }, StringSplitOptions.RemoveEmptyEntries);
-                if (str.Length == 4) {
-                    result.Protocol = StringUtilities.StringToEnum<HttpProtocol>(str[0], HttpProtocol.Https);
-                    result.Server = str[1];
-                    result.EmailAddress = str[3];
+                string[] splitEWSUrl = externalEWSUrl.Split(new char[] { ':', '/' }, StringSplitOptions.RemoveEmptyEntries);
+                if (splitEWSUrl.Length == 4) {
+                    result.Protocol = StringUtilities.StringToEnum<HttpProtocol>(splitEWSUrl[0], HttpProtocol.Https);
+                    result.Server = splitEWSUrl[1];
+                    result.EmailAddress = splitEWSUrl[3];
                 }
             }
             return result;
