@@ -104,14 +104,14 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
                 p.RemoveObjects();
                 if (ObjectProperties.Count > 0)
                 {
-                    foreach (var contract in ObjectProperties)
+                    foreach (var objectProperty in ObjectProperties)
                     {
-                        contract.Operator = contract.Operator.Replace(' ', '_');
+                        objectProperty.Operator = objectProperty.Operator.Replace(' ', '_');
                     }
 
                     p.AddObjects(ObjectProperties);
-                    foreach (var contract in ObjectProperties)
-                        contract.Operator = contract.Operator.Replace('_', ' ');
+                    foreach (var objectProperty in ObjectProperties)
+                        objectProperty.Operator = objectProperty.Operator.Replace('_', ' ');
                 }
             }
         }

@@ -147,16 +147,16 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
                 p.RemoveObjects();
                 if (ObjectProperties.Count > 0)
                 {
-                    foreach (var contract in ObjectProperties)
+                    foreach (var objectProperty in ObjectProperties)
                     {
                         // This changes the bound Property objects in place for writing; the
                         // spaces are put back once they are written.
-                        contract.Operator = contract.Operator.Replace(' ', '_');
+                        objectProperty.Operator = objectProperty.Operator.Replace(' ', '_');
                     }
 
                     p.AddObjects(ObjectProperties);
-                    foreach (var contract in ObjectProperties)
-                        contract.Operator = contract.Operator.Replace('_', ' ');
+                    foreach (var objectProperty in ObjectProperties)
+                        objectProperty.Operator = objectProperty.Operator.Replace('_', ' ');
                 }
             }
         }
