@@ -781,7 +781,7 @@ namespace AutoMate.Plugins.Email.Binders.Email
 
         private static Constructs.EWSUrlConstruct BuildEWSUrlConstruct(string externalEWSUrl)
         {
-            var ret = new AutoMate.Plugins.Email.Constructs.EWSUrlConstruct();
+            var ret = new Constructs.EWSUrlConstruct();
             if (!string.IsNullOrWhiteSpace(externalEWSUrl))
             {
                 // Breaks down a URL of the form protocol://server/path/emailaddress

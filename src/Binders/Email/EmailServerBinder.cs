@@ -604,7 +604,7 @@ namespace AutoMate.Plugins.Email.Binders.Email
                     p.Set(PServer, Server);
 
                     // Basic is the load default for this key, so only non-Basic modes are written.
-                    if (WebDavAuthentication != AutoMate.Plugins.Email.Actions.WebDavAuthentication.Basic) p.Set(PAuthType, WebDavAuthentication);
+                    if (WebDavAuthentication != WebDavAuthentication.Basic) p.Set(PAuthType, WebDavAuthentication);
 
                     // With Default authentication no explicit credentials are stored.
                     if (WebDavAuthentication != WebDavAuthentication.Default)

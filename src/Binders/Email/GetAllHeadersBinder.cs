@@ -175,7 +175,7 @@ namespace AutoMate.Plugins.Email.Binders.Email
             if (!String.IsNullOrEmpty(Cc))
                 p.Set(PCc, Cc);
 
-            if (HasAttachments != AutoMate.Plugins.Email.Actions.BoolFilter.None)
+            if (HasAttachments != BoolFilter.None)
                 p.Set(PHasAttachments, HasAttachments);
 
             // The read-status filter is kept unless the protocol is POP3 without a session
@@ -183,7 +183,7 @@ namespace AutoMate.Plugins.Email.Binders.Email
             if (ProtocolType != GetEmailProtocol.Pop3
                 || ConnectionType == ConnectionType.Session)
             {
-                if (HasRead != AutoMate.Plugins.Email.Actions.BoolFilter.None)
+                if (HasRead != BoolFilter.None)
                     p.Set(PHasRead, HasRead);
             }
 

@@ -228,7 +228,7 @@ namespace AutoMate.Plugins.Email.Binders.Email
             if (!String.IsNullOrEmpty(Cc))
                 p.Set(PCc, Cc);
 
-            if(HasAttachments != AutoMate.Plugins.Email.Actions.BoolFilter.None)
+            if(HasAttachments != BoolFilter.None)
                 p.Set(PHasAttachments, HasAttachments);
 
             // The read-status filter is kept for every protocol except POP3, and for POP3 only on
@@ -236,7 +236,7 @@ namespace AutoMate.Plugins.Email.Binders.Email
             if (ProtocolType != GetEmailProtocol.Pop3 
                 || ConnectionType == ConnectionType.Session)
             {
-                if (HasRead != AutoMate.Plugins.Email.Actions.BoolFilter.None)
+                if (HasRead != BoolFilter.None)
                     p.Set(PHasRead, HasRead);
             }
 
