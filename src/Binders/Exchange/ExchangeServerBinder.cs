@@ -611,18 +611,16 @@ namespace AutoMate.Plugins.Email.Binders.Exchange
             if (!String.IsNullOrWhiteSpace(externalEWSUrl))
             {
                 var splitSections = externalEWSUrl.Split(new[] {':', '/'}, StringSplitOptions.RemoveEmptyEntries);
+                //[0] = protocol
+                //[1] = server
+                //[2] = path
+                //[3] = email
+                if (splitSections.Length == 4)
                 {
-                    //[0] = protocol
-                    //[1] = server
-                    //[2] = "/"
-                    //[3] = email
-                    if (splitSections.Length == 4)
-                    {
-                        // An unrecognised scheme falls back to Https.
-                        ewsUrlConstruct.Protocol = splitSections[0].StringToEnum(HttpProtocol.Https);
-                        ewsUrlConstruct.Server = splitSections[1];
-                        ewsUrlConstruct.EmailAddress = splitSections[3];
-                    }
+                    // An unrecognised scheme falls back to Https.
+                    ewsUrlConstruct.Protocol = splitSections[0].StringToEnum(HttpProtocol.Https);
+                    ewsUrlConstruct.Server = splitSections[1];
+                    ewsUrlConstruct.EmailAddress = splitSections[3];
                 }
             }
             return ewsUrlConstruct;
