@@ -719,18 +719,18 @@ namespace AutoMate.Plugins.Email.Binders.Email {
         /// expected four-part shape. A scheme that cannot be parsed becomes HTTPS.
         /// </summary>
         private static EWSUrlConstruct BuildEWSUrlConstruct(string externalEWSUrl) {
-            EWSUrlConstruct eWSInfo = new EWSUrlConstruct();
+            EWSUrlConstruct ewsInfo = new EWSUrlConstruct();
             if (!String.IsNullOrWhiteSpace(externalEWSUrl)) {
-                string[] tempUrl = externalEWSUrl.Split(new char[] { ':', '/' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] splitEWSUrl = externalEWSUrl.Split(new char[] { ':', '/' }, StringSplitOptions.RemoveEmptyEntries);
                 // Any other shape leaves the construct as newly created, and its fields are then
                 // copied into HttpProtocol, Server and From unchanged.
-                if (tempUrl.Length == 4) {
-                    eWSInfo.Protocol = StringUtilities.StringToEnum<HttpProtocol>(tempUrl[0], HttpProtocol.Https);
-                    eWSInfo.Server = tempUrl[1];
-                    eWSInfo.EmailAddress = tempUrl[3];
+                if (splitEWSUrl.Length == 4) {
+                    ewsInfo.Protocol = StringUtilities.StringToEnum<HttpProtocol>(splitEWSUrl[0], HttpProtocol.Https);
+                    ewsInfo.Server = splitEWSUrl[1];
+                    ewsInfo.EmailAddress = splitEWSUrl[3];
                 }
             }
-            return eWSInfo;
+            return ewsInfo;
         }
 
         public override void Load(AmlParam p, IContext context) {
@@ -757,7 +757,7 @@ namespace AutoMate.Plugins.Email.Binders.Email {
 
             ProtocolType = p.GetEnum<SendEmailProtocol>(PProtocolType, SendEmailProtocol.Smtp);
             Security = p.GetEnum<Security>(PSecurity, Security.None);
-            // This reads the same AUTHTYPE key that SMTP reads as text at 761. Which meaning
+            // This reads the same AUTHTYPE key that SMTP reads as text further down. Which meaning
             // applies depends on the protocol.
             WebDavAuthentication = p.GetEnum<WebDavAuthentication>(PAuthType, WebDavAuthentication.Basic);
 
@@ -766,7 +766,7 @@ namespace AutoMate.Plugins.Email.Binders.Email {
             // protocol is known.
             Port = p.GetString(PPort, DSmtpPort);
             // The scheme is HTTPS unless the HTTP flag is set. A mailbox URL can later replace it
-            // at 774.
+            // in the WebDAV branch.
             if (p.GetBoolean(PUseHttp)) HttpProtocol = HttpProtocol.Http;
             else HttpProtocol = HttpProtocol.Https;
 
@@ -794,7 +794,7 @@ namespace AutoMate.Plugins.Email.Binders.Email {
             Impersonate = p.GetBoolean(PImpersonate);
 
             if (ProtocolType == SendEmailProtocol.Smtp) {
-                // A missing auth type falls back to "Auto", the same value Save leaves out at 841.
+                // A missing auth type falls back to "Auto", the same value Save leaves out.
                 AuthType = p.GetString(PAuthType, DAuthType);
                 // The NTLM flag overrides whatever auth type was stored.
                 if (p.GetBoolean(PUseNtlm)) {
@@ -804,7 +804,7 @@ namespace AutoMate.Plugins.Email.Binders.Email {
                 // which writes the username only when SmtpUseAuth is set.
                 SmtpUseAuth = p.Has(PUsername);
                 // Certificate settings are read only when some security mode is set, which mirrors
-                // the condition Save uses at 846.
+                // the condition Save uses.
                 if (Security != Security.None) {
                     Certificate = p.GetString(PCertificate);
                     if (p.Has(PPassphrase)) Passphrase = context.Decrypt(p.GetString(PPassphrase));
@@ -812,10 +812,10 @@ namespace AutoMate.Plugins.Email.Binders.Email {
                 }
             } else if (ProtocolType == SendEmailProtocol.Webdav) {
                 if (HasMailBoxURL) {
-                    EWSUrlConstruct eWSInfo = BuildEWSUrlConstruct(p.GetString(PMailBoxURL));
-                    HttpProtocol = eWSInfo.Protocol;
-                    Server = eWSInfo.Server;
-                    From = eWSInfo.EmailAddress;
+                    EWSUrlConstruct ewsInfo = BuildEWSUrlConstruct(p.GetString(PMailBoxURL));
+                    HttpProtocol = ewsInfo.Protocol;
+                    Server = ewsInfo.Server;
+                    From = ewsInfo.EmailAddress;
                 }
                 // WebDAV authentication counts as on when either a username or an auth type was
                 // stored. Under Default authentication, Save writes only the auth type, so that
@@ -1008,8 +1008,8 @@ namespace AutoMate.Plugins.Email.Binders.Email {
             if (Sensitivity != EmailSensitivity.Normal) p.Set(PSensitivity, Sensitivity);
             if (RequestDelivery) p.Set(PRequestDelivery, RequestDelivery);
             if (ReadReceipt) p.Set(PReadReceipt, ReadReceipt);
-            // Whitespace-only headers are treated as none and not written, like attachments at
-            // 907.
+            // Whitespace-only headers are treated as none and not written, like attachments
+            // above.
             if (!String.IsNullOrWhiteSpace(CustomHeaders)) {
                 p.Set(PCustomHeaders, CustomHeaders);
             }
