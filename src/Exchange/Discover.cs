@@ -22,10 +22,10 @@ namespace AutoMate.Plugins.Email.Exchange
 			System.Net.ServicePointManager.ServerCertificateValidationCallback = CertificateValidationCallBack;
 			// Tries each ExchangeVersion in enum order until one produces both a URL and a
 			// version.
-			string[] array = System.Enum.GetNames(typeof(ExchangeVersion));
-			for (int i = 0; i < array.Length; i++)
+			string[] versionNames = System.Enum.GetNames(typeof(ExchangeVersion));
+			for (int i = 0; i < versionNames.Length; i++)
 			{
-				string versionStr = array[i];
+				string versionStr = versionNames[i];
 				try
 				{
 					ExchangeVersion exchangeVersion = (ExchangeVersion)System.Enum.Parse(typeof(ExchangeVersion), versionStr);
@@ -83,13 +83,13 @@ namespace AutoMate.Plugins.Email.Exchange
 						try
 						{
 							string emailSettingFilePath = InfoManager.GetEmailSettingFilePath();
-							string text = string.Empty;
+							string settings = string.Empty;
 							if (File.Exists(emailSettingFilePath))
 							{
 								try
 								{
 									streamReader = new StreamReader(new FileStream(emailSettingFilePath, FileMode.Open, FileAccess.Read));
-									text = streamReader.ReadToEnd();
+									settings = streamReader.ReadToEnd();
 								}
 								finally
 								{
@@ -103,35 +103,35 @@ namespace AutoMate.Plugins.Email.Exchange
 							{
 								Directory.CreateDirectory(Path.GetDirectoryName(emailSettingFilePath));
 							}
-							string text2 = string.Format("{0}|{1}|{2}", serverConstruct.EmailAddress, serverConstruct.ExternalEWSUrl, serverConstruct.Version);
+							string settingLine = string.Format("{0}|{1}|{2}", serverConstruct.EmailAddress, serverConstruct.ExternalEWSUrl, serverConstruct.Version);
 							// The substring check can match an address found anywhere in the file;
 							// the rewrite branch then appends the line if no line starts with
 							// "address|".
-							if (!text.Contains(serverConstruct.EmailAddress))
+							if (!settings.Contains(serverConstruct.EmailAddress))
 							{
 								streamWriter = new StreamWriter(new FileStream(emailSettingFilePath, FileMode.Append, FileAccess.Write));
-								streamWriter.WriteLine(text2);
+								streamWriter.WriteLine(settingLine);
 							}
 							else
 							{
 								// The file is rewritten in full: lines are replaced by prefix
 								// match, and blank lines are dropped by the split.
 								streamWriter = new StreamWriter(new FileStream(emailSettingFilePath, FileMode.Create, FileAccess.Write));
-								string[] array2 = text.Split(System.Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+								string[] lines = settings.Split(System.Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 								bool replaced = false;
-								for (int j = 0; j < array2.Length; j++)
+								for (int j = 0; j < lines.Length; j++)
 								{
-									string text3 = array2[j];
-									if (text3.StartsWith(serverConstruct.EmailAddress + "|"))
+									string line = lines[j];
+									if (line.StartsWith(serverConstruct.EmailAddress + "|"))
 									{
-										streamWriter.WriteLine(text2);
+										streamWriter.WriteLine(settingLine);
 										replaced = true;
 									}
 									else
-										streamWriter.WriteLine(text3);
+										streamWriter.WriteLine(line);
 								}
 								if (!replaced)
-									streamWriter.WriteLine(text2);
+									streamWriter.WriteLine(settingLine);
 							}
 						}
 						finally
@@ -144,12 +144,12 @@ namespace AutoMate.Plugins.Email.Exchange
 				}
 				catch (Exception ex)
 				{
-					string text4 = string.Empty;
+					string message = string.Empty;
 					if (!string.IsNullOrEmpty(ex.Message))
-						text4 = ex.Message.ToLower();
+						message = ex.Message.ToLower();
 					// If autodiscover cannot be located at all, no other version will succeed
 					// either, so the loop stops; other errors move on to the next version.
-					if (text4.Contains("the autodiscover service couldn't be located"))
+					if (message.Contains("the autodiscover service couldn't be located"))
 					{
 						break;
 					}
