@@ -12,7 +12,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// One client is built per factory and returned on every call, so all MSAL requests through
         /// this factory share its handler, proxy and connection pool.
         /// </summary>
-        private readonly HttpClient s_httpClient;
+        private readonly HttpClient _httpClient;
 
         public CustomMsalHttpClientFactory(ProxyConstruct proxy)
         {
@@ -38,18 +38,18 @@ namespace AutoMate.Plugins.Email.Exchange
                     UseProxy = true
                 };
 
-                s_httpClient = new HttpClient(handler);
+                _httpClient = new HttpClient(handler);
             }
             else
             {
                 // No proxy: default configuration
-                s_httpClient = new HttpClient();
+                _httpClient = new HttpClient();
             }
         }
 
         public HttpClient GetHttpClient()
         {
-            return s_httpClient;
+            return _httpClient;
         }
     }
 }
