@@ -24,7 +24,7 @@ namespace AutoMate.Plugins.Email.Exchange
         {
             // Extended MAPI property requested in binary form. It is added only to the second
             // property set so that a failing request can be retried without it.
-            ExtendedPropertyDefinition pr_ATTACH_CONTENT_ID = new ExtendedPropertyDefinition(4115, MapiPropertyType.Binary);
+            ExtendedPropertyDefinition htmlContent = new ExtendedPropertyDefinition(4115, MapiPropertyType.Binary);
             List<PropertyDefinitionBase> props = new List<PropertyDefinitionBase>();
             props.Add(ItemSchema.InternetMessageHeaders);
             props.Add(EmailMessageSchema.From);
@@ -40,13 +40,13 @@ namespace AutoMate.Plugins.Email.Exchange
             props.Add(EmailMessageSchema.IsRead);
             // Two property sets built from the same list. The first is taken before the extended
             // property is appended, so it holds everything except that property.
-            var propertySetWithOutAttachmentProperty = new PropertySet(props.ToArray());
+            var propertySetWithoutHtmlContent = new PropertySet(props.ToArray());
             // Ask for a plain-text body in place of HTML, so the dataset receives readable text.
-            propertySetWithOutAttachmentProperty.RequestedBodyType = BodyType.Text;
+            propertySetWithoutHtmlContent.RequestedBodyType = BodyType.Text;
 
-            props.Add(pr_ATTACH_CONTENT_ID);
-            var propertySetWithAttachmentProperty = new PropertySet(props.ToArray());
-            propertySetWithAttachmentProperty.RequestedBodyType = BodyType.Text;
+            props.Add(htmlContent);
+            var propertySetWithHtmlContent = new PropertySet(props.ToArray());
+            propertySetWithHtmlContent.RequestedBodyType = BodyType.Text;
 
             MessageDataset msgData = null;
             FolderId folid = GetFolderIdFromPath(Server.CurrentFolder);
@@ -72,11 +72,11 @@ namespace AutoMate.Plugins.Email.Exchange
                         // Try the richer property set first. If the bind fails, for example
                         // because the extended property can't be returned for this item, bind
                         // again without it so the message is still read.
-                        emailMessageResult = EmailMessage.Bind(Service, item.Id, propertySetWithAttachmentProperty);
+                        emailMessageResult = EmailMessage.Bind(Service, item.Id, propertySetWithHtmlContent);
                     }
                     catch
                     {
-                        emailMessageResult = EmailMessage.Bind(Service, item.Id, propertySetWithOutAttachmentProperty);
+                        emailMessageResult = EmailMessage.Bind(Service, item.Id, propertySetWithoutHtmlContent);
                     }
 
                     // When more than one item matches, each one overwrites msgData, so the last

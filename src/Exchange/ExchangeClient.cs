@@ -334,7 +334,7 @@ namespace AutoMate.Plugins.Email.Exchange
 		/// </summary>
 		public List<MessageDataset> GetAllMessages(MessageFilter msgFilter, bool removeMail, AttachmentOptionsConstruct attachFilter)
 		{
-			ExtendedPropertyDefinition def = new ExtendedPropertyDefinition(0x1013, MapiPropertyType.Binary);
+			ExtendedPropertyDefinition htmlContent = new ExtendedPropertyDefinition(0x1013, MapiPropertyType.Binary);
 			List<PropertyDefinitionBase> propertyDefinitionBase = new List<PropertyDefinitionBase>();
 			propertyDefinitionBase.Add(ItemSchema.InternetMessageHeaders);
 			propertyDefinitionBase.Add(EmailMessageSchema.From);
@@ -352,8 +352,8 @@ namespace AutoMate.Plugins.Email.Exchange
 			// therefore the fallback that omits that property.
 			PropertySet propertySet = new PropertySet(propertyDefinitionBase.ToArray()) { RequestedBodyType = BodyType.Text };
 
-			propertyDefinitionBase.Add(def);
-			PropertySet propertySet2 = new PropertySet(propertyDefinitionBase.ToArray()) { RequestedBodyType = BodyType.Text };
+			propertyDefinitionBase.Add(htmlContent);
+			PropertySet propertySetWithHtmlContent = new PropertySet(propertyDefinitionBase.ToArray()) { RequestedBodyType = BodyType.Text };
 			FolderId fid = GetFolderIdFromPath(Server.CurrentFolder);
 			var messages = new List<MessageDataset>();
 			int offset = 0;
@@ -388,7 +388,7 @@ namespace AutoMate.Plugins.Email.Exchange
 						// Binding first asks for the extended property as well. If that bind
 						// throws for any reason, the item is bound again without it, so one item
 						// never stops the whole read.
-						message = EmailMessage.Bind(Service, item.Id, propertySet2);
+						message = EmailMessage.Bind(Service, item.Id, propertySetWithHtmlContent);
 					}
 					catch
 					{
