@@ -412,11 +412,11 @@ namespace AutoMate.Plugins.Email.Exchange
         /// <summary>
         /// Moves the specified task to another folder
         /// </summary>
-        /// <param name="appointmentProperties">Task filters</param>
+        /// <param name="taskProperties">Task filters</param>
         /// <param name="queryString">Equal to query string</param>
         /// <param name="destinationFolder">Destination folder to move to</param>
         /// <returns>List of TaskDataset</returns>
-        public List<TaskDataset> MoveTasks(List<AutoMate.Plugins.Email.Data.Property> appointmentProperties, string queryString, string destinationFolder)
+        public List<TaskDataset> MoveTasks(List<AutoMate.Plugins.Email.Data.Property> taskProperties, string queryString, string destinationFolder)
         {
             var propSet = new PropertySet(BasePropertySet.FirstClassProperties);
             propSet.RequestedBodyType = BodyType.Text;
@@ -425,32 +425,31 @@ namespace AutoMate.Plugins.Email.Exchange
 
             // The destination is resolved first, so a bad path fails before any task is moved.
             FolderId destFolderId = GetFolderIdFromPath(destinationFolder);
-            // Despite the parameter name, the list is used here as task filters through
-            // GetTaskSearchFilter.
-            SearchFilter taskFilter = GetTaskSearchFilter(appointmentProperties);
+            // The list is used here as task filters through GetTaskSearchFilter.
+            SearchFilter taskFilter = GetTaskSearchFilter(taskProperties);
             FolderId folId = GetFolderIdFromPath(Server.CurrentFolder);
             // Moved items leave the view, so every request starts at offset 0, unless they are
             // moved into the searched folder itself.
             int offset = 0;
-            bool moreAppointments = true;
+            bool moreTasks = true;
 
-            while (moreAppointments)
+            while (moreTasks)
             {
                 var view = new ItemView(pageSize, offset) { PropertySet = new PropertySet(BasePropertySet.IdOnly, new PropertyDefinitionBase[] { ItemSchema.DateTimeCreated }), OrderBy = { { ItemSchema.DateTimeCreated, SortDirection.Descending } } };
                 FindItemsResults<Item> findResults = GetFindItemsResults(queryString, taskFilter, view, folId);
 
                 foreach (var result in findResults.Items)
                 {
-                    Task appointment = Task.Bind(Service, result.Id, propSet);
+                    Task task = Task.Bind(Service, result.Id, propSet);
                     // The task dataset is taken before the move and uses no attachment filter.
-                    tasks.Add(GetTaskDataset(appointment, null));
-                    appointment.Move(destFolderId);
+                    tasks.Add(GetTaskDataset(task, null));
+                    task.Move(destFolderId);
                 }
 
                 if (!findResults.MoreAvailable)
-                    moreAppointments = false;
+                    moreTasks = false;
 
-                if (moreAppointments && destFolderId.Equals(folId))
+                if (moreTasks && destFolderId.Equals(folId))
                     offset += pageSize;
             }
 

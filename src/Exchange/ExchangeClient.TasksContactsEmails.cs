@@ -22,7 +22,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// returns their data as read just before each delete. Deleted items go to Deleted Items,
         /// so they can still be recovered.
         /// </summary>
-        public List<TaskDataset> DeleteTasks(List<Property> appointmentProperties, string queryString)
+        public List<TaskDataset> DeleteTasks(List<Property> taskProperties, string queryString)
         {
             // Full first-class properties with a plain-text body are loaded per item by Bind. The
             // search itself only asks for ids, which keeps each page request small.
@@ -31,7 +31,7 @@ namespace AutoMate.Plugins.Email.Exchange
             List<TaskDataset> datasetCollection = new List<TaskDataset>();
 
             //build search query
-            Exchange::SearchFilter searchFilter = GetTaskSearchFilter(appointmentProperties);
+            Exchange::SearchFilter searchFilter = GetTaskSearchFilter(taskProperties);
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 
@@ -77,14 +77,14 @@ namespace AutoMate.Plugins.Email.Exchange
         /// Returns the data of all tasks in the current folder that match the filter and the query,
         /// loading every page. Items are read only and stay in place.
         /// </summary>
-        public List<TaskDataset> GetTasks(List<Property> appointmentProperties, string queryString, AttachmentOptionsConstruct attachFilter)
+        public List<TaskDataset> GetTasks(List<Property> taskProperties, string queryString, AttachmentOptionsConstruct attachFilter)
         {
             Exchange::PropertySet propertySet = new Exchange::PropertySet(Exchange::BasePropertySet.FirstClassProperties);
             propertySet.RequestedBodyType = Exchange::BodyType.Text;
             List<TaskDataset> datasetCollection = new List<TaskDataset>();
 
             //build search query
-            Exchange::SearchFilter searchFilter = GetTaskSearchFilter(appointmentProperties);
+            Exchange::SearchFilter searchFilter = GetTaskSearchFilter(taskProperties);
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 
@@ -124,10 +124,10 @@ namespace AutoMate.Plugins.Email.Exchange
         /// Fills a task construct from the property list and hands it to the construct-based
         /// overload, which returns that overload's result.
         /// </summary>
-        public string CreateTask(List<Property> appointmentProperties)
+        public string CreateTask(List<Property> taskProperties)
         {
             TaskConstruct taskContructObject = new TaskConstruct();
-            GetExchangeConstruct(appointmentProperties, taskContructObject);
+            GetExchangeConstruct(taskProperties, taskContructObject);
 
             return CreateTask(taskContructObject);
         }
@@ -136,10 +136,10 @@ namespace AutoMate.Plugins.Email.Exchange
         /// Same property-to-construct mapping as for creation, applied to the item with the given
         /// id.
         /// </summary>
-        public void ModifyTask(string itemId, List<Property> appointmentProperties)
+        public void ModifyTask(string itemId, List<Property> taskProperties)
         {
             TaskConstruct taskContructObject = new TaskConstruct();
-            GetExchangeConstruct(appointmentProperties, taskContructObject);
+            GetExchangeConstruct(taskProperties, taskContructObject);
 
             ModifyTask(itemId, taskContructObject);
         }
@@ -316,9 +316,9 @@ namespace AutoMate.Plugins.Email.Exchange
         #region [ Emails Methods ]
         /// <summary>
         /// Moves every matching email in the current folder to the destination path and returns
-        /// their data. The property list feeds the email search filter, despite its name.
+        /// their data. The property list feeds the email search filter.
         /// </summary>
-        public List<EmailDataset> MoveEmails(List<Property> contactProperties, string queryString, string destinationFolder)
+        public List<EmailDataset> MoveEmails(List<Property> emailProperties, string queryString, string destinationFolder)
         {
             Exchange::PropertySet propertySet = new Exchange::PropertySet(Exchange::BasePropertySet.FirstClassProperties);
             propertySet.RequestedBodyType = Exchange::BodyType.Text;
@@ -329,7 +329,7 @@ namespace AutoMate.Plugins.Email.Exchange
             Exchange::FolderId destinationFolderId = GetFolderIdFromPath(destinationFolder);
 
             //build search query
-            Exchange::SearchFilter searchFilter = GetEmailSearchFilter(contactProperties);
+            Exchange::SearchFilter searchFilter = GetEmailSearchFilter(emailProperties);
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 
@@ -371,14 +371,14 @@ namespace AutoMate.Plugins.Email.Exchange
         /// Deletes every matching email in the current folder to Deleted Items and returns their
         /// data as read before each delete.
         /// </summary>
-        public List<EmailDataset> DeleteEmails(List<Property> contactProperties, string queryString)
+        public List<EmailDataset> DeleteEmails(List<Property> emailProperties, string queryString)
         {
             Exchange::PropertySet propertySet = new Exchange::PropertySet(Exchange::BasePropertySet.FirstClassProperties);
             propertySet.RequestedBodyType = Exchange::BodyType.Text;
             List<EmailDataset> datasetCollection = new List<EmailDataset>();
 
             //build search query
-            Exchange::SearchFilter searchFilter = GetEmailSearchFilter(contactProperties);
+            Exchange::SearchFilter searchFilter = GetEmailSearchFilter(emailProperties);
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 
@@ -415,14 +415,14 @@ namespace AutoMate.Plugins.Email.Exchange
         /// Returns the data of all matching emails in the current folder, with the given attachment
         /// options. Nothing is moved or deleted.
         /// </summary>
-        public List<EmailDataset> GetEmails(List<Property> contactProperties, string queryString, AttachmentOptionsConstruct attachFilter)
+        public List<EmailDataset> GetEmails(List<Property> emailProperties, string queryString, AttachmentOptionsConstruct attachFilter)
         {
             Exchange::PropertySet propertySet = new Exchange::PropertySet(Exchange::BasePropertySet.FirstClassProperties);
             propertySet.RequestedBodyType = Exchange::BodyType.Text;
             List<EmailDataset> datasetCollection = new List<EmailDataset>();
 
             //build search query
-            Exchange::SearchFilter searchFilter = GetEmailSearchFilter(contactProperties);
+            Exchange::SearchFilter searchFilter = GetEmailSearchFilter(emailProperties);
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 

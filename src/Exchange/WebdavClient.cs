@@ -558,20 +558,20 @@ namespace AutoMate.Plugins.Email.Exchange
         /// CreateTask parses StartDate and DueDate without a guard, so both must be present and
         /// parseable.
         /// </summary>
-        public string CreateTask(List<Property> appointmentProperties)
+        public string CreateTask(List<Property> taskProperties)
         {
             TaskConstruct task = new TaskConstruct();
 
-            GetExchangeConstruct(appointmentProperties, task);
+            GetExchangeConstruct(taskProperties, task);
 
             return this.CreateTask(task);
         }
 
-        public void ModifyTask(string itemId, List<Property> appointmentProperties)
+        public void ModifyTask(string itemId, List<Property> taskProperties)
         {
             TaskConstruct task = new TaskConstruct();
 
-            GetExchangeConstruct(appointmentProperties, task);
+            GetExchangeConstruct(taskProperties, task);
 
             this.ModifyTask(itemId, task);
         }
@@ -579,11 +579,11 @@ namespace AutoMate.Plugins.Email.Exchange
         /// <summary>
         /// The dataset is built before the move, so each returned Id is the old address.
         /// </summary>
-        public List<TaskDataset> MoveTasks(List<Property> appointmentProperties, string queryString, string destinationFolder)
+        public List<TaskDataset> MoveTasks(List<Property> taskProperties, string queryString, string destinationFolder)
         {
             List<TaskDataset> list = new List<TaskDataset>();
 
-            SearchResult results = this.GetTasksSearchResults(appointmentProperties, queryString);
+            SearchResult results = this.GetTasksSearchResults(taskProperties, queryString);
 
             foreach (SearchResultRecord record in results.Record)
             {
@@ -594,12 +594,12 @@ namespace AutoMate.Plugins.Email.Exchange
             return list;
         }
 
-        public List<TaskDataset> DeleteTasks(List<Property> appointmentProperties, string queryString)
+        public List<TaskDataset> DeleteTasks(List<Property> taskProperties, string queryString)
         {
 
             List<TaskDataset> list = new List<TaskDataset>();
 
-            SearchResult results = this.GetTasksSearchResults(appointmentProperties, queryString);
+            SearchResult results = this.GetTasksSearchResults(taskProperties, queryString);
 
             foreach (SearchResultRecord record in results.Record)
             {
@@ -610,12 +610,12 @@ namespace AutoMate.Plugins.Email.Exchange
             return list;
         }
 
-        public List<TaskDataset> GetTasks(List<Property> appointmentProperties, string queryString, AttachmentOptionsConstruct attachFilter)
+        public List<TaskDataset> GetTasks(List<Property> taskProperties, string queryString, AttachmentOptionsConstruct attachFilter)
         {
 
             List<TaskDataset> list = new List<TaskDataset>();
 
-            SearchResult results = this.GetTasksSearchResults(appointmentProperties, queryString);
+            SearchResult results = this.GetTasksSearchResults(taskProperties, queryString);
 
             foreach (SearchResultRecord record in results.Record)
             {
@@ -696,14 +696,13 @@ namespace AutoMate.Plugins.Email.Exchange
         }
 
         /// <summary>
-        /// Moves matching messages. The list argument holds email search properties despite its
-        /// name.
+        /// Moves matching messages. The list argument holds email search properties.
         /// </summary>
-        public List<EmailDataset> MoveEmails(List<Property> contactProperties, string queryString, string destinationFolder)
+        public List<EmailDataset> MoveEmails(List<Property> emailProperties, string queryString, string destinationFolder)
         {
             List<EmailDataset> list = new List<EmailDataset>();
 
-            SearchResult results = this.GetEmailsSearchResults(contactProperties, queryString);
+            SearchResult results = this.GetEmailsSearchResults(emailProperties, queryString);
 
             foreach (SearchResultRecord record in results.Record)
             {
@@ -714,12 +713,12 @@ namespace AutoMate.Plugins.Email.Exchange
             return list;
         }
 
-        public List<EmailDataset> DeleteEmails(List<Property> contactProperties, string queryString)
+        public List<EmailDataset> DeleteEmails(List<Property> emailProperties, string queryString)
         {
 
             List<EmailDataset> list = new List<EmailDataset>();
 
-            SearchResult results = this.GetEmailsSearchResults(contactProperties, queryString);
+            SearchResult results = this.GetEmailsSearchResults(emailProperties, queryString);
 
             foreach (SearchResultRecord record in results.Record)
             {
@@ -730,12 +729,12 @@ namespace AutoMate.Plugins.Email.Exchange
             return list;
         }
 
-        public List<EmailDataset> GetEmails(List<Property> contactProperties, string queryString, AttachmentOptionsConstruct attachFilter)
+        public List<EmailDataset> GetEmails(List<Property> emailProperties, string queryString, AttachmentOptionsConstruct attachFilter)
         {
 
             List<EmailDataset> list = new List<EmailDataset>();
 
-            SearchResult results = this.GetEmailsSearchResults(contactProperties, queryString);
+            SearchResult results = this.GetEmailsSearchResults(emailProperties, queryString);
 
             foreach (SearchResultRecord record in results.Record)
             {
@@ -1844,7 +1843,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// Otherwise it starts with the task content-class test and adds one AND term per known
         /// name.
         /// </summary>
-        static Where GetTaskWhereClause(List<Property> appointmentProperties, string queryString)
+        static Where GetTaskWhereClause(List<Property> taskProperties, string queryString)
         {
             Where where = new Where();
 
@@ -1854,7 +1853,7 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 where.Add(condition1);
 
-                foreach (AutoMate.Plugins.Email.Data.Property p in appointmentProperties)
+                foreach (AutoMate.Plugins.Email.Data.Property p in taskProperties)
                 {
                     if (p.Name.Equals("StartDate", StringUtilities.OrdinalIgnoreCase))
                     {
@@ -1963,7 +1962,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// A non-empty queryString replaces the clause. Otherwise it starts with the Person
         /// content-class test. Each recognised contact field adds an AND term.
         /// </summary>
-        static Where GetContactWhereClause(List<Property> appointmentProperties, string queryString)
+        static Where GetContactWhereClause(List<Property> contactProperties, string queryString)
         {
             Where where = new Where();
 
@@ -1973,7 +1972,7 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 where.Add(condition1);
 
-                foreach (AutoMate.Plugins.Email.Data.Property p in appointmentProperties)
+                foreach (AutoMate.Plugins.Email.Data.Property p in contactProperties)
                 {
                     if (p.Name.Equals("First", StringUtilities.OrdinalIgnoreCase))
                     {
@@ -2083,7 +2082,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// A non-empty queryString replaces the clause. Otherwise it starts with the Message
         /// content-class test. Each recognised field adds an AND term.
         /// </summary>
-        static Where GetEmailWhereClause(List<Property> appointmentProperties, string queryString)
+        static Where GetEmailWhereClause(List<Property> emailProperties, string queryString)
         {
             Where where = new Where();
 
@@ -2093,7 +2092,7 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 where.Add(condition1);
 
-                foreach (AutoMate.Plugins.Email.Data.Property p in appointmentProperties)
+                foreach (AutoMate.Plugins.Email.Data.Property p in emailProperties)
                 {
                     if (p.Name.Equals("From", StringUtilities.OrdinalIgnoreCase))
                     {
@@ -2203,7 +2202,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// The order is the contract for GetTaskDataset: 1 StartDate through 19 ReminderTime. Index
         /// 0 must stay ContentClass.
         /// </summary>
-        private SearchResult GetTasksSearchResults(List<Property> appointmentProperties, string queryString)
+        private SearchResult GetTasksSearchResults(List<Property> taskProperties, string queryString)
         {
             List<PropertyName> propertyNames = new List<PropertyName>();
             propertyNames.Add(ItemProperty.ContentClass);
@@ -2227,7 +2226,7 @@ namespace AutoMate.Plugins.Email.Exchange
             propertyNames.Add(ItemProperty.BillingInformation); 
             propertyNames.Add(TaskProperty.ReminderTime); 
 
-            Where where = GetTaskWhereClause(appointmentProperties, queryString);
+            Where where = GetTaskWhereClause(taskProperties, queryString);
 
             SearchResult results = this.GetSearchResult(serverConstruct.CurrentFolder, propertyNames.ToArray(), where);
             return results;
@@ -2237,7 +2236,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// The order is the contract for GetContactDataset. Items 22 to 26 (street, city, state,
         /// postal code, country) are read as one block there.
         /// </summary>
-        private SearchResult GetContactsSearchResults(List<Property> appointmentProperties, string queryString)
+        private SearchResult GetContactsSearchResults(List<Property> contactProperties, string queryString)
         {
             List<PropertyName> propertyNames = new List<PropertyName>();
             propertyNames.Add(ItemProperty.ContentClass);
@@ -2272,7 +2271,7 @@ namespace AutoMate.Plugins.Email.Exchange
             propertyNames.Add(ContactProperty.PersonalHomePage); 
             propertyNames.Add(ContactProperty.FacsimileTelephoneNumber); 
 
-            Where where = GetContactWhereClause(appointmentProperties, queryString);
+            Where where = GetContactWhereClause(contactProperties, queryString);
 
             SearchResult results = this.GetSearchResult(serverConstruct.CurrentFolder, propertyNames.ToArray(), where);
             return results;
@@ -2282,7 +2281,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// The order is the contract for GetEmailDataset: 1 headers, 2 MessageID, 3 FromEmail, on
         /// through 16 RequestDeliveryReport.
         /// </summary>
-        private SearchResult GetEmailsSearchResults(List<Property> appointmentProperties, string queryString)
+        private SearchResult GetEmailsSearchResults(List<Property> emailProperties, string queryString)
         {
             List<PropertyName> propertyNames = new List<PropertyName>();
             propertyNames.Add(ItemProperty.ContentClass);
@@ -2304,7 +2303,7 @@ namespace AutoMate.Plugins.Email.Exchange
             propertyNames.Add(MessageProperty.ReadReceipt);
             propertyNames.Add(MessageProperty.RequestDeliveryReport);
 
-            Where where = GetEmailWhereClause(appointmentProperties, queryString);
+            Where where = GetEmailWhereClause(emailProperties, queryString);
 
             SearchResult results = this.GetSearchResult(serverConstruct.CurrentFolder, propertyNames.ToArray(), where);
             return results;
