@@ -52,11 +52,11 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
                     // One Bind round trip per item to get the full property set the search did not
                     // return.
-                    Exchange::Task taskObject = Exchange::Task.Bind(Service, uri.Id, propertySet);
+                    Exchange::Task taskObject = Exchange::Task.Bind(Service, item.Id, propertySet);
                     // The dataset is built from the bound object before the delete, so it holds
                     // the item's values as they were. No attachment options are passed here.
                     datasetCollection.Add(GetTaskDataset(taskObject, null));
@@ -101,9 +101,9 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
-                    Exchange::Task taskObject = Exchange::Task.Bind(Service, uri.Id, propertySet);
+                    Exchange::Task taskObject = Exchange::Task.Bind(Service, item.Id, propertySet);
                     // The attachment options are passed through, unlike the delete path, which
                     // passes none.
                     datasetCollection.Add(GetTaskDataset(taskObject, attachFilter));
@@ -206,9 +206,9 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
-                    Exchange::Contact contactObject = Exchange::Contact.Bind(Service, uri.Id, propertySet);
+                    Exchange::Contact contactObject = Exchange::Contact.Bind(Service, item.Id, propertySet);
                     // Captured before the move, while the bound object still describes the item in
                     // its source folder.
                     datasetCollection.Add(GetContactDataset(contactObject, null));
@@ -254,9 +254,9 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
-                    Exchange::Contact contactObject = Exchange::Contact.Bind(Service, uri.Id, propertySet);
+                    Exchange::Contact contactObject = Exchange::Contact.Bind(Service, item.Id, propertySet);
                     datasetCollection.Add(GetContactDataset(contactObject, null));
                     contactObject.Delete(Exchange::DeleteMode.MoveToDeletedItems);
                 }
@@ -296,9 +296,9 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
-                    Exchange::Contact contactObject = Exchange::Contact.Bind(Service, uri.Id, propertySet);
+                    Exchange::Contact contactObject = Exchange::Contact.Bind(Service, item.Id, propertySet);
                     datasetCollection.Add(GetContactDataset(contactObject, attachFilter));
                 }
 
@@ -349,9 +349,9 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
-                    Exchange::EmailMessage emailObject = Exchange::EmailMessage.Bind(Service, uri.Id, propertySet);
+                    Exchange::EmailMessage emailObject = Exchange::EmailMessage.Bind(Service, item.Id, propertySet);
                     // Read before the move, and with no attachment options.
                     datasetCollection.Add(GetEmailDataset(emailObject, null));
                     emailObject.Move(destinationFolderId);
@@ -396,10 +396,10 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
                     // The plain-text body requested above is what ends up in the dataset.
-                    Exchange::EmailMessage emailObject = Exchange::EmailMessage.Bind(Service, uri.Id, propertySet);
+                    Exchange::EmailMessage emailObject = Exchange::EmailMessage.Bind(Service, item.Id, propertySet);
                     datasetCollection.Add(GetEmailDataset(emailObject, null));
                     emailObject.Delete(Exchange::DeleteMode.MoveToDeletedItems);
                 }
@@ -439,9 +439,9 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
-                    Exchange::EmailMessage emailObject = Exchange::EmailMessage.Bind(Service, uri.Id, propertySet);
+                    Exchange::EmailMessage emailObject = Exchange::EmailMessage.Bind(Service, item.Id, propertySet);
                     datasetCollection.Add(GetEmailDataset(emailObject, attachFilter));
                 }
 
