@@ -68,7 +68,6 @@ namespace AutoMate.Plugins.Email.Exchange
 			catch { }
 			try
 			{
-				DateTime isReminderSet = task.ReminderDueBy;
 				returnDataset.Reminder = task.ReminderDueBy.ToString();
 			}
 			catch { }
@@ -239,7 +238,6 @@ namespace AutoMate.Plugins.Email.Exchange
 			catch { }
 			try
 			{
-				DateTime isCreated = contact.DateTimeCreated;
 				returnDataset.DateTimeCreated = contact.DateTimeCreated.ToString();
 			}
 			catch { }
@@ -427,7 +425,6 @@ namespace AutoMate.Plugins.Email.Exchange
 			catch { }
 			try
 			{
-				DateTime isReceive = message.DateTimeReceived;
 				returnDataSet.DateReceived = message.DateTimeReceived.ToString();
 			}
 			catch { }

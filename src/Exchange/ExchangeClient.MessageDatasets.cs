@@ -309,8 +309,6 @@ namespace AutoMate.Plugins.Email.Exchange
             if (message.InternetMessageId != null)
                 result.MessageID = message.InternetMessageId;
 
-            var date = message.DateTimeReceived;
-
             result.DateReceived = message.DateTimeReceived.ToString();
 
             return result;
@@ -369,8 +367,6 @@ namespace AutoMate.Plugins.Email.Exchange
             if (message.InternetMessageId != null)
                 result.MessageID = message.InternetMessageId;
 
-            var date = message.DateTimeReceived;
-
             result.DateReceived = message.DateTimeReceived.ToString();
 
             // The attachment list, and any saving, happens only when the message reports
@@ -424,8 +420,6 @@ namespace AutoMate.Plugins.Email.Exchange
 
             if (message.InternetMessageId != null)
                 result.MessageID = message.InternetMessageId;
-
-            var date = message.DateTimeReceived;
 
             result.DateReceived = message.DateTimeReceived.ToString();
 
@@ -678,16 +672,12 @@ namespace AutoMate.Plugins.Email.Exchange
 
             try
             {
-                // The converted string is discarded. If reading Start throws, control leaves
-                // before the assignment, so StartTime stays unset.
-                Convert.ToString(appointment.Start);
                 result.StartTime = appointment.Start.ToString();
             }
             catch { }
 
             try
             {
-                Convert.ToString(appointment.End);
                 result.EndTime = appointment.End.ToString();
             }
             catch { }
