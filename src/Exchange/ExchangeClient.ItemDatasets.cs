@@ -479,37 +479,36 @@ namespace AutoMate.Plugins.Email.Exchange
 		{
 			if (File.Exists(fName))
 			{
-				bool existingFile = false;
-				while (!existingFile)
+				bool freeNameFound = false;
+				while (!freeNameFound)
 				{
 					var filename = Path.GetFileNameWithoutExtension(fName);
 					var index = filename.LastIndexOf("_");
 					if (index > 0)
 					{
-						var appendFix = filename.Substring(index + 1, filename.Length - index - 1);
+						var suffix = filename.Substring(index + 1, filename.Length - index - 1);
 						var number = 0;
-						if (int.TryParse(appendFix, out number))
+						if (int.TryParse(suffix, out number))
 						{
 							number++;
 							fName = Path.Combine(Path.GetDirectoryName(fName), string.Format("{0}_{1}{2}", filename.Substring(0, index), number, Path.GetExtension(fName)));
-							if (!File.Exists(fName)) { existingFile = true; }
+							if (!File.Exists(fName)) { freeNameFound = true; }
 						}
 						else
 						{
 							fName = Path.Combine(Path.GetDirectoryName(fName), string.Format("{0}_1{1}", filename, Path.GetExtension(fName)));
-							if (!File.Exists(fName)) { existingFile = true; }
+							if (!File.Exists(fName)) { freeNameFound = true; }
 						}
 					}
 					else
 					{
 						fName = Path.Combine(Path.GetDirectoryName(fName), string.Format("{0}_1{1}", filename, Path.GetExtension(fName)));
-						if (!File.Exists(fName)) { existingFile = true; }
+						if (!File.Exists(fName)) { freeNameFound = true; }
 					}
 				}
 			}
 
-			var name = fName;
-			return name;
+			return fName;
 		}
 		#endregion Get unique file name
 
@@ -684,8 +683,8 @@ namespace AutoMate.Plugins.Email.Exchange
 			{
 				foreach (string file in appointment.Attachments.Split(new char[] { ';' }))
 				{
-					string[] fileDirectory = Directory.GetFiles(Path.GetDirectoryName(file), Path.GetFileName(file));
-					foreach (string path in fileDirectory)
+					string[] files = Directory.GetFiles(Path.GetDirectoryName(file), Path.GetFileName(file));
+					foreach (string path in files)
 					{
 						emailAppointment.Attachments.AddFileAttachment(path);
 					}
