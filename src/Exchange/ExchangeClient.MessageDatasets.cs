@@ -458,12 +458,12 @@ namespace AutoMate.Plugins.Email.Exchange
             // Tells whether the MIME content is written. Unique and Overwrite always write. Any
             // other mode writes only when the file is absent, and an existing file is left as it
             // is.
-            bool check = false;
+            bool writeFile = false;
 
             if (mode == SaveMode.Unique)
             {
                 file = GetUniqueFileName(file);
-                check = true;
+                writeFile = true;
             }
             else if (mode == SaveMode.Overwrite)
             {
@@ -472,12 +472,12 @@ namespace AutoMate.Plugins.Email.Exchange
                     File.Delete(file);
                 }
 
-                check = true;
+                writeFile = true;
             }
             else if (!System.IO.File.Exists(file))
-                check = true;
+                writeFile = true;
 
-            if(check)
+            if(writeFile)
                 if (message.MimeContent != null)
                 {
                     var content = message.MimeContent;
@@ -565,12 +565,12 @@ namespace AutoMate.Plugins.Email.Exchange
                             // ".eml" is appended before the uniqueness check, so the unique name
                             // is worked out on the final file name.
                             path = path + ".eml";
-                            bool check = false;
+                            bool writeFile = false;
 
                             if (attachFilter.Mode == SaveMode.Unique)
                             {
                                 path = GetUniqueFileName(path);
-                                check = true;
+                                writeFile = true;
                             }
                             else if (attachFilter.Mode == SaveMode.Overwrite)
                             {
@@ -579,12 +579,12 @@ namespace AutoMate.Plugins.Email.Exchange
                                     File.Delete(path);
                                 }
 
-                                check = true;
+                                writeFile = true;
                             }
                             else if (!System.IO.File.Exists(path))
-                                check = true;
+                                writeFile = true;
 
-                            if (item != null && check)
+                            if (item != null && writeFile)
                             {
                                 // The attached item's MIME content has to be loaded before
                                 // item.Item.MimeContent can be read.
