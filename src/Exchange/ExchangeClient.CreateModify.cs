@@ -76,18 +76,18 @@ namespace AutoMate.Plugins.Email.Exchange
                 // then sends meeting mail to the full list.
                 if (!string.IsNullOrWhiteSpace(appointment.RequiredAttendees))
                 {
-                    foreach (string t in appointment.RequiredAttendees.Split(';'))
-                        appt.RequiredAttendees.Add(t);
+                    foreach (string attendee in appointment.RequiredAttendees.Split(';'))
+                        appt.RequiredAttendees.Add(attendee);
                 }
                 if (!string.IsNullOrWhiteSpace(appointment.OptionalAttendees))
                 {
-                    foreach (string z in appointment.OptionalAttendees.Split(';'))
-                        appt.OptionalAttendees.Add(z);
+                    foreach (string attendee in appointment.OptionalAttendees.Split(';'))
+                        appt.OptionalAttendees.Add(attendee);
                 }
                 if (!string.IsNullOrWhiteSpace(appointment.Resources))
                 {
-                    foreach (string r in appointment.Resources.Split(';'))
-                        appt.Resources.Add(r);
+                    foreach (string resource in appointment.Resources.Split(';'))
+                        appt.Resources.Add(resource);
                 }
                 if (!string.IsNullOrEmpty(appointment.RequestResponses))
                 {
@@ -174,9 +174,9 @@ namespace AutoMate.Plugins.Email.Exchange
             newTask.BillingInformation = task.BillingInformation;
 
             // New items go into the folder currently selected on Server, resolved from its path.
-            var hierarchy = GetFolderIdFromPath(Server.CurrentFolder);
+            var parentFolderId = GetFolderIdFromPath(Server.CurrentFolder);
 
-            newTask.Save(hierarchy);
+            newTask.Save(parentFolderId);
             // The id exists only after Save, so reading it any earlier would fail.
             return newTask.Id.ToString();
         }
@@ -269,12 +269,12 @@ namespace AutoMate.Plugins.Email.Exchange
             {
                 int i = 0;
 
-                foreach (var contact_s in contact.Email.Split(';'))
+                foreach (var emailAddress in contact.Email.Split(';'))
                 {
                     // The cast maps the running index onto EmailAddressKey, so the first three
                     // addresses fill slots 0, 1 and 2 in that order; for "a;b;c;d" the loop writes
                     // a, b and c, then stops once i reaches 3, and d is dropped.
-                    newContact.EmailAddresses[(Microsoft.Exchange.WebServices.Data.EmailAddressKey)i++] = new Microsoft.Exchange.WebServices.Data.EmailAddress(contact_s);
+                    newContact.EmailAddresses[(Microsoft.Exchange.WebServices.Data.EmailAddressKey)i++] = new Microsoft.Exchange.WebServices.Data.EmailAddress(emailAddress);
                     // The check runs after the increment, so exactly three entries are taken;
                     // moving it before the assignment would take only two.
                     if (i > 2)
@@ -286,11 +286,11 @@ namespace AutoMate.Plugins.Email.Exchange
             {
                 int i = 0;
 
-                foreach (var contact_s in contact.ImAddress.Split(';'))
+                foreach (var imAddress in contact.ImAddress.Split(';'))
                 {
                     // Same mapping as the e-mail loop: list positions 0, 1 and 2 become
                     // ImAddressKey values, and anything past the third entry is ignored.
-                    newContact.ImAddresses[(Microsoft.Exchange.WebServices.Data.ImAddressKey)i++] = contact_s;
+                    newContact.ImAddresses[(Microsoft.Exchange.WebServices.Data.ImAddressKey)i++] = imAddress;
                     if (i > 2)
                         break;
                 }
@@ -307,14 +307,14 @@ namespace AutoMate.Plugins.Email.Exchange
             
             // All parts of the address go into a single entry; the key chosen below decides which
             // of the contact's address slots receives it.
-            Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry Entry1 = new Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry();
-            Entry1.Street = contact.Street;
-            Entry1.City = contact.City;
-            Entry1.State = contact.State;
-            Entry1.PostalCode = contact.ZIPOrPostalCode;
-            Entry1.CountryOrRegion = contact.CountryOrRegion;
+            Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry addressEntry = new Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry();
+            addressEntry.Street = contact.Street;
+            addressEntry.City = contact.City;
+            addressEntry.State = contact.State;
+            addressEntry.PostalCode = contact.ZIPOrPostalCode;
+            addressEntry.CountryOrRegion = contact.CountryOrRegion;
             var type = StringUtilities.StringToEnum(contact.AddressType, Microsoft.Exchange.WebServices.Data.PhysicalAddressKey.Business);
-            newContact.PhysicalAddresses[type] = Entry1;
+            newContact.PhysicalAddresses[type] = addressEntry;
 
             newContact.CompanyName = contact.Company;
             newContact.AssistantName = contact.AssistantName;
@@ -341,8 +341,8 @@ namespace AutoMate.Plugins.Email.Exchange
                     newContact.Categories.Add(s);
             }
 
-            var hierarchy = GetFolderIdFromPath(Server.CurrentFolder);
-            newContact.Save(hierarchy);
+            var parentFolderId = GetFolderIdFromPath(Server.CurrentFolder);
+            newContact.Save(parentFolderId);
 
             return newContact.Id.ToString();
         }
@@ -366,9 +366,9 @@ namespace AutoMate.Plugins.Email.Exchange
             {
                 int i = 0;
 
-                foreach (var contact_s in contact.Email.Split(';'))
+                foreach (var emailAddress in contact.Email.Split(';'))
                 {
-                    update.EmailAddresses[(Microsoft.Exchange.WebServices.Data.EmailAddressKey)i++] = new Microsoft.Exchange.WebServices.Data.EmailAddress(contact_s);
+                    update.EmailAddresses[(Microsoft.Exchange.WebServices.Data.EmailAddressKey)i++] = new Microsoft.Exchange.WebServices.Data.EmailAddress(emailAddress);
                     if (i > 2)
                         break;
                 }
@@ -378,9 +378,9 @@ namespace AutoMate.Plugins.Email.Exchange
             {
                 int i = 0;
 
-                foreach (var contact_s in contact.ImAddress.Split(';'))
+                foreach (var imAddress in contact.ImAddress.Split(';'))
                 {
-                    update.ImAddresses[(Microsoft.Exchange.WebServices.Data.ImAddressKey)i++] = contact_s;
+                    update.ImAddresses[(Microsoft.Exchange.WebServices.Data.ImAddressKey)i++] = imAddress;
                     if (i > 2)
                         break;
                 }
@@ -399,17 +399,17 @@ namespace AutoMate.Plugins.Email.Exchange
 
             // Like the other fields in this method, the address stays as it is when no part of it
             // is given; when any part is, the whole entry is written, blank parts included.
-            Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry Entry1 = new Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry();
-            Entry1.Street = contact.Street;
-            Entry1.City = contact.City;
-            Entry1.State = contact.State;
-            Entry1.PostalCode = contact.ZIPOrPostalCode;
-            Entry1.CountryOrRegion = contact.CountryOrRegion;
+            Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry addressEntry = new Microsoft.Exchange.WebServices.Data.PhysicalAddressEntry();
+            addressEntry.Street = contact.Street;
+            addressEntry.City = contact.City;
+            addressEntry.State = contact.State;
+            addressEntry.PostalCode = contact.ZIPOrPostalCode;
+            addressEntry.CountryOrRegion = contact.CountryOrRegion;
             // When AddressType is missing or not a PhysicalAddressKey name, the Business slot is
             // used, so address parts given without a type write over the business address.
             var type = StringUtilities.StringToEnum(contact.AddressType, Microsoft.Exchange.WebServices.Data.PhysicalAddressKey.Business);
             if (!string.IsNullOrEmpty(contact.Street + contact.City + contact.State + contact.ZIPOrPostalCode + contact.CountryOrRegion))
-                update.PhysicalAddresses[type] = Entry1;
+                update.PhysicalAddresses[type] = addressEntry;
 
             if (!string.IsNullOrEmpty(contact.Company))
                 update.CompanyName = contact.Company;
@@ -460,8 +460,8 @@ namespace AutoMate.Plugins.Email.Exchange
             var contacts = new Microsoft.Exchange.WebServices.Data.FolderId(Microsoft.Exchange.WebServices.Data.WellKnownFolderName.Contacts);
             GetSubFolders(contacts, contacts.FolderName.ToString(), results);
 
-            var calender = new Microsoft.Exchange.WebServices.Data.FolderId(Microsoft.Exchange.WebServices.Data.WellKnownFolderName.Calendar);
-            GetSubFolders(calender, calender.FolderName.ToString(), results);
+            var calendar = new Microsoft.Exchange.WebServices.Data.FolderId(Microsoft.Exchange.WebServices.Data.WellKnownFolderName.Calendar);
+            GetSubFolders(calendar, calendar.FolderName.ToString(), results);
 
             var sentItems = new Microsoft.Exchange.WebServices.Data.FolderId(Microsoft.Exchange.WebServices.Data.WellKnownFolderName.SentItems);
             GetSubFolders(sentItems, sentItems.FolderName.ToString(), results);
