@@ -75,8 +75,7 @@ namespace AutoMate.Plugins.Email.Exchange
         {
             ICredentials credentials;
 
-            // This flag only picks the credential source. Its variable is reused below for the
-            // forms check.
+            // This flag only picks the credential source.
             bool defaultAuth = serverConstruct.AuthenticationType.Equals("default", StringComparison.OrdinalIgnoreCase);
 
             if (defaultAuth)
@@ -111,9 +110,9 @@ namespace AutoMate.Plugins.Email.Exchange
             // Forms-based sign-in is tested separately from the credential choice. A "form"
             // setting therefore also falls into the NetworkCredential branch above, and its
             // credentials are in the session when the sign-in runs.
-            defaultAuth = serverConstruct.AuthenticationType.Equals("form", StringComparison.OrdinalIgnoreCase);
+            bool formsAuth = serverConstruct.AuthenticationType.Equals("form", StringComparison.OrdinalIgnoreCase);
 
-            if (defaultAuth)
+            if (formsAuth)
             {
                 // This needs the Resource built just above, so it cannot move ahead of that line.
                 resource.PerformFormsBasedAuthentication(serverConstruct.MailBoxURL);
@@ -162,8 +161,8 @@ namespace AutoMate.Plugins.Email.Exchange
                 {
                     string directory = Path.GetDirectoryName(file);
                     string fileMask = Path.GetFileName(file);
-                    string[] martchedFiles = Directory.GetFiles(directory, fileMask);
-                    foreach (string matchedFile in martchedFiles)
+                    string[] matchedFiles = Directory.GetFiles(directory, fileMask);
+                    foreach (string matchedFile in matchedFiles)
                     {
                         files.Add(matchedFile);
                     }
@@ -772,9 +771,9 @@ namespace AutoMate.Plugins.Email.Exchange
         {
             StringBuilder fileNames = new StringBuilder();
 
-            Attachment[] attacments = resource.GetAttachment(messageUrl);
+            Attachment[] attachments = resource.GetAttachment(messageUrl);
 
-            foreach (Attachment attachment in attacments)
+            foreach (Attachment attachment in attachments)
             {
                 string fileName;
 
@@ -846,9 +845,9 @@ namespace AutoMate.Plugins.Email.Exchange
         {
             StringBuilder fileNames = new StringBuilder();
 
-            Attachment[] attacments = resource.GetAttachment(messageUrl);
+            Attachment[] attachments = resource.GetAttachment(messageUrl);
 
-            foreach (Attachment attachment in attacments)
+            foreach (Attachment attachment in attachments)
             {
                 string fileName;
 
@@ -888,10 +887,8 @@ namespace AutoMate.Plugins.Email.Exchange
                 fileName = fileName.Replace(c, ' ');
             }
 
-            // This first value is replaced on the next line. The path always includes destination.
-            string savedFile = fileName;
-
-            savedFile = Path.Combine(destination, fileName + ".eml");
+            // The path always includes destination.
+            string savedFile = Path.Combine(destination, fileName + ".eml");
 
             if (mode == SaveMode.Unique)
             {
@@ -1946,8 +1943,8 @@ namespace AutoMate.Plugins.Email.Exchange
 
                     else if (p.Name.Equals("IsComplete", StringUtilities.OrdinalIgnoreCase))
                     {
-                        bool isComlpete = Convert.ToBoolean(p.Value);
-                        GetBaseWhere(where, TaskProperty.IsComplete, p.Operator, isComlpete);
+                        bool isComplete = Convert.ToBoolean(p.Value);
+                        GetBaseWhere(where, TaskProperty.IsComplete, p.Operator, isComplete);
                     }
                 }
             }
@@ -2537,8 +2534,8 @@ namespace AutoMate.Plugins.Email.Exchange
                 {
                     string directory = Path.GetDirectoryName(file);
                     string fileMask = Path.GetFileName(file);
-                    string[] martchedFiles = Directory.GetFiles(directory, fileMask);
-                    foreach (string matchedFile in martchedFiles)
+                    string[] matchedFiles = Directory.GetFiles(directory, fileMask);
+                    foreach (string matchedFile in matchedFiles)
                     {
                         files.Add(matchedFile);
                     }
@@ -2649,8 +2646,8 @@ namespace AutoMate.Plugins.Email.Exchange
                 {
                     string directory = Path.GetDirectoryName(file);
                     string fileMask = Path.GetFileName(file);
-                    string[] martchedFiles = Directory.GetFiles(directory, fileMask);
-                    foreach (string matchedFile in martchedFiles)
+                    string[] matchedFiles = Directory.GetFiles(directory, fileMask);
+                    foreach (string matchedFile in matchedFiles)
                     {
                         files.Add(matchedFile);
                     }
@@ -2722,8 +2719,8 @@ namespace AutoMate.Plugins.Email.Exchange
                 {
                     string directory = Path.GetDirectoryName(file);
                     string fileMask = Path.GetFileName(file);
-                    string[] martchedFiles = Directory.GetFiles(directory, fileMask);
-                    foreach (string matchedFile in martchedFiles)
+                    string[] matchedFiles = Directory.GetFiles(directory, fileMask);
+                    foreach (string matchedFile in matchedFiles)
                     {
                         files.Add(matchedFile);
                     }
@@ -2823,8 +2820,8 @@ namespace AutoMate.Plugins.Email.Exchange
                 {
                     string directory = Path.GetDirectoryName(file);
                     string fileMask = Path.GetFileName(file);
-                    string[] martchedFiles = Directory.GetFiles(directory, fileMask);
-                    foreach (string matchedFile in martchedFiles)
+                    string[] matchedFiles = Directory.GetFiles(directory, fileMask);
+                    foreach (string matchedFile in matchedFiles)
                     {
                         files.Add(matchedFile);
                     }
