@@ -968,8 +968,8 @@ namespace AutoMate.Plugins.Email.Exchange
             // culture's format. A value the parser does not accept throws here.
             if (!String.IsNullOrEmpty(dataset.DateReceived))
             {
-                DateTime expDate = DateTime.Parse(dataset.DateReceived);
-                dataset.DateReceived = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.DateReceived);
+                dataset.DateReceived = date.ToLocalTime().ToString();
             }
 
             // An item with no address gets no attachment lookup.
@@ -1010,8 +1010,8 @@ namespace AutoMate.Plugins.Email.Exchange
 
             if (!String.IsNullOrEmpty(dataset.DateReceived))
             {
-                DateTime expDate = DateTime.Parse(dataset.DateReceived);
-                dataset.DateReceived = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.DateReceived);
+                dataset.DateReceived = date.ToLocalTime().ToString();
             }
 
             if (!String.IsNullOrEmpty(dataset.Address))
@@ -1131,14 +1131,14 @@ namespace AutoMate.Plugins.Email.Exchange
             // reads.
             if (!String.IsNullOrEmpty(dataset.StartTime))
             {
-                DateTime expDate = DateTime.Parse(dataset.StartTime);
-                dataset.StartTime = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.StartTime);
+                dataset.StartTime = date.ToLocalTime().ToString();
             }
 
             if (!String.IsNullOrEmpty(dataset.EndTime))
             {
-                DateTime expDate = DateTime.Parse(dataset.EndTime);
-                dataset.EndTime = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.EndTime);
+                dataset.EndTime = date.ToLocalTime().ToString();
             }
 
             if (attachFilter != null && !String.IsNullOrEmpty(dataset.Id))
@@ -1284,26 +1284,26 @@ namespace AutoMate.Plugins.Email.Exchange
             // it.
             if (!String.IsNullOrEmpty(dataset.StartDate))
             {
-                DateTime expDate = DateTime.Parse(dataset.StartDate);
-                dataset.StartDate = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.StartDate);
+                dataset.StartDate = date.ToLocalTime().ToString();
             }
 
             if (!String.IsNullOrEmpty(dataset.DueDate))
             {
-                DateTime expDate = DateTime.Parse(dataset.DueDate);
-                dataset.DueDate = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.DueDate);
+                dataset.DueDate = date.ToLocalTime().ToString();
             }
 
             if (!String.IsNullOrEmpty(dataset.DateCompleted))
             {
-                DateTime expDate = DateTime.Parse(dataset.DateCompleted);
-                dataset.DateCompleted = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.DateCompleted);
+                dataset.DateCompleted = date.ToLocalTime().ToString();
             }
 
             if (!String.IsNullOrEmpty(dataset.Reminder))
             {
-                DateTime expDate = DateTime.Parse(dataset.Reminder);
-                dataset.Reminder = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.Reminder);
+                dataset.Reminder = date.ToLocalTime().ToString();
             }
 
             if (attachFilter != null && !String.IsNullOrEmpty(dataset.Id))
@@ -1488,8 +1488,8 @@ namespace AutoMate.Plugins.Email.Exchange
 
             if (!String.IsNullOrEmpty(dataset.DateTimeCreated))
             {
-                DateTime expDate = DateTime.Parse(dataset.DateTimeCreated);
-                dataset.DateTimeCreated = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.DateTimeCreated);
+                dataset.DateTimeCreated = date.ToLocalTime().ToString();
             }
 
             if (attachFilter != null && !String.IsNullOrEmpty(dataset.Id))
@@ -1609,8 +1609,8 @@ namespace AutoMate.Plugins.Email.Exchange
             // DateReceived is reparsed into local time, as in the other datasets.
             if (!String.IsNullOrEmpty(dataset.DateReceived))
             {
-                DateTime expDate = DateTime.Parse(dataset.DateReceived);
-                dataset.DateReceived = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.DateReceived);
+                dataset.DateReceived = date.ToLocalTime().ToString();
             }
 
             if (attachFilter != null && !String.IsNullOrEmpty(dataset.Id))
@@ -1892,8 +1892,8 @@ namespace AutoMate.Plugins.Email.Exchange
                     }
                     else if (p.Name.Equals("Reminder", StringUtilities.OrdinalIgnoreCase))
                     {
-                        DateTime expDate = DateTime.Parse(p.Value);
-                        GetBaseWhere(where, TaskProperty.ReminderTime, p.Operator, expDate);
+                        DateTime date = DateTime.Parse(p.Value);
+                        GetBaseWhere(where, TaskProperty.ReminderTime, p.Operator, date);
                     }
                     else if (p.Name.Equals("ActualWork", StringUtilities.OrdinalIgnoreCase))
                     {
@@ -1924,9 +1924,9 @@ namespace AutoMate.Plugins.Email.Exchange
                     }
                     else if (p.Name.Equals("DateCompleted", StringUtilities.OrdinalIgnoreCase))
                     {
-                        DateTime expDate = DateTime.Parse(p.Value);
+                        DateTime date = DateTime.Parse(p.Value);
 
-                        GetBaseWhere(where, TaskProperty.DateCompleted, p.Operator, expDate);
+                        GetBaseWhere(where, TaskProperty.DateCompleted, p.Operator, date);
                     }
 
                     else if (p.Name.Equals("To", StringUtilities.OrdinalIgnoreCase))
@@ -2057,13 +2057,13 @@ namespace AutoMate.Plugins.Email.Exchange
                     }
                     else if (p.Name.Equals("Birthday", StringUtilities.OrdinalIgnoreCase))
                     {
-                        DateTime expDate = DateTime.Parse(p.Value);
-                        GetBaseWhere(where, ContactProperty.Birthday, p.Operator, expDate);
+                        DateTime date = DateTime.Parse(p.Value);
+                        GetBaseWhere(where, ContactProperty.Birthday, p.Operator, date);
                     }
                     else if (p.Name.Equals("Anniversary", StringUtilities.OrdinalIgnoreCase))
                     {
-                        DateTime expDate = DateTime.Parse(p.Value);
-                        GetBaseWhere(where, ContactProperty.WeddingAnniversary, p.Operator, expDate);
+                        DateTime date = DateTime.Parse(p.Value);
+                        GetBaseWhere(where, ContactProperty.WeddingAnniversary, p.Operator, date);
                     }
                 }
             }
