@@ -280,10 +280,10 @@ namespace AutoMate.Plugins.Email.Exchange
                         // master items fall through without being added.
                         if (appointment.AppointmentType == AppointmentType.Occurrence)
                         {
-                            // This overload of the filter check evaluates the properties against
+                            // This filter check evaluates the properties against
                             // one appointment in memory, since these results do not come from a
                             // server-side filter.
-                            if (GetAppointmentSearchFilter(appointmentProperties, appointment))
+                            if (MatchesAppointmentFilter(appointmentProperties, appointment))
                             {
                                 var recurAppointment = Appointment.Bind(Service, result.Id, propSet);
                                 appointments.Add(GetAppointmentDataset(recurAppointment, attachFilter));

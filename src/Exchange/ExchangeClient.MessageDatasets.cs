@@ -193,7 +193,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// The appointment filter checked on one appointment in memory: each condition against
         /// the appointment's value of that field.
         /// </summary>
-        bool GetAppointmentSearchFilter(List<Property> properties, Appointment appointment)
+        bool MatchesAppointmentFilter(List<Property> properties, Appointment appointment)
         {
             foreach (Property property in properties)
             {
