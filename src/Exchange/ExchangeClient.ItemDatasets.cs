@@ -50,19 +50,19 @@ namespace AutoMate.Plugins.Email.Exchange
 			catch { }
 			try
 			{
-				if (task.StartDate != null && task.StartDate != null)
+				if (task.StartDate != null)
 					returnDataset.StartDate = task.StartDate.Value.ToString();
 			}
 			catch { }
 			try
 			{
-				if (task.DueDate != null && task.DueDate != null)
+				if (task.DueDate != null)
 					returnDataset.DueDate = task.DueDate.Value.ToString();
 			}
 			catch { }
 			try
 			{
-				if (task.CompleteDate != null && task.CompleteDate != null)
+				if (task.CompleteDate != null)
 					returnDataset.DateCompleted = task.CompleteDate.Value.ToString();
 			}
 			catch { }
@@ -124,13 +124,13 @@ namespace AutoMate.Plugins.Email.Exchange
 			catch { }
 			try
 			{
-				if (task.TotalWork != null && task.TotalWork != null)
+				if (task.TotalWork != null)
 					returnDataset.TotalWork = task.TotalWork.Value.ToString();
 			}
 			catch { }
 			try
 			{
-				if (task.ActualWork != null && task.ActualWork != null)
+				if (task.ActualWork != null)
 					returnDataset.ActualWork = task.ActualWork.Value.ToString();
 			}
 			catch { }
