@@ -126,10 +126,10 @@ namespace AutoMate.Plugins.Email.Exchange
         /// </summary>
         public string CreateTask(List<Property> taskProperties)
         {
-            TaskConstruct taskContructObject = new TaskConstruct();
-            GetExchangeConstruct(taskProperties, taskContructObject);
+            TaskConstruct taskConstructObject = new TaskConstruct();
+            GetExchangeConstruct(taskProperties, taskConstructObject);
 
-            return CreateTask(taskContructObject);
+            return CreateTask(taskConstructObject);
         }
 
         /// <summary>
@@ -138,10 +138,10 @@ namespace AutoMate.Plugins.Email.Exchange
         /// </summary>
         public void ModifyTask(string itemId, List<Property> taskProperties)
         {
-            TaskConstruct taskContructObject = new TaskConstruct();
-            GetExchangeConstruct(taskProperties, taskContructObject);
+            TaskConstruct taskConstructObject = new TaskConstruct();
+            GetExchangeConstruct(taskProperties, taskConstructObject);
 
-            ModifyTask(itemId, taskContructObject);
+            ModifyTask(itemId, taskConstructObject);
         }
         #endregion
 
