@@ -75,8 +75,7 @@ namespace AutoMate.Plugins.Email.Exchange
         {
             ICredentials credentials;
 
-            // This flag only picks the credential source. Its variable is reused below for the
-            // forms check.
+            // This flag only picks the credential source.
             bool defaultAuth = serverConstruct.AuthenticationType.Equals("default", StringComparison.OrdinalIgnoreCase);
 
             if (defaultAuth)
@@ -111,9 +110,9 @@ namespace AutoMate.Plugins.Email.Exchange
             // Forms-based sign-in is tested separately from the credential choice. A "form"
             // setting therefore also falls into the NetworkCredential branch above, and its
             // credentials are in the session when the sign-in runs.
-            defaultAuth = serverConstruct.AuthenticationType.Equals("form", StringComparison.OrdinalIgnoreCase);
+            bool formsAuth = serverConstruct.AuthenticationType.Equals("form", StringComparison.OrdinalIgnoreCase);
 
-            if (defaultAuth)
+            if (formsAuth)
             {
                 // This needs the Resource built just above, so it cannot move ahead of that line.
                 resource.PerformFormsBasedAuthentication(serverConstruct.MailBoxURL);
@@ -162,8 +161,8 @@ namespace AutoMate.Plugins.Email.Exchange
                 {
                     string directory = Path.GetDirectoryName(file);
                     string fileMask = Path.GetFileName(file);
-                    string[] martchedFiles = Directory.GetFiles(directory, fileMask);
-                    foreach (string matchedFile in martchedFiles)
+                    string[] matchedFiles = Directory.GetFiles(directory, fileMask);
+                    foreach (string matchedFile in matchedFiles)
                     {
                         files.Add(matchedFile);
                     }
@@ -558,20 +557,20 @@ namespace AutoMate.Plugins.Email.Exchange
         /// CreateTask parses StartDate and DueDate without a guard, so both must be present and
         /// parseable.
         /// </summary>
-        public string CreateTask(List<Property> appointmentProperties)
+        public string CreateTask(List<Property> taskProperties)
         {
             TaskConstruct task = new TaskConstruct();
 
-            GetExchangeConstruct(appointmentProperties, task);
+            GetExchangeConstruct(taskProperties, task);
 
             return this.CreateTask(task);
         }
 
-        public void ModifyTask(string itemId, List<Property> appointmentProperties)
+        public void ModifyTask(string itemId, List<Property> taskProperties)
         {
             TaskConstruct task = new TaskConstruct();
 
-            GetExchangeConstruct(appointmentProperties, task);
+            GetExchangeConstruct(taskProperties, task);
 
             this.ModifyTask(itemId, task);
         }
@@ -579,11 +578,11 @@ namespace AutoMate.Plugins.Email.Exchange
         /// <summary>
         /// The dataset is built before the move, so each returned Id is the old address.
         /// </summary>
-        public List<TaskDataset> MoveTasks(List<Property> appointmentProperties, string queryString, string destinationFolder)
+        public List<TaskDataset> MoveTasks(List<Property> taskProperties, string queryString, string destinationFolder)
         {
             List<TaskDataset> list = new List<TaskDataset>();
 
-            SearchResult results = this.GetTasksSearchResults(appointmentProperties, queryString);
+            SearchResult results = this.GetTasksSearchResults(taskProperties, queryString);
 
             foreach (SearchResultRecord record in results.Record)
             {
@@ -594,12 +593,12 @@ namespace AutoMate.Plugins.Email.Exchange
             return list;
         }
 
-        public List<TaskDataset> DeleteTasks(List<Property> appointmentProperties, string queryString)
+        public List<TaskDataset> DeleteTasks(List<Property> taskProperties, string queryString)
         {
 
             List<TaskDataset> list = new List<TaskDataset>();
 
-            SearchResult results = this.GetTasksSearchResults(appointmentProperties, queryString);
+            SearchResult results = this.GetTasksSearchResults(taskProperties, queryString);
 
             foreach (SearchResultRecord record in results.Record)
             {
@@ -610,12 +609,12 @@ namespace AutoMate.Plugins.Email.Exchange
             return list;
         }
 
-        public List<TaskDataset> GetTasks(List<Property> appointmentProperties, string queryString, AttachmentOptionsConstruct attachFilter)
+        public List<TaskDataset> GetTasks(List<Property> taskProperties, string queryString, AttachmentOptionsConstruct attachFilter)
         {
 
             List<TaskDataset> list = new List<TaskDataset>();
 
-            SearchResult results = this.GetTasksSearchResults(appointmentProperties, queryString);
+            SearchResult results = this.GetTasksSearchResults(taskProperties, queryString);
 
             foreach (SearchResultRecord record in results.Record)
             {
@@ -696,14 +695,13 @@ namespace AutoMate.Plugins.Email.Exchange
         }
 
         /// <summary>
-        /// Moves matching messages. The list argument holds email search properties despite its
-        /// name.
+        /// Moves matching messages. The list argument holds email search properties.
         /// </summary>
-        public List<EmailDataset> MoveEmails(List<Property> contactProperties, string queryString, string destinationFolder)
+        public List<EmailDataset> MoveEmails(List<Property> emailProperties, string queryString, string destinationFolder)
         {
             List<EmailDataset> list = new List<EmailDataset>();
 
-            SearchResult results = this.GetEmailsSearchResults(contactProperties, queryString);
+            SearchResult results = this.GetEmailsSearchResults(emailProperties, queryString);
 
             foreach (SearchResultRecord record in results.Record)
             {
@@ -714,12 +712,12 @@ namespace AutoMate.Plugins.Email.Exchange
             return list;
         }
 
-        public List<EmailDataset> DeleteEmails(List<Property> contactProperties, string queryString)
+        public List<EmailDataset> DeleteEmails(List<Property> emailProperties, string queryString)
         {
 
             List<EmailDataset> list = new List<EmailDataset>();
 
-            SearchResult results = this.GetEmailsSearchResults(contactProperties, queryString);
+            SearchResult results = this.GetEmailsSearchResults(emailProperties, queryString);
 
             foreach (SearchResultRecord record in results.Record)
             {
@@ -730,12 +728,12 @@ namespace AutoMate.Plugins.Email.Exchange
             return list;
         }
 
-        public List<EmailDataset> GetEmails(List<Property> contactProperties, string queryString, AttachmentOptionsConstruct attachFilter)
+        public List<EmailDataset> GetEmails(List<Property> emailProperties, string queryString, AttachmentOptionsConstruct attachFilter)
         {
 
             List<EmailDataset> list = new List<EmailDataset>();
 
-            SearchResult results = this.GetEmailsSearchResults(contactProperties, queryString);
+            SearchResult results = this.GetEmailsSearchResults(emailProperties, queryString);
 
             foreach (SearchResultRecord record in results.Record)
             {
@@ -773,9 +771,9 @@ namespace AutoMate.Plugins.Email.Exchange
         {
             StringBuilder fileNames = new StringBuilder();
 
-            Attachment[] attacments = resource.GetAttachment(messageUrl);
+            Attachment[] attachments = resource.GetAttachment(messageUrl);
 
-            foreach (Attachment attachment in attacments)
+            foreach (Attachment attachment in attachments)
             {
                 string fileName;
 
@@ -847,9 +845,9 @@ namespace AutoMate.Plugins.Email.Exchange
         {
             StringBuilder fileNames = new StringBuilder();
 
-            Attachment[] attacments = resource.GetAttachment(messageUrl);
+            Attachment[] attachments = resource.GetAttachment(messageUrl);
 
-            foreach (Attachment attachment in attacments)
+            foreach (Attachment attachment in attachments)
             {
                 string fileName;
 
@@ -889,10 +887,8 @@ namespace AutoMate.Plugins.Email.Exchange
                 fileName = fileName.Replace(c, ' ');
             }
 
-            // This first value is replaced on the next line. The path always includes destination.
-            string savedFile = fileName;
-
-            savedFile = Path.Combine(destination, fileName + ".eml");
+            // The path always includes destination.
+            string savedFile = Path.Combine(destination, fileName + ".eml");
 
             if (mode == SaveMode.Unique)
             {
@@ -972,8 +968,8 @@ namespace AutoMate.Plugins.Email.Exchange
             // culture's format. A value the parser does not accept throws here.
             if (!String.IsNullOrEmpty(dataset.DateReceived))
             {
-                DateTime expDate = DateTime.Parse(dataset.DateReceived);
-                dataset.DateReceived = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.DateReceived);
+                dataset.DateReceived = date.ToLocalTime().ToString();
             }
 
             // An item with no address gets no attachment lookup.
@@ -1014,8 +1010,8 @@ namespace AutoMate.Plugins.Email.Exchange
 
             if (!String.IsNullOrEmpty(dataset.DateReceived))
             {
-                DateTime expDate = DateTime.Parse(dataset.DateReceived);
-                dataset.DateReceived = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.DateReceived);
+                dataset.DateReceived = date.ToLocalTime().ToString();
             }
 
             if (!String.IsNullOrEmpty(dataset.Address))
@@ -1135,14 +1131,14 @@ namespace AutoMate.Plugins.Email.Exchange
             // reads.
             if (!String.IsNullOrEmpty(dataset.StartTime))
             {
-                DateTime expDate = DateTime.Parse(dataset.StartTime);
-                dataset.StartTime = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.StartTime);
+                dataset.StartTime = date.ToLocalTime().ToString();
             }
 
             if (!String.IsNullOrEmpty(dataset.EndTime))
             {
-                DateTime expDate = DateTime.Parse(dataset.EndTime);
-                dataset.EndTime = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.EndTime);
+                dataset.EndTime = date.ToLocalTime().ToString();
             }
 
             if (attachFilter != null && !String.IsNullOrEmpty(dataset.Id))
@@ -1288,26 +1284,26 @@ namespace AutoMate.Plugins.Email.Exchange
             // it.
             if (!String.IsNullOrEmpty(dataset.StartDate))
             {
-                DateTime expDate = DateTime.Parse(dataset.StartDate);
-                dataset.StartDate = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.StartDate);
+                dataset.StartDate = date.ToLocalTime().ToString();
             }
 
             if (!String.IsNullOrEmpty(dataset.DueDate))
             {
-                DateTime expDate = DateTime.Parse(dataset.DueDate);
-                dataset.DueDate = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.DueDate);
+                dataset.DueDate = date.ToLocalTime().ToString();
             }
 
             if (!String.IsNullOrEmpty(dataset.DateCompleted))
             {
-                DateTime expDate = DateTime.Parse(dataset.DateCompleted);
-                dataset.DateCompleted = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.DateCompleted);
+                dataset.DateCompleted = date.ToLocalTime().ToString();
             }
 
             if (!String.IsNullOrEmpty(dataset.Reminder))
             {
-                DateTime expDate = DateTime.Parse(dataset.Reminder);
-                dataset.Reminder = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.Reminder);
+                dataset.Reminder = date.ToLocalTime().ToString();
             }
 
             if (attachFilter != null && !String.IsNullOrEmpty(dataset.Id))
@@ -1492,8 +1488,8 @@ namespace AutoMate.Plugins.Email.Exchange
 
             if (!String.IsNullOrEmpty(dataset.DateTimeCreated))
             {
-                DateTime expDate = DateTime.Parse(dataset.DateTimeCreated);
-                dataset.DateTimeCreated = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.DateTimeCreated);
+                dataset.DateTimeCreated = date.ToLocalTime().ToString();
             }
 
             if (attachFilter != null && !String.IsNullOrEmpty(dataset.Id))
@@ -1613,8 +1609,8 @@ namespace AutoMate.Plugins.Email.Exchange
             // DateReceived is reparsed into local time, as in the other datasets.
             if (!String.IsNullOrEmpty(dataset.DateReceived))
             {
-                DateTime expDate = DateTime.Parse(dataset.DateReceived);
-                dataset.DateReceived = expDate.ToLocalTime().ToString();
+                DateTime date = DateTime.Parse(dataset.DateReceived);
+                dataset.DateReceived = date.ToLocalTime().ToString();
             }
 
             if (attachFilter != null && !String.IsNullOrEmpty(dataset.Id))
@@ -1844,7 +1840,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// Otherwise it starts with the task content-class test and adds one AND term per known
         /// name.
         /// </summary>
-        static Where GetTaskWhereClause(List<Property> appointmentProperties, string queryString)
+        static Where GetTaskWhereClause(List<Property> taskProperties, string queryString)
         {
             Where where = new Where();
 
@@ -1854,7 +1850,7 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 where.Add(condition1);
 
-                foreach (AutoMate.Plugins.Email.Data.Property p in appointmentProperties)
+                foreach (AutoMate.Plugins.Email.Data.Property p in taskProperties)
                 {
                     if (p.Name.Equals("StartDate", StringUtilities.OrdinalIgnoreCase))
                     {
@@ -1896,8 +1892,8 @@ namespace AutoMate.Plugins.Email.Exchange
                     }
                     else if (p.Name.Equals("Reminder", StringUtilities.OrdinalIgnoreCase))
                     {
-                        DateTime expDate = DateTime.Parse(p.Value);
-                        GetBaseWhere(where, TaskProperty.ReminderTime, p.Operator, expDate);
+                        DateTime date = DateTime.Parse(p.Value);
+                        GetBaseWhere(where, TaskProperty.ReminderTime, p.Operator, date);
                     }
                     else if (p.Name.Equals("ActualWork", StringUtilities.OrdinalIgnoreCase))
                     {
@@ -1928,9 +1924,9 @@ namespace AutoMate.Plugins.Email.Exchange
                     }
                     else if (p.Name.Equals("DateCompleted", StringUtilities.OrdinalIgnoreCase))
                     {
-                        DateTime expDate = DateTime.Parse(p.Value);
+                        DateTime date = DateTime.Parse(p.Value);
 
-                        GetBaseWhere(where, TaskProperty.DateCompleted, p.Operator, expDate);
+                        GetBaseWhere(where, TaskProperty.DateCompleted, p.Operator, date);
                     }
 
                     else if (p.Name.Equals("To", StringUtilities.OrdinalIgnoreCase))
@@ -1947,8 +1943,8 @@ namespace AutoMate.Plugins.Email.Exchange
 
                     else if (p.Name.Equals("IsComplete", StringUtilities.OrdinalIgnoreCase))
                     {
-                        bool isComlpete = Convert.ToBoolean(p.Value);
-                        GetBaseWhere(where, TaskProperty.IsComplete, p.Operator, isComlpete);
+                        bool isComplete = Convert.ToBoolean(p.Value);
+                        GetBaseWhere(where, TaskProperty.IsComplete, p.Operator, isComplete);
                     }
                 }
             }
@@ -1963,7 +1959,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// A non-empty queryString replaces the clause. Otherwise it starts with the Person
         /// content-class test. Each recognised contact field adds an AND term.
         /// </summary>
-        static Where GetContactWhereClause(List<Property> appointmentProperties, string queryString)
+        static Where GetContactWhereClause(List<Property> contactProperties, string queryString)
         {
             Where where = new Where();
 
@@ -1973,7 +1969,7 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 where.Add(condition1);
 
-                foreach (AutoMate.Plugins.Email.Data.Property p in appointmentProperties)
+                foreach (AutoMate.Plugins.Email.Data.Property p in contactProperties)
                 {
                     if (p.Name.Equals("First", StringUtilities.OrdinalIgnoreCase))
                     {
@@ -2061,13 +2057,13 @@ namespace AutoMate.Plugins.Email.Exchange
                     }
                     else if (p.Name.Equals("Birthday", StringUtilities.OrdinalIgnoreCase))
                     {
-                        DateTime expDate = DateTime.Parse(p.Value);
-                        GetBaseWhere(where, ContactProperty.Birthday, p.Operator, expDate);
+                        DateTime date = DateTime.Parse(p.Value);
+                        GetBaseWhere(where, ContactProperty.Birthday, p.Operator, date);
                     }
                     else if (p.Name.Equals("Anniversary", StringUtilities.OrdinalIgnoreCase))
                     {
-                        DateTime expDate = DateTime.Parse(p.Value);
-                        GetBaseWhere(where, ContactProperty.WeddingAnniversary, p.Operator, expDate);
+                        DateTime date = DateTime.Parse(p.Value);
+                        GetBaseWhere(where, ContactProperty.WeddingAnniversary, p.Operator, date);
                     }
                 }
             }
@@ -2083,7 +2079,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// A non-empty queryString replaces the clause. Otherwise it starts with the Message
         /// content-class test. Each recognised field adds an AND term.
         /// </summary>
-        static Where GetEmailWhereClause(List<Property> appointmentProperties, string queryString)
+        static Where GetEmailWhereClause(List<Property> emailProperties, string queryString)
         {
             Where where = new Where();
 
@@ -2093,7 +2089,7 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 where.Add(condition1);
 
-                foreach (AutoMate.Plugins.Email.Data.Property p in appointmentProperties)
+                foreach (AutoMate.Plugins.Email.Data.Property p in emailProperties)
                 {
                     if (p.Name.Equals("From", StringUtilities.OrdinalIgnoreCase))
                     {
@@ -2203,7 +2199,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// The order is the contract for GetTaskDataset: 1 StartDate through 19 ReminderTime. Index
         /// 0 must stay ContentClass.
         /// </summary>
-        private SearchResult GetTasksSearchResults(List<Property> appointmentProperties, string queryString)
+        private SearchResult GetTasksSearchResults(List<Property> taskProperties, string queryString)
         {
             List<PropertyName> propertyNames = new List<PropertyName>();
             propertyNames.Add(ItemProperty.ContentClass);
@@ -2227,7 +2223,7 @@ namespace AutoMate.Plugins.Email.Exchange
             propertyNames.Add(ItemProperty.BillingInformation); 
             propertyNames.Add(TaskProperty.ReminderTime); 
 
-            Where where = GetTaskWhereClause(appointmentProperties, queryString);
+            Where where = GetTaskWhereClause(taskProperties, queryString);
 
             SearchResult results = this.GetSearchResult(serverConstruct.CurrentFolder, propertyNames.ToArray(), where);
             return results;
@@ -2237,7 +2233,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// The order is the contract for GetContactDataset. Items 22 to 26 (street, city, state,
         /// postal code, country) are read as one block there.
         /// </summary>
-        private SearchResult GetContactsSearchResults(List<Property> appointmentProperties, string queryString)
+        private SearchResult GetContactsSearchResults(List<Property> contactProperties, string queryString)
         {
             List<PropertyName> propertyNames = new List<PropertyName>();
             propertyNames.Add(ItemProperty.ContentClass);
@@ -2272,7 +2268,7 @@ namespace AutoMate.Plugins.Email.Exchange
             propertyNames.Add(ContactProperty.PersonalHomePage); 
             propertyNames.Add(ContactProperty.FacsimileTelephoneNumber); 
 
-            Where where = GetContactWhereClause(appointmentProperties, queryString);
+            Where where = GetContactWhereClause(contactProperties, queryString);
 
             SearchResult results = this.GetSearchResult(serverConstruct.CurrentFolder, propertyNames.ToArray(), where);
             return results;
@@ -2282,7 +2278,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// The order is the contract for GetEmailDataset: 1 headers, 2 MessageID, 3 FromEmail, on
         /// through 16 RequestDeliveryReport.
         /// </summary>
-        private SearchResult GetEmailsSearchResults(List<Property> appointmentProperties, string queryString)
+        private SearchResult GetEmailsSearchResults(List<Property> emailProperties, string queryString)
         {
             List<PropertyName> propertyNames = new List<PropertyName>();
             propertyNames.Add(ItemProperty.ContentClass);
@@ -2304,7 +2300,7 @@ namespace AutoMate.Plugins.Email.Exchange
             propertyNames.Add(MessageProperty.ReadReceipt);
             propertyNames.Add(MessageProperty.RequestDeliveryReport);
 
-            Where where = GetEmailWhereClause(appointmentProperties, queryString);
+            Where where = GetEmailWhereClause(emailProperties, queryString);
 
             SearchResult results = this.GetSearchResult(serverConstruct.CurrentFolder, propertyNames.ToArray(), where);
             return results;
@@ -2538,8 +2534,8 @@ namespace AutoMate.Plugins.Email.Exchange
                 {
                     string directory = Path.GetDirectoryName(file);
                     string fileMask = Path.GetFileName(file);
-                    string[] martchedFiles = Directory.GetFiles(directory, fileMask);
-                    foreach (string matchedFile in martchedFiles)
+                    string[] matchedFiles = Directory.GetFiles(directory, fileMask);
+                    foreach (string matchedFile in matchedFiles)
                     {
                         files.Add(matchedFile);
                     }
@@ -2650,8 +2646,8 @@ namespace AutoMate.Plugins.Email.Exchange
                 {
                     string directory = Path.GetDirectoryName(file);
                     string fileMask = Path.GetFileName(file);
-                    string[] martchedFiles = Directory.GetFiles(directory, fileMask);
-                    foreach (string matchedFile in martchedFiles)
+                    string[] matchedFiles = Directory.GetFiles(directory, fileMask);
+                    foreach (string matchedFile in matchedFiles)
                     {
                         files.Add(matchedFile);
                     }
@@ -2723,8 +2719,8 @@ namespace AutoMate.Plugins.Email.Exchange
                 {
                     string directory = Path.GetDirectoryName(file);
                     string fileMask = Path.GetFileName(file);
-                    string[] martchedFiles = Directory.GetFiles(directory, fileMask);
-                    foreach (string matchedFile in martchedFiles)
+                    string[] matchedFiles = Directory.GetFiles(directory, fileMask);
+                    foreach (string matchedFile in matchedFiles)
                     {
                         files.Add(matchedFile);
                     }
@@ -2824,8 +2820,8 @@ namespace AutoMate.Plugins.Email.Exchange
                 {
                     string directory = Path.GetDirectoryName(file);
                     string fileMask = Path.GetFileName(file);
-                    string[] martchedFiles = Directory.GetFiles(directory, fileMask);
-                    foreach (string matchedFile in martchedFiles)
+                    string[] matchedFiles = Directory.GetFiles(directory, fileMask);
+                    foreach (string matchedFile in matchedFiles)
                     {
                         files.Add(matchedFile);
                     }

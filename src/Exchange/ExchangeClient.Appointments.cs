@@ -24,7 +24,7 @@ namespace AutoMate.Plugins.Email.Exchange
         {
             // Extended MAPI property requested in binary form. It is added only to the second
             // property set so that a failing request can be retried without it.
-            ExtendedPropertyDefinition pr_ATTACH_CONTENT_ID = new ExtendedPropertyDefinition(4115, MapiPropertyType.Binary);
+            ExtendedPropertyDefinition htmlContent = new ExtendedPropertyDefinition(4115, MapiPropertyType.Binary);
             List<PropertyDefinitionBase> props = new List<PropertyDefinitionBase>();
             props.Add(ItemSchema.InternetMessageHeaders);
             props.Add(EmailMessageSchema.From);
@@ -40,13 +40,13 @@ namespace AutoMate.Plugins.Email.Exchange
             props.Add(EmailMessageSchema.IsRead);
             // Two property sets built from the same list. The first is taken before the extended
             // property is appended, so it holds everything except that property.
-            var propertySetWithOutAttachmentProperty = new PropertySet(props.ToArray());
+            var propertySetWithoutHtmlContent = new PropertySet(props.ToArray());
             // Ask for a plain-text body in place of HTML, so the dataset receives readable text.
-            propertySetWithOutAttachmentProperty.RequestedBodyType = BodyType.Text;
+            propertySetWithoutHtmlContent.RequestedBodyType = BodyType.Text;
 
-            props.Add(pr_ATTACH_CONTENT_ID);
-            var propertySetWithAttachmentProperty = new PropertySet(props.ToArray());
-            propertySetWithAttachmentProperty.RequestedBodyType = BodyType.Text;
+            props.Add(htmlContent);
+            var propertySetWithHtmlContent = new PropertySet(props.ToArray());
+            propertySetWithHtmlContent.RequestedBodyType = BodyType.Text;
 
             MessageDataset msgData = null;
             FolderId folid = GetFolderIdFromPath(Server.CurrentFolder);
@@ -72,11 +72,11 @@ namespace AutoMate.Plugins.Email.Exchange
                         // Try the richer property set first. If the bind fails, for example
                         // because the extended property can't be returned for this item, bind
                         // again without it so the message is still read.
-                        emailMessageResult = EmailMessage.Bind(Service, item.Id, propertySetWithAttachmentProperty);
+                        emailMessageResult = EmailMessage.Bind(Service, item.Id, propertySetWithHtmlContent);
                     }
                     catch
                     {
-                        emailMessageResult = EmailMessage.Bind(Service, item.Id, propertySetWithOutAttachmentProperty);
+                        emailMessageResult = EmailMessage.Bind(Service, item.Id, propertySetWithoutHtmlContent);
                     }
 
                     // When more than one item matches, each one overwrites msgData, so the last
@@ -280,10 +280,10 @@ namespace AutoMate.Plugins.Email.Exchange
                         // master items fall through without being added.
                         if (appointment.AppointmentType == AppointmentType.Occurrence)
                         {
-                            // This overload of the filter check evaluates the properties against
+                            // This filter check evaluates the properties against
                             // one appointment in memory, since these results do not come from a
                             // server-side filter.
-                            if (GetAppointmentSearchFilter(appointmentProperties, appointment))
+                            if (MatchesAppointmentFilter(appointmentProperties, appointment))
                             {
                                 var recurAppointment = Appointment.Bind(Service, result.Id, propSet);
                                 appointments.Add(GetAppointmentDataset(recurAppointment, attachFilter));
@@ -412,11 +412,11 @@ namespace AutoMate.Plugins.Email.Exchange
         /// <summary>
         /// Moves the specified task to another folder
         /// </summary>
-        /// <param name="appointmentProperties">Task filters</param>
+        /// <param name="taskProperties">Task filters</param>
         /// <param name="queryString">Equal to query string</param>
         /// <param name="destinationFolder">Destination folder to move to</param>
         /// <returns>List of TaskDataset</returns>
-        public List<TaskDataset> MoveTasks(List<AutoMate.Plugins.Email.Data.Property> appointmentProperties, string queryString, string destinationFolder)
+        public List<TaskDataset> MoveTasks(List<AutoMate.Plugins.Email.Data.Property> taskProperties, string queryString, string destinationFolder)
         {
             var propSet = new PropertySet(BasePropertySet.FirstClassProperties);
             propSet.RequestedBodyType = BodyType.Text;
@@ -425,32 +425,31 @@ namespace AutoMate.Plugins.Email.Exchange
 
             // The destination is resolved first, so a bad path fails before any task is moved.
             FolderId destFolderId = GetFolderIdFromPath(destinationFolder);
-            // Despite the parameter name, the list is used here as task filters through
-            // GetTaskSearchFilter.
-            SearchFilter taskFilter = GetTaskSearchFilter(appointmentProperties);
+            // The list is used here as task filters through GetTaskSearchFilter.
+            SearchFilter taskFilter = GetTaskSearchFilter(taskProperties);
             FolderId folId = GetFolderIdFromPath(Server.CurrentFolder);
             // Moved items leave the view, so every request starts at offset 0, unless they are
             // moved into the searched folder itself.
             int offset = 0;
-            bool moreAppointments = true;
+            bool moreTasks = true;
 
-            while (moreAppointments)
+            while (moreTasks)
             {
                 var view = new ItemView(pageSize, offset) { PropertySet = new PropertySet(BasePropertySet.IdOnly, new PropertyDefinitionBase[] { ItemSchema.DateTimeCreated }), OrderBy = { { ItemSchema.DateTimeCreated, SortDirection.Descending } } };
                 FindItemsResults<Item> findResults = GetFindItemsResults(queryString, taskFilter, view, folId);
 
                 foreach (var result in findResults.Items)
                 {
-                    Task appointment = Task.Bind(Service, result.Id, propSet);
+                    Task task = Task.Bind(Service, result.Id, propSet);
                     // The task dataset is taken before the move and uses no attachment filter.
-                    tasks.Add(GetTaskDataset(appointment, null));
-                    appointment.Move(destFolderId);
+                    tasks.Add(GetTaskDataset(task, null));
+                    task.Move(destFolderId);
                 }
 
                 if (!findResults.MoreAvailable)
-                    moreAppointments = false;
+                    moreTasks = false;
 
-                if (moreAppointments && destFolderId.Equals(folId))
+                if (moreTasks && destFolderId.Equals(folId))
                     offset += pageSize;
             }
 

@@ -22,7 +22,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// returns their data as read just before each delete. Deleted items go to Deleted Items,
         /// so they can still be recovered.
         /// </summary>
-        public List<TaskDataset> DeleteTasks(List<Property> appointmentProperties, string queryString)
+        public List<TaskDataset> DeleteTasks(List<Property> taskProperties, string queryString)
         {
             // Full first-class properties with a plain-text body are loaded per item by Bind. The
             // search itself only asks for ids, which keeps each page request small.
@@ -31,7 +31,7 @@ namespace AutoMate.Plugins.Email.Exchange
             List<TaskDataset> datasetCollection = new List<TaskDataset>();
 
             //build search query
-            Exchange::SearchFilter searchFilter = GetTaskSearchFilter(appointmentProperties);
+            Exchange::SearchFilter searchFilter = GetTaskSearchFilter(taskProperties);
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 
@@ -52,11 +52,11 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
                     // One Bind round trip per item to get the full property set the search did not
                     // return.
-                    Exchange::Task taskObject = Exchange::Task.Bind(Service, uri.Id, propertySet);
+                    Exchange::Task taskObject = Exchange::Task.Bind(Service, item.Id, propertySet);
                     // The dataset is built from the bound object before the delete, so it holds
                     // the item's values as they were. No attachment options are passed here.
                     datasetCollection.Add(GetTaskDataset(taskObject, null));
@@ -77,14 +77,14 @@ namespace AutoMate.Plugins.Email.Exchange
         /// Returns the data of all tasks in the current folder that match the filter and the query,
         /// loading every page. Items are read only and stay in place.
         /// </summary>
-        public List<TaskDataset> GetTasks(List<Property> appointmentProperties, string queryString, AttachmentOptionsConstruct attachFilter)
+        public List<TaskDataset> GetTasks(List<Property> taskProperties, string queryString, AttachmentOptionsConstruct attachFilter)
         {
             Exchange::PropertySet propertySet = new Exchange::PropertySet(Exchange::BasePropertySet.FirstClassProperties);
             propertySet.RequestedBodyType = Exchange::BodyType.Text;
             List<TaskDataset> datasetCollection = new List<TaskDataset>();
 
             //build search query
-            Exchange::SearchFilter searchFilter = GetTaskSearchFilter(appointmentProperties);
+            Exchange::SearchFilter searchFilter = GetTaskSearchFilter(taskProperties);
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 
@@ -101,9 +101,9 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
-                    Exchange::Task taskObject = Exchange::Task.Bind(Service, uri.Id, propertySet);
+                    Exchange::Task taskObject = Exchange::Task.Bind(Service, item.Id, propertySet);
                     // The attachment options are passed through, unlike the delete path, which
                     // passes none.
                     datasetCollection.Add(GetTaskDataset(taskObject, attachFilter));
@@ -124,24 +124,24 @@ namespace AutoMate.Plugins.Email.Exchange
         /// Fills a task construct from the property list and hands it to the construct-based
         /// overload, which returns that overload's result.
         /// </summary>
-        public string CreateTask(List<Property> appointmentProperties)
+        public string CreateTask(List<Property> taskProperties)
         {
-            TaskConstruct taskContructObject = new TaskConstruct();
-            GetExchangeConstruct(appointmentProperties, taskContructObject);
+            TaskConstruct taskConstructObject = new TaskConstruct();
+            GetExchangeConstruct(taskProperties, taskConstructObject);
 
-            return CreateTask(taskContructObject);
+            return CreateTask(taskConstructObject);
         }
 
         /// <summary>
         /// Same property-to-construct mapping as for creation, applied to the item with the given
         /// id.
         /// </summary>
-        public void ModifyTask(string itemId, List<Property> appointmentProperties)
+        public void ModifyTask(string itemId, List<Property> taskProperties)
         {
-            TaskConstruct taskContructObject = new TaskConstruct();
-            GetExchangeConstruct(appointmentProperties, taskContructObject);
+            TaskConstruct taskConstructObject = new TaskConstruct();
+            GetExchangeConstruct(taskProperties, taskConstructObject);
 
-            ModifyTask(itemId, taskContructObject);
+            ModifyTask(itemId, taskConstructObject);
         }
         #endregion
 
@@ -206,9 +206,9 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
-                    Exchange::Contact contactObject = Exchange::Contact.Bind(Service, uri.Id, propertySet);
+                    Exchange::Contact contactObject = Exchange::Contact.Bind(Service, item.Id, propertySet);
                     // Captured before the move, while the bound object still describes the item in
                     // its source folder.
                     datasetCollection.Add(GetContactDataset(contactObject, null));
@@ -254,9 +254,9 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
-                    Exchange::Contact contactObject = Exchange::Contact.Bind(Service, uri.Id, propertySet);
+                    Exchange::Contact contactObject = Exchange::Contact.Bind(Service, item.Id, propertySet);
                     datasetCollection.Add(GetContactDataset(contactObject, null));
                     contactObject.Delete(Exchange::DeleteMode.MoveToDeletedItems);
                 }
@@ -296,9 +296,9 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
-                    Exchange::Contact contactObject = Exchange::Contact.Bind(Service, uri.Id, propertySet);
+                    Exchange::Contact contactObject = Exchange::Contact.Bind(Service, item.Id, propertySet);
                     datasetCollection.Add(GetContactDataset(contactObject, attachFilter));
                 }
 
@@ -316,9 +316,9 @@ namespace AutoMate.Plugins.Email.Exchange
         #region [ Emails Methods ]
         /// <summary>
         /// Moves every matching email in the current folder to the destination path and returns
-        /// their data. The property list feeds the email search filter, despite its name.
+        /// their data. The property list feeds the email search filter.
         /// </summary>
-        public List<EmailDataset> MoveEmails(List<Property> contactProperties, string queryString, string destinationFolder)
+        public List<EmailDataset> MoveEmails(List<Property> emailProperties, string queryString, string destinationFolder)
         {
             Exchange::PropertySet propertySet = new Exchange::PropertySet(Exchange::BasePropertySet.FirstClassProperties);
             propertySet.RequestedBodyType = Exchange::BodyType.Text;
@@ -329,7 +329,7 @@ namespace AutoMate.Plugins.Email.Exchange
             Exchange::FolderId destinationFolderId = GetFolderIdFromPath(destinationFolder);
 
             //build search query
-            Exchange::SearchFilter searchFilter = GetEmailSearchFilter(contactProperties);
+            Exchange::SearchFilter searchFilter = GetEmailSearchFilter(emailProperties);
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 
@@ -349,9 +349,9 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
-                    Exchange::EmailMessage emailObject = Exchange::EmailMessage.Bind(Service, uri.Id, propertySet);
+                    Exchange::EmailMessage emailObject = Exchange::EmailMessage.Bind(Service, item.Id, propertySet);
                     // Read before the move, and with no attachment options.
                     datasetCollection.Add(GetEmailDataset(emailObject, null));
                     emailObject.Move(destinationFolderId);
@@ -371,14 +371,14 @@ namespace AutoMate.Plugins.Email.Exchange
         /// Deletes every matching email in the current folder to Deleted Items and returns their
         /// data as read before each delete.
         /// </summary>
-        public List<EmailDataset> DeleteEmails(List<Property> contactProperties, string queryString)
+        public List<EmailDataset> DeleteEmails(List<Property> emailProperties, string queryString)
         {
             Exchange::PropertySet propertySet = new Exchange::PropertySet(Exchange::BasePropertySet.FirstClassProperties);
             propertySet.RequestedBodyType = Exchange::BodyType.Text;
             List<EmailDataset> datasetCollection = new List<EmailDataset>();
 
             //build search query
-            Exchange::SearchFilter searchFilter = GetEmailSearchFilter(contactProperties);
+            Exchange::SearchFilter searchFilter = GetEmailSearchFilter(emailProperties);
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 
@@ -396,10 +396,10 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
                     // The plain-text body requested above is what ends up in the dataset.
-                    Exchange::EmailMessage emailObject = Exchange::EmailMessage.Bind(Service, uri.Id, propertySet);
+                    Exchange::EmailMessage emailObject = Exchange::EmailMessage.Bind(Service, item.Id, propertySet);
                     datasetCollection.Add(GetEmailDataset(emailObject, null));
                     emailObject.Delete(Exchange::DeleteMode.MoveToDeletedItems);
                 }
@@ -415,14 +415,14 @@ namespace AutoMate.Plugins.Email.Exchange
         /// Returns the data of all matching emails in the current folder, with the given attachment
         /// options. Nothing is moved or deleted.
         /// </summary>
-        public List<EmailDataset> GetEmails(List<Property> contactProperties, string queryString, AttachmentOptionsConstruct attachFilter)
+        public List<EmailDataset> GetEmails(List<Property> emailProperties, string queryString, AttachmentOptionsConstruct attachFilter)
         {
             Exchange::PropertySet propertySet = new Exchange::PropertySet(Exchange::BasePropertySet.FirstClassProperties);
             propertySet.RequestedBodyType = Exchange::BodyType.Text;
             List<EmailDataset> datasetCollection = new List<EmailDataset>();
 
             //build search query
-            Exchange::SearchFilter searchFilter = GetEmailSearchFilter(contactProperties);
+            Exchange::SearchFilter searchFilter = GetEmailSearchFilter(emailProperties);
 
             Exchange::FolderId currentFolder = GetFolderIdFromPath(Server.CurrentFolder);
 
@@ -439,9 +439,9 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 Exchange::FindItemsResults<Exchange::Item> finditemResults = GetFindItemsResults(queryString, searchFilter, itemView, currentFolder);
 
-                foreach (Exchange::Item uri in finditemResults.Items)
+                foreach (Exchange::Item item in finditemResults.Items)
                 {
-                    Exchange::EmailMessage emailObject = Exchange::EmailMessage.Bind(Service, uri.Id, propertySet);
+                    Exchange::EmailMessage emailObject = Exchange::EmailMessage.Bind(Service, item.Id, propertySet);
                     datasetCollection.Add(GetEmailDataset(emailObject, attachFilter));
                 }
 

@@ -193,7 +193,7 @@ namespace AutoMate.Plugins.Email.Exchange
         /// The appointment filter checked on one appointment in memory: each condition against
         /// the appointment's value of that field.
         /// </summary>
-        bool GetAppointmentSearchFilter(List<Property> properties, Appointment appointment)
+        bool MatchesAppointmentFilter(List<Property> properties, Appointment appointment)
         {
             foreach (Property property in properties)
             {
@@ -309,8 +309,6 @@ namespace AutoMate.Plugins.Email.Exchange
             if (message.InternetMessageId != null)
                 result.MessageID = message.InternetMessageId;
 
-            var date = message.DateTimeReceived;
-
             result.DateReceived = message.DateTimeReceived.ToString();
 
             return result;
@@ -369,8 +367,6 @@ namespace AutoMate.Plugins.Email.Exchange
             if (message.InternetMessageId != null)
                 result.MessageID = message.InternetMessageId;
 
-            var date = message.DateTimeReceived;
-
             result.DateReceived = message.DateTimeReceived.ToString();
 
             // The attachment list, and any saving, happens only when the message reports
@@ -425,8 +421,6 @@ namespace AutoMate.Plugins.Email.Exchange
             if (message.InternetMessageId != null)
                 result.MessageID = message.InternetMessageId;
 
-            var date = message.DateTimeReceived;
-
             result.DateReceived = message.DateTimeReceived.ToString();
 
             if (message.HasAttachments)
@@ -464,12 +458,12 @@ namespace AutoMate.Plugins.Email.Exchange
             // Tells whether the MIME content is written. Unique and Overwrite always write. Any
             // other mode writes only when the file is absent, and an existing file is left as it
             // is.
-            bool check = false;
+            bool writeFile = false;
 
             if (mode == SaveMode.Unique)
             {
                 file = GetUniqueFileName(file);
-                check = true;
+                writeFile = true;
             }
             else if (mode == SaveMode.Overwrite)
             {
@@ -478,12 +472,12 @@ namespace AutoMate.Plugins.Email.Exchange
                     File.Delete(file);
                 }
 
-                check = true;
+                writeFile = true;
             }
             else if (!System.IO.File.Exists(file))
-                check = true;
+                writeFile = true;
 
-            if(check)
+            if(writeFile)
                 if (message.MimeContent != null)
                 {
                     var content = message.MimeContent;
@@ -571,12 +565,12 @@ namespace AutoMate.Plugins.Email.Exchange
                             // ".eml" is appended before the uniqueness check, so the unique name
                             // is worked out on the final file name.
                             path = path + ".eml";
-                            bool check = false;
+                            bool writeFile = false;
 
                             if (attachFilter.Mode == SaveMode.Unique)
                             {
                                 path = GetUniqueFileName(path);
-                                check = true;
+                                writeFile = true;
                             }
                             else if (attachFilter.Mode == SaveMode.Overwrite)
                             {
@@ -585,12 +579,12 @@ namespace AutoMate.Plugins.Email.Exchange
                                     File.Delete(path);
                                 }
 
-                                check = true;
+                                writeFile = true;
                             }
                             else if (!System.IO.File.Exists(path))
-                                check = true;
+                                writeFile = true;
 
-                            if (item != null && check)
+                            if (item != null && writeFile)
                             {
                                 // The attached item's MIME content has to be loaded before
                                 // item.Item.MimeContent can be read.
@@ -678,16 +672,12 @@ namespace AutoMate.Plugins.Email.Exchange
 
             try
             {
-                // The converted string is discarded. If reading Start throws, control leaves
-                // before the assignment, so StartTime stays unset.
-                Convert.ToString(appointment.Start);
                 result.StartTime = appointment.Start.ToString();
             }
             catch { }
 
             try
             {
-                Convert.ToString(appointment.End);
                 result.EndTime = appointment.End.ToString();
             }
             catch { }
