@@ -34,7 +34,7 @@ namespace AutoMate.Plugins.Email.Exchange
                 {
                     // Any value other than a case-insensitive "true" turns the flag off, including
                     // "yes" or "1".
-                    if (appointment.AllDayEvent.Equals("true", StringUtilities.OrdinalIgnoreCase))
+                    if (appointment.AllDayEvent.Equals("true", StringComparison.OrdinalIgnoreCase))
                         appt.IsAllDayEvent = true;
                     else
                         appt.IsAllDayEvent = false;
@@ -91,14 +91,14 @@ namespace AutoMate.Plugins.Email.Exchange
                 }
                 if (!string.IsNullOrEmpty(appointment.RequestResponses))
                 {
-                    if (appointment.RequestResponses.Equals("true", StringUtilities.OrdinalIgnoreCase))
+                    if (appointment.RequestResponses.Equals("true", StringComparison.OrdinalIgnoreCase))
                         appt.IsResponseRequested = true;
                     else
                         appt.IsResponseRequested = false;
                 }
                 if (!string.IsNullOrEmpty(appointment.AllowNewTimeProposals))
                 {
-                    if (appointment.AllowNewTimeProposals.Equals("true", StringUtilities.OrdinalIgnoreCase))
+                    if (appointment.AllowNewTimeProposals.Equals("true", StringComparison.OrdinalIgnoreCase))
                         appt.AllowNewTimeProposal = true;
                     else
                         appt.AllowNewTimeProposal = false;

@@ -665,7 +665,7 @@ namespace AutoMate.Plugins.Email.Exchange
 			emailAppointment.End = DateTime.Parse(appointment.EndTime);
 			if (!string.IsNullOrEmpty(appointment.AllDayEvent))
 			{
-				if (appointment.AllDayEvent.Equals("true", StringUtilities.OrdinalIgnoreCase)) emailAppointment.IsAllDayEvent = true;
+				if (appointment.AllDayEvent.Equals("true", StringComparison.OrdinalIgnoreCase)) emailAppointment.IsAllDayEvent = true;
 			}
 			emailAppointment.Body = appointment.Body;
 			emailAppointment.LegacyFreeBusyStatus = appointment.BusyStatus.StringToEnum(LegacyFreeBusyStatus.Busy);
@@ -713,11 +713,11 @@ namespace AutoMate.Plugins.Email.Exchange
 			}
 			if (!string.IsNullOrEmpty(appointment.RequestResponses))
 			{
-				if (appointment.RequestResponses.Equals("true", StringUtilities.OrdinalIgnoreCase)) emailAppointment.IsResponseRequested = true;
+				if (appointment.RequestResponses.Equals("true", StringComparison.OrdinalIgnoreCase)) emailAppointment.IsResponseRequested = true;
 			}
 			if (!string.IsNullOrEmpty(appointment.AllowNewTimeProposals))
 			{
-				if (appointment.AllowNewTimeProposals.Equals("true", StringUtilities.OrdinalIgnoreCase)) emailAppointment.AllowNewTimeProposal = true;
+				if (appointment.AllowNewTimeProposals.Equals("true", StringComparison.OrdinalIgnoreCase)) emailAppointment.AllowNewTimeProposal = true;
 			}
 			FolderId parentFolderId = GetFolderIdFromPath(Server.CurrentFolder);
 			SendInvitationsMode sendInvitationMode = appointment.SendInvitationsMode.StringToEnum(SendInvitationsMode.SendToAllAndSaveCopy);

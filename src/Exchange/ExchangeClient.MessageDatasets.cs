@@ -28,25 +28,25 @@ namespace AutoMate.Plugins.Email.Exchange
             // below ignore case.
             op = op.Replace(' ', '_');
 
-            if (op.Equals("Contains", StringUtilities.OrdinalIgnoreCase))
+            if (op.Equals("Contains", StringComparison.OrdinalIgnoreCase))
                 return new SearchFilter.ContainsSubstring(propDefination, value);
 
-            else if (op.Equals("Not_Contains", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Not_Contains", StringComparison.OrdinalIgnoreCase))
                 return new SearchFilter.Not(new SearchFilter.ContainsSubstring(propDefination, value));
 
-            else if (op.Equals("Equals", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Equals", StringComparison.OrdinalIgnoreCase))
                 return new SearchFilter.IsEqualTo(propDefination, value);
 
-            else if (op.Equals("Less_Than", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Less_Than", StringComparison.OrdinalIgnoreCase))
                 return new SearchFilter.IsLessThan(propDefination, value);
 
-            else if (op.Equals("Greater_Than", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Greater_Than", StringComparison.OrdinalIgnoreCase))
                 return new SearchFilter.IsGreaterThan(propDefination, value);
 
-            else if (op.Equals("Less_Than_Or_Equal_To", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Less_Than_Or_Equal_To", StringComparison.OrdinalIgnoreCase))
                 return new SearchFilter.IsLessThanOrEqualTo(propDefination, value);
 
-            else if (op.Equals("Greater_Than_Or_Equal_To", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Greater_Than_Or_Equal_To", StringComparison.OrdinalIgnoreCase))
                 return new SearchFilter.IsGreaterThanOrEqualTo(propDefination, value);
 
             // An unrecognised operator gives null rather than throwing, so callers must check for
@@ -184,8 +184,8 @@ namespace AutoMate.Plugins.Email.Exchange
         /// <summary>Only "yes" or "no" (any letter case) add a condition on the flag.</summary>
         static void AddFlagCondition(List<Property> properties, string name, string flag)
         {
-            bool yes = "yes".Equals(flag, StringUtilities.OrdinalIgnoreCase);
-            if (yes || "no".Equals(flag, StringUtilities.OrdinalIgnoreCase))
+            bool yes = "yes".Equals(flag, StringComparison.OrdinalIgnoreCase);
+            if (yes || "no".Equals(flag, StringComparison.OrdinalIgnoreCase))
                 AddCondition(properties, name, "Equals", yes.ToString());
         }
 
@@ -209,24 +209,24 @@ namespace AutoMate.Plugins.Email.Exchange
 
         static bool IsMatch(object value, string op, string text)
         {
-            if (op.Equals("Contains", StringUtilities.OrdinalIgnoreCase))
-                return Convert.ToString(value).IndexOf(text, StringUtilities.OrdinalIgnoreCase) >= 0;
-            if (op.Equals("Not_Contains", StringUtilities.OrdinalIgnoreCase))
-                return Convert.ToString(value).IndexOf(text, StringUtilities.OrdinalIgnoreCase) < 0;
+            if (op.Equals("Contains", StringComparison.OrdinalIgnoreCase))
+                return Convert.ToString(value).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
+            if (op.Equals("Not_Contains", StringComparison.OrdinalIgnoreCase))
+                return Convert.ToString(value).IndexOf(text, StringComparison.OrdinalIgnoreCase) < 0;
             int order;
             if (value is DateTime)
                 order = ((DateTime)value).CompareTo(DateTime.Parse(text));
             else if (value is bool || value is Enum)
-                order = string.Compare(value.ToString(), text, StringUtilities.OrdinalIgnoreCase);
+                order = string.Compare(value.ToString(), text, StringComparison.OrdinalIgnoreCase);
             else if (value is IConvertible && !(value is string))
                 order = Convert.ToDouble(value).CompareTo(double.Parse(text, CultureInfo.InvariantCulture));
             else
-                order = string.Compare(Convert.ToString(value), text, StringUtilities.OrdinalIgnoreCase);
-            if (op.Equals("Equals", StringUtilities.OrdinalIgnoreCase)) return order == 0;
-            if (op.Equals("Less_Than", StringUtilities.OrdinalIgnoreCase)) return order < 0;
-            if (op.Equals("Greater_Than", StringUtilities.OrdinalIgnoreCase)) return order > 0;
-            if (op.Equals("Less_Than_Or_Equal_To", StringUtilities.OrdinalIgnoreCase)) return order <= 0;
-            if (op.Equals("Greater_Than_Or_Equal_To", StringUtilities.OrdinalIgnoreCase)) return order >= 0;
+                order = string.Compare(Convert.ToString(value), text, StringComparison.OrdinalIgnoreCase);
+            if (op.Equals("Equals", StringComparison.OrdinalIgnoreCase)) return order == 0;
+            if (op.Equals("Less_Than", StringComparison.OrdinalIgnoreCase)) return order < 0;
+            if (op.Equals("Greater_Than", StringComparison.OrdinalIgnoreCase)) return order > 0;
+            if (op.Equals("Less_Than_Or_Equal_To", StringComparison.OrdinalIgnoreCase)) return order <= 0;
+            if (op.Equals("Greater_Than_Or_Equal_To", StringComparison.OrdinalIgnoreCase)) return order >= 0;
             return true;
         }
 
@@ -241,7 +241,7 @@ namespace AutoMate.Plugins.Email.Exchange
             view.Traversal = FolderTraversal.Shallow;
             foreach (var folder in Service.FindFolders(parentFolder, view).Folders)
             {
-                if (folder.DisplayName.Equals(folderName, StringUtilities.OrdinalIgnoreCase))
+                if (folder.DisplayName.Equals(folderName, StringComparison.OrdinalIgnoreCase))
                     return folder.Id;
             }
             return null;

@@ -1655,24 +1655,24 @@ namespace AutoMate.Plugins.Email.Exchange
         {
             op = op.Replace(' ', '_');
             where.Add(LogicalOperator.And);
-            if (op.Equals("Contains", StringUtilities.OrdinalIgnoreCase))
+            if (op.Equals("Contains", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Like(propName, value));
-            else if (op.Equals("Not_Contains", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Not_Contains", StringComparison.OrdinalIgnoreCase))
             {
                 where.Add(" ( ");
                 where.Add(LogicalOperator.Not);
                 where.Add(new Like(propName, value));
                 where.Add(" ) ");
             }
-            else if (op.Equals("Equals", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Equals", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.Equals, value));
-            else if (op.Equals("Less_Than", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Less_Than", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.LessThan, value));
-            else if (op.Equals("Greater_Than", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Greater_Than", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.GreaterThan, value));
-            else if (op.Equals("Less_Than_Or_Equal_To", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Less_Than_Or_Equal_To", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.LessThanOrEquals, value));
-            else if (op.Equals("Greater_Than_Or_Equal_To", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Greater_Than_Or_Equal_To", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.GreaterThanOrEquals, value));
         }
 
@@ -1683,15 +1683,15 @@ namespace AutoMate.Plugins.Email.Exchange
         {
             op = op.Replace(' ', '_');
             where.Add(LogicalOperator.And);
-            if (op.Equals("Equals", StringUtilities.OrdinalIgnoreCase))
+            if (op.Equals("Equals", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.Equals, value));
-            else if (op.Equals("Less_Than", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Less_Than", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.LessThan, value));
-            else if (op.Equals("Greater_Than", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Greater_Than", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.GreaterThan, value));
-            else if (op.Equals("Less_Than_Or_Equal_To", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Less_Than_Or_Equal_To", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.LessThanOrEquals, value));
-            else if (op.Equals("Greater_Than_Or_Equal_To", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Greater_Than_Or_Equal_To", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.GreaterThanOrEquals, value));
         }
 
@@ -1703,15 +1703,15 @@ namespace AutoMate.Plugins.Email.Exchange
             op = op.Replace(' ', '_');
 
             where.Add(LogicalOperator.And);
-            if (op.Equals("Equals", StringUtilities.OrdinalIgnoreCase))
+            if (op.Equals("Equals", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.Equals, value));
-            else if (op.Equals("Less_Than", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Less_Than", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.LessThan, value));
-            else if (op.Equals("Greater_Than", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Greater_Than", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.GreaterThan, value));
-            else if (op.Equals("Less_Than_Or_Equal_To", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Less_Than_Or_Equal_To", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.LessThanOrEquals, value));
-            else if (op.Equals("Greater_Than_Or_Equal_To", StringUtilities.OrdinalIgnoreCase))
+            else if (op.Equals("Greater_Than_Or_Equal_To", StringComparison.OrdinalIgnoreCase))
                 where.Add(new Condition(propName, Operator.GreaterThanOrEquals, value));
         }
 
@@ -1732,95 +1732,95 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 foreach (AutoMate.Plugins.Email.Data.Property p in appointmentProperties)
                 {
-                    if (p.Name.Equals("Subject", StringUtilities.OrdinalIgnoreCase))
+                    if (p.Name.Equals("Subject", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ItemProperty.Subject, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Location", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Location", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, AppointmentProperty.Location, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("StartTime", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("StartTime", StringComparison.OrdinalIgnoreCase))
                     {
                         // Date values are parsed with the current culture before they reach the
                         // query.
                         DateTime start = DateTime.Parse(p.Value);
                         GetBaseWhere(where, AppointmentProperty.StartDate, p.Operator, start);
                     }
-                    else if (p.Name.Equals("EndTime", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("EndTime", StringComparison.OrdinalIgnoreCase))
                     {
                         DateTime end = DateTime.Parse(p.Value);
                         GetBaseWhere(where, AppointmentProperty.EndDate, p.Operator, end);
                     }
-                    else if (p.Name.Equals("AllDayEvent", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("AllDayEvent", StringComparison.OrdinalIgnoreCase))
                     {
                         bool allDay = Convert.ToBoolean(p.Value);
                         GetBaseWhere(where, AppointmentProperty.AllDayEvent, p.Operator, allDay);
                     }
-                    else if (p.Name.Equals("Body", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Body", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ItemProperty.Body, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Importance", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Importance", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, AppointmentProperty.Importance, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Sensitivity", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Sensitivity", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ItemProperty.Sensitivity, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("RequiredAttendees", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("RequiredAttendees", StringComparison.OrdinalIgnoreCase))
                     {
                         // Required and optional attendee filters both test the single AllAttendees
                         // property.
                         GetBaseWhere(where, AppointmentProperty.AllAttendees, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("OptionalAttendees", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("OptionalAttendees", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, AppointmentProperty.AllAttendees, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Resources", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Resources", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, AppointmentProperty.Resources, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Categorize", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Categorize", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ItemProperty.Keywords, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("BusyStatus", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("BusyStatus", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, AppointmentProperty.BusyStatus, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("RequestResponses", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("RequestResponses", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, AppointmentProperty.ResponseRequested, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Reminder", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Reminder", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, AppointmentProperty.ReminderTime, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("StartTimeZone", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("StartTimeZone", StringComparison.OrdinalIgnoreCase))
                     {
                         // Start and end time-zone filters both test the same TimeZone property.
                         GetBaseWhere(where, AppointmentProperty.TimeZone, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("EndTimeZone", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("EndTimeZone", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, AppointmentProperty.TimeZone, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("HasAttachments", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("HasAttachments", StringComparison.OrdinalIgnoreCase))
                     {
                         // Convert.ToBoolean takes only "True" or "False" in any case. Other text
                         // throws.
                         bool hasAttach = Convert.ToBoolean(p.Value);
                         GetBaseWhere(where, AppointmentProperty.HasAttachment, p.Operator, hasAttach);
                     }
-                    else if (p.Name.Equals("IsMeeting", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("IsMeeting", StringComparison.OrdinalIgnoreCase))
                     {
                         bool isMeeting = Convert.ToBoolean(p.Value);
                         GetBaseWhere(where, AppointmentProperty.IsMeetingRequest, p.Operator, isMeeting);
                     }
-                    else if (p.Name.Equals("AppointmentType", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("AppointmentType", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, AppointmentProperty.InstanceType, p.Operator, p.Value);
                     }
@@ -1852,96 +1852,96 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 foreach (AutoMate.Plugins.Email.Data.Property p in taskProperties)
                 {
-                    if (p.Name.Equals("StartDate", StringUtilities.OrdinalIgnoreCase))
+                    if (p.Name.Equals("StartDate", StringComparison.OrdinalIgnoreCase))
                     {
                         DateTime date = DateTime.Parse(p.Value);
                         GetBaseWhere(where, TaskProperty.StartDate, p.Operator, date);
                     }
-                    else if (p.Name.Equals("DueDate", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("DueDate", StringComparison.OrdinalIgnoreCase))
                     {
                         DateTime date = DateTime.Parse(p.Value);
                         GetBaseWhere(where, TaskProperty.DueDate, p.Operator, date);
                     }
-                    else if (p.Name.Equals("Status", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Status", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, TaskProperty.Status, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Subject", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Subject", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ItemProperty.Subject, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Body", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Body", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ItemProperty.Body, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Importance", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Importance", StringComparison.OrdinalIgnoreCase))
                     {
                         // Importance is filtered on the task Priority property, matching how
                         // CreateTask stores it.
                         GetBaseWhere(where, TaskProperty.Priority, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Sensitivity", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Sensitivity", StringComparison.OrdinalIgnoreCase))
                     {
 
                         GetBaseWhere(where, ItemProperty.Sensitivity, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Categorize", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Categorize", StringComparison.OrdinalIgnoreCase))
                     {
 
                         GetBaseWhere(where, ItemProperty.Keywords, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Reminder", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Reminder", StringComparison.OrdinalIgnoreCase))
                     {
                         DateTime date = DateTime.Parse(p.Value);
                         GetBaseWhere(where, TaskProperty.ReminderTime, p.Operator, date);
                     }
-                    else if (p.Name.Equals("ActualWork", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("ActualWork", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, TaskProperty.ActualWork, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("TotalWork", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("TotalWork", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, TaskProperty.TotalWork, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("BillingInformation", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("BillingInformation", StringComparison.OrdinalIgnoreCase))
                     {
 
                         GetBaseWhere(where, ItemProperty.BillingInformation, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Company", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Company", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, TaskProperty.Companies, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Mileage", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Mileage", StringComparison.OrdinalIgnoreCase))
                     {
 
                         GetBaseWhere(where, ItemProperty.MileAge, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("PercentComplete", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("PercentComplete", StringComparison.OrdinalIgnoreCase))
                     {
 
                         GetBaseWhere(where, TaskProperty.PercentComplete, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("DateCompleted", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("DateCompleted", StringComparison.OrdinalIgnoreCase))
                     {
                         DateTime date = DateTime.Parse(p.Value);
 
                         GetBaseWhere(where, TaskProperty.DateCompleted, p.Operator, date);
                     }
 
-                    else if (p.Name.Equals("To", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("To", StringComparison.OrdinalIgnoreCase))
                     {
 
                         GetBaseWhere(where, TaskProperty.To, p.Operator, p.Value);
                     }
 
-                    else if (p.Name.Equals("Owner", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Owner", StringComparison.OrdinalIgnoreCase))
                     {
 
                         GetBaseWhere(where, TaskProperty.Owner, p.Operator, p.Value);
                     }
 
-                    else if (p.Name.Equals("IsComplete", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("IsComplete", StringComparison.OrdinalIgnoreCase))
                     {
                         bool isComplete = Convert.ToBoolean(p.Value);
                         GetBaseWhere(where, TaskProperty.IsComplete, p.Operator, isComplete);
@@ -1971,96 +1971,96 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 foreach (AutoMate.Plugins.Email.Data.Property p in contactProperties)
                 {
-                    if (p.Name.Equals("First", StringUtilities.OrdinalIgnoreCase))
+                    if (p.Name.Equals("First", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.GivenName, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Middle", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Middle", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.MiddleName, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Last", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Last", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.Surname, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("FileAs", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("FileAs", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.FileAs, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Company", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Company", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.Organization, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Categorize", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Categorize", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ItemProperty.Keywords, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("BusinessPhone", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("BusinessPhone", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.TelephoneNumber, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("HomePhone", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("HomePhone", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.HomePhone, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("BusinessFax", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("BusinessFax", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.FacsimileTelephoneNumber, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("MobilePhone", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("MobilePhone", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.Mobile, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Email", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Email", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.Email1, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("ImAddress", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("ImAddress", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.InstantMessengerAddress, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Body", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Body", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ItemProperty.Body, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("JobTitle", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("JobTitle", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.JobTitle, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Department", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Department", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.Department, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Office", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Office", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.Office, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Profession", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Profession", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.Profession, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("ManagerName", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("ManagerName", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.Manager, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("AssistantName", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("AssistantName", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.SecretaryName, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("NickName", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("NickName", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.Nickname, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Spouse", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Spouse", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ContactProperty.SpouseName, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Birthday", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Birthday", StringComparison.OrdinalIgnoreCase))
                     {
                         DateTime date = DateTime.Parse(p.Value);
                         GetBaseWhere(where, ContactProperty.Birthday, p.Operator, date);
                     }
-                    else if (p.Name.Equals("Anniversary", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Anniversary", StringComparison.OrdinalIgnoreCase))
                     {
                         DateTime date = DateTime.Parse(p.Value);
                         GetBaseWhere(where, ContactProperty.WeddingAnniversary, p.Operator, date);
@@ -2091,65 +2091,65 @@ namespace AutoMate.Plugins.Email.Exchange
 
                 foreach (AutoMate.Plugins.Email.Data.Property p in emailProperties)
                 {
-                    if (p.Name.Equals("From", StringUtilities.OrdinalIgnoreCase))
+                    if (p.Name.Equals("From", StringComparison.OrdinalIgnoreCase))
                     {
                         // The filter tests MessageProperty.From, while the dataset reads
                         // FromEmail.
                         GetBaseWhere(where, MessageProperty.From, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("To", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("To", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, MessageProperty.To, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Cc", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Cc", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, MessageProperty.Cc, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Subject", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Subject", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ItemProperty.Subject, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Body", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Body", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ItemProperty.Body, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Attachments", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Attachments", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, MessageProperty.AttachmentFileName, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Importance", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Importance", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, MessageProperty.Importance, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("Sensitivity", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("Sensitivity", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, ItemProperty.Sensitivity, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("RequestDeliveryReceipt", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("RequestDeliveryReceipt", StringComparison.OrdinalIgnoreCase))
                     {
                         bool isDelivery = Convert.ToBoolean(p.Value);
                         GetBaseWhere(where, MessageProperty.RequestDeliveryReport, p.Operator, isDelivery);
                     }
-                    else if (p.Name.Equals("RequestReadReceipt", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("RequestReadReceipt", StringComparison.OrdinalIgnoreCase))
                     {
                         bool isRead = Convert.ToBoolean(p.Value);
                         GetBaseWhere(where, MessageProperty.ReadReceipt, p.Operator, isRead);
                     }
-                    else if (p.Name.Equals("ReplyTo", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("ReplyTo", StringComparison.OrdinalIgnoreCase))
                     {
                         GetBaseWhere(where, MessageProperty.ReplyTo, p.Operator, p.Value);
                     }
-                    else if (p.Name.Equals("HasAttachments", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("HasAttachments", StringComparison.OrdinalIgnoreCase))
                     {
                         bool hasAttach = Convert.ToBoolean(p.Value);
                         GetBaseWhere(where, MessageProperty.HasAttachment, p.Operator, hasAttach);
                     }
-                    else if (p.Name.Equals("HasBeenRead", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("HasBeenRead", StringComparison.OrdinalIgnoreCase))
                     {
                         bool hasBeenRead = Convert.ToBoolean(p.Value);
                         GetBaseWhere(where, ItemProperty.Read, p.Operator, hasBeenRead);
                     }
-                    else if (p.Name.Equals("DateReceived", StringUtilities.OrdinalIgnoreCase))
+                    else if (p.Name.Equals("DateReceived", StringComparison.OrdinalIgnoreCase))
                     {
                         DateTime date = DateTime.Parse(p.Value);
                         GetBaseWhere(where, MessageProperty.DateReceived, p.Operator, date);
@@ -2500,7 +2500,7 @@ namespace AutoMate.Plugins.Email.Exchange
             {
                 // On create, only "true" turns the flag on. Any other text leaves the item
                 // default.
-                if (appointment.AllDayEvent.Equals("true", StringUtilities.OrdinalIgnoreCase))
+                if (appointment.AllDayEvent.Equals("true", StringComparison.OrdinalIgnoreCase))
                     item.AllDayEvent = true;
             }
 
@@ -2552,7 +2552,7 @@ namespace AutoMate.Plugins.Email.Exchange
                 // given.
                 if (!String.IsNullOrEmpty(appointment.RequestResponses))
                 {
-                    if (appointment.RequestResponses.Equals("true", StringUtilities.OrdinalIgnoreCase))
+                    if (appointment.RequestResponses.Equals("true", StringComparison.OrdinalIgnoreCase))
                         item.ResponseRequested = true;
                 }
 
@@ -2609,12 +2609,12 @@ namespace AutoMate.Plugins.Email.Exchange
 
             if (!String.IsNullOrEmpty(appointment.AllDayEvent))
             {
-                if (appointment.AllDayEvent.Equals("true", StringUtilities.OrdinalIgnoreCase))
+                if (appointment.AllDayEvent.Equals("true", StringComparison.OrdinalIgnoreCase))
                     item.AllDayEvent = true;
 
                 // Unlike create, modify also accepts "false" to clear the flag. Other text changes
                 // nothing.
-                if (appointment.AllDayEvent.Equals("false", StringUtilities.OrdinalIgnoreCase))
+                if (appointment.AllDayEvent.Equals("false", StringComparison.OrdinalIgnoreCase))
                     item.AllDayEvent = false;
             }
 
@@ -2668,9 +2668,9 @@ namespace AutoMate.Plugins.Email.Exchange
             // On modify, the response flag is read whether or not attendees changed.
             if (!String.IsNullOrEmpty(appointment.RequestResponses))
             {
-                if (appointment.RequestResponses.Equals("true", StringUtilities.OrdinalIgnoreCase))
+                if (appointment.RequestResponses.Equals("true", StringComparison.OrdinalIgnoreCase))
                     item.ResponseRequested = true;
-                if (appointment.RequestResponses.Equals("false", StringUtilities.OrdinalIgnoreCase))
+                if (appointment.RequestResponses.Equals("false", StringComparison.OrdinalIgnoreCase))
                     item.ResponseRequested = false;
             }
 
@@ -2918,7 +2918,7 @@ namespace AutoMate.Plugins.Email.Exchange
 
             // "home" and "other" are matched without regard to case. Any other value, including
             // empty, uses the business address fields. A null AddressType throws.
-            if (contact.AddressType.Equals("home", StringUtilities.OrdinalIgnoreCase))
+            if (contact.AddressType.Equals("home", StringComparison.OrdinalIgnoreCase))
             {
                 item.HomeStreet = contact.Street;
                 item.HomeCity = contact.City;
@@ -2926,7 +2926,7 @@ namespace AutoMate.Plugins.Email.Exchange
                 item.HomePostalCode = contact.ZIPOrPostalCode;
                 item.HomeCountry = contact.CountryOrRegion;
             }
-            else if (contact.AddressType.Equals("other", StringUtilities.OrdinalIgnoreCase))
+            else if (contact.AddressType.Equals("other", StringComparison.OrdinalIgnoreCase))
             {
                 item.OtherStreet = contact.Street;
                 item.OtherCity = contact.City;
@@ -3024,7 +3024,7 @@ namespace AutoMate.Plugins.Email.Exchange
                 item.FacsimileTelephoneNumber = contact.BusinessFax;
 
             bool address = !String.IsNullOrEmpty(contact.Street + contact.City + contact.State + contact.ZIPOrPostalCode + contact.CountryOrRegion);
-            if (address && contact.AddressType.Equals("home", StringUtilities.OrdinalIgnoreCase))
+            if (address && contact.AddressType.Equals("home", StringComparison.OrdinalIgnoreCase))
             {
                 item.HomeStreet = contact.Street;
                 item.HomeCity = contact.City;
@@ -3032,7 +3032,7 @@ namespace AutoMate.Plugins.Email.Exchange
                 item.HomePostalCode = contact.ZIPOrPostalCode;
                 item.HomeCountry = contact.CountryOrRegion;
             }
-            else if (address && contact.AddressType.Equals("other", StringUtilities.OrdinalIgnoreCase))
+            else if (address && contact.AddressType.Equals("other", StringComparison.OrdinalIgnoreCase))
             {
                 item.OtherStreet = contact.Street;
                 item.OtherCity = contact.City;

@@ -181,7 +181,7 @@ namespace AutoMate.Plugins.Email.Imap
                     ImapMessageInfo email = messages[i];
                     // Message IDs are compared ignoring case; the first match from the end of the
                     // list wins.
-                    if (email.MessageId != null && email.MessageId.ToString().Equals(messageID, StringUtilities.OrdinalIgnoreCase)) {
+                    if (email.MessageId != null && email.MessageId.ToString().Equals(messageID, StringComparison.OrdinalIgnoreCase)) {
                         sequenceNumber = email.SequenceNumber;
                         break;
                     }
@@ -230,7 +230,7 @@ namespace AutoMate.Plugins.Email.Imap
                 for (int i = messages.Count - 1; i >= 0; i--)
                 {
                     ImapMessageInfo email = messages[i];
-                    if ( email.MessageId != null && email.MessageId.ToString().Equals(messageID, StringUtilities.OrdinalIgnoreCase)) {
+                    if ( email.MessageId != null && email.MessageId.ToString().Equals(messageID, StringComparison.OrdinalIgnoreCase)) {
                         sequenceNumber = email.SequenceNumber;
                         break;
                     }
@@ -283,9 +283,9 @@ namespace AutoMate.Plugins.Email.Imap
                 
                 if (!String.IsNullOrEmpty(msgFilter.HasBeenRead)) {
                     // Only "yes" or "no" add a read-state term; other values are ignored.
-                    if (msgFilter.HasBeenRead.Equals("no", StringUtilities.OrdinalIgnoreCase))
+                    if (msgFilter.HasBeenRead.Equals("no", StringComparison.OrdinalIgnoreCase))
                         criteria.Add(ImapSearchParameter.HasFlagsNoneOf(ImapMessageFlags.Seen));
-                    if (msgFilter.HasBeenRead.Equals("yes", StringUtilities.OrdinalIgnoreCase))
+                    if (msgFilter.HasBeenRead.Equals("yes", StringComparison.OrdinalIgnoreCase))
                         criteria.Add(ImapSearchParameter.HasFlagsAllOf(ImapMessageFlags.Seen));   
                 }
                 

@@ -16,8 +16,6 @@ namespace AutoMate.Utilities.v10
 {
     public static class StringUtilities
     {
-        public static StringComparison OrdinalIgnoreCase { get { return StringComparison.OrdinalIgnoreCase; } }
-
         /// <summary>Parses enum text ignoring case; null, empty or unknown text gives the default.</summary>
         public static T StringToEnum<T>(this string value, T defaultValue) where T : struct
         {
